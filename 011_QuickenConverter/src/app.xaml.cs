@@ -1,0 +1,8 @@
+using System.Windows;
+using System.Windows.Markup;
+namespace QuickenConverter
+{
+    public partial class App : Application
+    {
+    }
+}
