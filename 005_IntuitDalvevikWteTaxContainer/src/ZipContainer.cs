@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Ionic.Zip;
-using Intuit.Dalvevik.Wte.AppShellFramework.Core;
+using Intuit.Dalvevik.Wte.ApplicationShellFramework.Core;
 
 namespace Intuit.Dalvevik.Wte.TaxContainer
 {
@@ -99,13 +99,14 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             if (this.isContainerOpen)
             {
                 Logger.Instance().Info("FileIO.ZipContainer.SaveContainer.Start");
+                this.zipFileInstance?.Dispose();
                 this.zipFileInstance = null; // reset read instance.
 
                 this.PrepareManifest();
 
-                this.EncryptFiles();
+                List<DocumentContext> encryptedDocuments = this.EncryptFiles();
 
-                this.ZipFiles();
+                this.ZipFiles(encryptedDocuments);
 
                 this.containerDocuments = null;
                 this.containerRelationships = null;
@@ -121,6 +122,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
         public void CloseContainer()
         {
             this.isContainerOpen = false;
+            this.zipFileInstance?.Dispose();
             this.zipFileInstance = null;
             Logger.Instance().Info("FileIO.ZipContainer.CloseContainer");
         }
@@ -211,6 +213,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             this.containerDocuments = null;
             this.containerRelationships = null;
             this.manifestService = null;
+            this.zipFileInstance?.Dispose();
             this.zipFileInstance = null;
             Logger.Instance().Info("FileIO.ZipContainer.Dispose");
         }
@@ -287,6 +290,10 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             {
                 throw new PersistenceException(ContainerErrorCodes.CorruptContainer, "Corrupt Tax Container", exception);
             }
+            catch (PersistenceException)
+            {
+                throw;
+            }
             catch (Exception exception)
             {
                 throw new PersistenceException(ContainerErrorCodes.ContainerLoadError, exception.Message, exception);
@@ -317,7 +324,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             Logger.Instance().Info("FileIO.ZipContainer.PrepareManifest.End");
         }
 
-        private void EncryptFiles()
+        private List<DocumentContext> EncryptFiles()
         {
             Logger.Instance().Info("FileIO.ZipContainer.EncryptFiles.Start");
             AESEncryptionProvider encryptDocumentProvider =
@@ -325,16 +332,18 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             AESEncryptionProvider encryptManifestProvider =
                 new AESEncryptionProvider(System.Text.Encoding.UTF8.GetBytes("PLACEHOLDER_IV_2"),
                                           System.Text.Encoding.UTF8.GetBytes("PLACEHOLDER_KEY2"));
+            List<DocumentContext> encryptedDocuments = new List<DocumentContext>();
             try
             {
                 foreach (var document in containerDocuments)
                 {
                     if (document.EntityId != ManifestService.ManifestName)
-                        document.DocumentContent = encryptDocumentProvider.Encrypt(document.DocumentContent);
+                        encryptedDocuments.Add(new DocumentContext() { EntityId = document.EntityId, DocumentContent = encryptDocumentProvider.Encrypt(document.DocumentContent) });
                     else
-                        document.DocumentContent = encryptManifestProvider.Encrypt(document.DocumentContent);
+                        encryptedDocuments.Add(new DocumentContext() { EntityId = document.EntityId, DocumentContent = encryptManifestProvider.Encrypt(document.DocumentContent) });
                 }
                 Logger.Instance().Info("FileIO.ZipContainer.EncryptFiles.End");
+                return encryptedDocuments;
             }
             catch (Exception exception)
             {
@@ -342,7 +351,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             }
         }
 
-        private void ZipFiles()
+        private void ZipFiles(List<DocumentContext> encryptedDocuments)
         {
             Logger.Instance().Info("FileIO.ZipContainer.ZipFiles.Start");
             string tempFileName = ZipContainerHelper.GetTempFileName(containerPath);
@@ -351,7 +360,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             {
                 using (ZipFile zipFileInstance = new ZipFile())
                 {
-                    foreach (DocumentContext docCtx in this.containerDocuments)
+                    foreach (DocumentContext docCtx in encryptedDocuments)
                     {
                         zipFileInstance.AddEntry(docCtx.EntityId, docCtx.DocumentContent);
                     }
@@ -375,6 +384,10 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
                 Logger.Instance().Error("FileIO.ZipContainer.ZipFiles.IOException");
                 ZipContainerHelper.TryDelete(tempFileName);
                 throw new PersistenceException(ContainerErrorCodes.ContainerSaveError, exception.Message, exception);
+            }
+            catch (PersistenceException)
+            {
+                throw;
             }
             catch (Exception exception)
             {
@@ -454,10 +467,10 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
 
             try
             {
-                var dirName = Path.GetDirectoryName(filePathForDirectory);
+                var dirName = Path.GetDirectoryName(Path.GetFullPath(filePathForDirectory));
                 if (!string.IsNullOrEmpty(dirName))
                 {
-                    tempFilename = dirName + "\\" + Guid.NewGuid().ToString() + ".taxbak";
+                    tempFilename = Path.Combine(dirName, Guid.NewGuid().ToString() + ".taxbak");
                 }
             }
             catch (Exception exception)
