@@ -110,7 +110,8 @@ namespace ObviLio.Tests
             {
                 var error = Assert.Throws<PersistenceException>(
                     () => container.OpenContainerAndPrepareManifest(Path.Combine(dir, "missing.tax")));
-                Assert.Equal(ContainerErrorCodes.CorruptContainer, error.ContainerExceptionErrorCode);
+                Assert.Equal(ContainerErrorCodes.ContainerLoadError, error.ContainerExceptionErrorCode);
+                Assert.IsType<FileNotFoundException>(error.InnerException);
             }
         }
 
