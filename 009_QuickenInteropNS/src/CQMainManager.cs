@@ -288,8 +288,8 @@ namespace QuickenInteropNS
         }
         /// <summary>
         /// The native block at pUserData is read and written in place. Byte offset 5 must hold a
-        /// 32-bit address, and the first byte receives the status. Any change to that native layout
-        /// has to be matched here.
+        /// pointer-sized address, and the first byte receives the status. Any change to that native
+        /// layout has to be matched here.
         /// </summary>
         unsafe public void FireValidateIntuitIDEvent(void * pUserData)
         {
@@ -297,15 +297,15 @@ namespace QuickenInteropNS
             UpdateUserInfoDetails* currUserId;
             if ((pUserData != null))
             {
-                uint userInfoAddress;
+                System.IntPtr userInfoAddress;
                 // Must get the userid
-                userInfoAddress = ((uint)(*((int*)((byte*)pUserData + 5))));
-                if ((userInfoAddress != 0))
+                userInfoAddress = *((System.IntPtr*)((byte*)pUserData + 5));
+                if ((userInfoAddress != System.IntPtr.Zero))
                 {
                     // The user details are taken to start 8 bytes past the address read above.
-                    // That address is 32 bits wide, so the arithmetic assumes native pointers fit
-                    // in 32 bits.
-                    currUserId = ((UpdateUserInfoDetails*)(userInfoAddress + 8));
+                    // The address is read at the process's pointer width, so it is whole in a
+                    // 64-bit process as well.
+                    currUserId = ((UpdateUserInfoDetails*)((byte*)userInfoAddress + 8));
                     if ((!Module1.IsEmpty(currUserId)))
                     {
                         args = new Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs();
@@ -341,6 +341,42 @@ namespace QuickenInteropNS
             raise_SingleSignOnForTaxOptimizerRequest(this, args);
             System.IntPtr ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.TaxOptimizerEndPoint);
             return ((byte*)(ip.ToPointer()));
+        }
+        /// <summary>
+        /// The caller builds the args and reads the handler's answers from the same object once
+        /// the call returns. The args are handed on as they are.
+        /// </summary>
+        public void FireStartRegistration(Intuit.Dalvevik.Quicken.Interface.App.SignupEventArgs args)
+        {
+            raise_StartRegistration(this, args);
+        }
+        public void FireRequestAuthHeaders(Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs args)
+        {
+            raise_RequestAuthHeaders(this, args);
+        }
+        public void FireGetUserInfo(Intuit.Dalvevik.Quicken.Interface.App.GetUserInfoEventArgs args)
+        {
+            raise_GetUserInfo(this, args);
+        }
+        public void FireSignIn(Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs args)
+        {
+            raise_SignIn(this, args);
+        }
+        public void FireRegistrationProcessIntro(Intuit.Dalvevik.Quicken.Interface.App.RegistrationIntroEventArgs args)
+        {
+            raise_RegistrationProcessIntro(this, args);
+        }
+        public void FireUpdateUserAttribute(Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs args)
+        {
+            raise_UpdateUserAttribute(this, args);
+        }
+        public void FireGetUserAttribute(Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs args)
+        {
+            raise_GetUserAttribute(this, args);
+        }
+        public void FireValidateField(Intuit.Dalvevik.Quicken.Interface.App.ValidateFieldEventArgs args)
+        {
+            raise_ValidateField(this, args);
         }
         public virtual event EventHandler<EventArgs> InstrumentationUpload
         {
@@ -496,7 +532,7 @@ namespace QuickenInteropNS
             }
         }
         /// <summary>
-        /// Nothing in this class raises StartRegistration. Subclasses can override this raise
+        /// FireStartRegistration raises StartRegistration. Subclasses can override this raise
         /// method, because every raise method is protected virtual.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
@@ -522,8 +558,7 @@ namespace QuickenInteropNS
             }
         }
         /// <summary>
-        /// Nothing in this class raises RequestAuthHeaders. It is reached only through derived
-        /// code.
+        /// FireRequestAuthHeaders raises RequestAuthHeaders with the args its caller built.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_RequestAuthHeaders(object value0, Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs value1)
@@ -574,7 +609,7 @@ namespace QuickenInteropNS
             }
         }
         /// <summary>
-        /// Nothing in this class raises GetUserInfo.
+        /// FireGetUserInfo raises GetUserInfo.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_GetUserInfo(object value0, Intuit.Dalvevik.Quicken.Interface.App.GetUserInfoEventArgs value1)
@@ -622,7 +657,7 @@ namespace QuickenInteropNS
         }
         /// <summary>
         /// SignIn and ValidateIntuitID share UpdateUserInfoEventArgs but keep separate handler
-        /// lists. Only ValidateIntuitID is raised here.
+        /// lists. FireSignIn raises SignIn, FireValidateIntuitIDEvent raises ValidateIntuitID.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_SignIn(object value0, Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs value1)
@@ -669,7 +704,7 @@ namespace QuickenInteropNS
             }
         }
         /// <summary>
-        /// Nothing in this class raises RegistrationProcessIntro.
+        /// FireRegistrationProcessIntro raises RegistrationProcessIntro.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_RegistrationProcessIntro(object value0, Intuit.Dalvevik.Quicken.Interface.App.RegistrationIntroEventArgs value1)
@@ -717,7 +752,7 @@ namespace QuickenInteropNS
         }
         /// <summary>
         /// UpdateUserAttribute and GetUserAttribute share UserAttributeEventArgs but keep separate
-        /// handler lists. Neither is raised in this class.
+        /// handler lists. FireUpdateUserAttribute and FireGetUserAttribute raise them.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_UpdateUserAttribute(object value0, Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs value1)
@@ -786,7 +821,7 @@ namespace QuickenInteropNS
             }
         }
         /// <summary>
-        /// Nothing in this class raises ValidateField.
+        /// FireValidateField raises ValidateField.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
         protected virtual void raise_ValidateField(object value0, Intuit.Dalvevik.Quicken.Interface.App.ValidateFieldEventArgs value1)
