@@ -5,8 +5,8 @@ using System.Linq;
 using System.Windows;
 using ObviLio.ViewModels;
 using ObviLio.Resources.Strings.Menus;
-using InsideGarmevo;
-using Intuit.Dalvevik.Garmevo.Interface.App;
+using InsideQuicken;
+using Intuit.Dalvevik.Quicken.Interface.App;
 using ObviLio.Helpers;
 
 namespace ObviLio.Helpers {
@@ -33,7 +33,7 @@ namespace ObviLio.Helpers {
 
             // Inserts after the first child so that it stays at the top; with an empty list
             // nothing is inserted.
-            obj.Children.InsertRange(1, _billsViewChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _billsViewChildren);
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace ObviLio.Helpers {
                 InputGestureModifier = item.InputGestureModifier,
                 InputGestureKey = item.InputGestureKey
             }));
-            // Transfer reminders go at index 2, which needs at least two existing children;
+            // Transfer reminders go at index 2, or at the end when there are fewer children;
             // invoice reminders below are appended at the end instead.
-            obj.Children.InsertRange(2, _billsTransferReminderChildren);
+            obj.Children.InsertRange(Math.Min(2, obj.Children.Count), _billsTransferReminderChildren);
 
             if (_billsInvoiceReminderChildren != null && _billsInvoiceReminderChildren.Count > 0)
                 _billsInvoiceReminderChildren.ForEach(x => obj.Children.Remove(x));
@@ -81,7 +81,7 @@ namespace ObviLio.Helpers {
                 InputGestureKey = item.InputGestureKey
             }));
             
-            obj.Children.InsertRange(1, _spendingViewChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _spendingViewChildren);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace ObviLio.Helpers {
                 InputGestureKey = item.InputGestureKey
             }));
             
-            obj.Children.InsertRange(1, _investingViewChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _investingViewChildren);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace ObviLio.Helpers {
                 InputGestureKey = item.InputGestureKey
             }));
 
-            obj.Children.InsertRange(1, _planningViewChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _planningViewChildren);
 
             if (_planningItemizedDeductionEstimator != null && _planningItemizedDeductionEstimator.Count > 0)
                 _planningItemizedDeductionEstimator.ForEach(x => obj.Children.Remove(x));
@@ -164,10 +164,8 @@ namespace ObviLio.Helpers {
                 InputGestureModifier = item.InputGestureModifier,
                 InputGestureKey = item.InputGestureKey
             }));
-            // Fixed index 15 assumes the menu already holds at least 15 children at this point;
-            // InsertRange throws ArgumentOutOfRangeException when the index exceeds Count, for
-            // example with 12 children.
-            obj.Children.InsertRange(15, _planningItemizedDeductionEstimator);
+            // Fixed index 15, or the end when the menu holds fewer children.
+            obj.Children.InsertRange(Math.Min(15, obj.Children.Count), _planningItemizedDeductionEstimator);
 
 
             // This list is recreated without removing earlier items, unlike the other lists in
@@ -209,7 +207,7 @@ namespace ObviLio.Helpers {
                 InputGestureKey = item.InputGestureKey
             }));
 
-            obj.Children.InsertRange(1, _PropertyNDebtChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _PropertyNDebtChildren);
         }
 
         /// <summary>
@@ -243,7 +241,7 @@ namespace ObviLio.Helpers {
                 InputGestureModifier = item.InputGestureModifier,
                 InputGestureKey = item.InputGestureKey
             }));
-            obj.Children.InsertRange(1, _businessViewsChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _businessViewsChildren);
 
             if (_businessENVChildren != null && _businessENVChildren.Count > 0)
                 _businessENVChildren.ForEach(x => obj.Children.Remove(x));
@@ -256,9 +254,8 @@ namespace ObviLio.Helpers {
                 InputGestureModifier = item.InputGestureModifier,
                 InputGestureKey = item.InputGestureKey
             }));
-            // Fixed index 19 likewise requires at least 19 children after the views were inserted;
-            // fewer makes InsertRange throw.
-            obj.Children.InsertRange(19, _businessENVChildren);
+            // Fixed index 19, or the end when the menu holds fewer children.
+            obj.Children.InsertRange(Math.Min(19, obj.Children.Count), _businessENVChildren);
         }
 
         /// <summary>
@@ -292,7 +289,7 @@ namespace ObviLio.Helpers {
                 InputGestureKey = item.InputGestureKey
             }));
 
-            obj.Children.InsertRange(1, _RPMViewsChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _RPMViewsChildren);
         }
 
         /// <summary>

@@ -35,9 +35,8 @@ namespace ObviLio.Helpers
                 InputGestureKey = item.InputGestureKey
             }));
 
-            // Insertion at index 1 keeps the first child in place ahead of the dynamic entries;
-            // the submenu needs at least one child already or InsertRange throws.
-            obj.Children.InsertRange(1, _mobileandAlertsViewsChildren);
+            // Insertion at index 1 keeps the first child in place ahead of the dynamic entries.
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _mobileandAlertsViewsChildren);
         }
 
 
@@ -59,7 +58,7 @@ namespace ObviLio.Helpers
 
             // Same index-1 placement as the mobile views, so the first child keeps the top
             // position.
-            obj.Children.InsertRange(1, _tipsAndTutorialViewsChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _tipsAndTutorialViewsChildren);
         }
 
         private void OnLoadAddonServicesViews(MenuItemViewModel obj)
@@ -78,7 +77,7 @@ namespace ObviLio.Helpers
                 InputGestureKey = item.InputGestureKey
             }));
             // Same index-1 placement as the other view submenus.
-            obj.Children.InsertRange(1, _addonServicesViewsChildren);
+            obj.Children.InsertRange(Math.Min(1, obj.Children.Count), _addonServicesViewsChildren);
         }
 
         #endregion
@@ -298,10 +297,8 @@ namespace ObviLio.Helpers
 
         private void OnLoadTxnChildren(MenuItemViewModel obj)
         {
-            // Stops at index 1, so the first child is never removed; every later child is dropped
-            // before the extension items are appended after it. A menu holding only that first
-            // item is left unchanged here.
-            for (int i = obj.Children.Count - 1; i > 0; i--)
+            // Every child is dropped before the extension items are appended.
+            for (int i = obj.Children.Count - 1; i >= 0; i--)
             {
                 obj.Children.RemoveAt(i);
             }
@@ -421,9 +418,9 @@ namespace ObviLio.Helpers
         private void OnEnableAccessibilityItemExecuted(MenuItemViewModel obj)
         {
             // The action runs only when it has been set; otherwise the item does nothing.
-            if (ap != null)
+            if (AccessibilityEnabledHandler != null)
             {
-                ap.Invoke();
+                AccessibilityEnabledHandler.Invoke();
             }
         }
     }
