@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using Intuit.Dalvevik.Map.Factories;
+using Intuit.Dalvevik.Quicken.Capabilities.App;
+using Intuit.Dalvevik.Quicken.Interface;
+using Intuit.Dalvevik.Quicken.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
+using Intuit.Dalvevik.Quicken.Interface.Net;
+using Intuit.Dalvevik.Services.Authentication;
+using ObviLio.Helpers;
+using ObviLio.ViewModels;
+using QuickenInteropNS;
+
+namespace ObviLio.Config
+{
+    /// <summary>
+    /// Registers every service the parts resolve by key, the log first since the settings check
+    /// right after uses it.
+    /// </summary>
+    public static class ContainerConfig
+    {
+        public static void ConfigureContainer()
+        {
+            string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                                          "ObviLio", "ObviLio.log");
+            IoC.Register<IErrorReport>(typeof(IErrorReport).ToString(), new ErrorLog(logFile));
+            IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", CQWAppManager.Instance());
+            IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", new EngineAuth());
+
+            var authenticationServices = new AuthenticationServices();
+            IoC.Register<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices", authenticationServices);
+            IoC.Register<IBehaviorTracker>("Intuit.Dalvevik.Quicken.Interface.App.IBehaviorTracker", new BehaviorTrackerWrapper());
+            IoC.Register<IWebResponse>(typeof(IWebResponse).ToString(), new WebResponse());
+            IoC.Register("MainViewModelFactory",
+                         new GenericFactory<MainViewModel>(() => new MainViewModel(authenticationServices)));
+        }
+    }
+}
