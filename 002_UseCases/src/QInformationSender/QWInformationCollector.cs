@@ -328,7 +328,7 @@ namespace QInformationSender
 
 	        // The OAuth version is set on the shared authentication service before headers are
 	        // requested.
-	        IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAUTH_1_0;
+	        IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
 	        IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").RequestAuthHeadersManaged(out header, false);
 

@@ -482,7 +482,7 @@ namespace ObviLio.ViewModels
         /// </summary>
         private void OnSignOutCommandExecuted(MenuItemViewModel menuItem)
         {
-            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             authenticationService.SignOutUser();
         }
 
@@ -491,7 +491,7 @@ namespace ObviLio.ViewModels
         /// </summary>
         private void OnDeactivateCommandExecuted(MenuItemViewModel menuItem)
         {
-            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             authenticationService.DeactivateGarmevo();
         }
 
@@ -599,7 +599,7 @@ namespace ObviLio.ViewModels
                 }
             }
 
-            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             string authPassword = null;
             bool retVal = vault.GetAuthPassword(ref authPassword);
@@ -783,14 +783,14 @@ namespace ObviLio.ViewModels
             }
             else
             {
-                IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+                IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
                 IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").RequestAuthHeaders(e);
             }
         }
 
         private void OnUnmanagedSignOut(object sender, EventArgs e)
         {
-            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             authenticationService.SignOutUser();
         }
 
@@ -885,14 +885,14 @@ namespace ObviLio.ViewModels
 
         private void OnUnmanagedResetUserAuthToken(object sender, EventArgs eventArgs)
         {
-            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             authenticationService.SignOutUser();
         }
 
         private void OnUpdateUserAttribute(object sender, UserAttributeEventArgs eventArgs)
         {
             UserAttribute requestToken = (UserAttribute)eventArgs.UserAttributeData;
-            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpResponse response = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").UpdateAttribute(requestToken, eventArgs.EncryptData);
 
             eventArgs.response = response;
@@ -913,7 +913,7 @@ namespace ObviLio.ViewModels
                 qdataId = eventArgs.AttributeName;
             }
 
-            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpResponse response = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").GetAttribute(out requestToken, eventArgs.EncryptData, qdataId, eventArgs.QDBNotOpen, eventArgs.UserId);
 
             eventArgs.response = response;
@@ -931,7 +931,7 @@ namespace ObviLio.ViewModels
 
         private void OnSignInEvent(object sender, UpdateUserInfoEventArgs eventArgs)
         {
-            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpResponse response = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").SignInUser(eventArgs.CurrentUsername, IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").ConvertStringToSecureString(eventArgs.CurrentPassword));
 
             eventArgs.response = response;
@@ -948,14 +948,14 @@ namespace ObviLio.ViewModels
 
         private void OnValidateIntuitIdEvent(object sender, UpdateUserInfoEventArgs eventArgs)
         {
-            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpReturnCode retCode = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").CheckUsernameAvailability(eventArgs.CurrentUsername);
             eventArgs.bStatus = (retCode == SignUpReturnCode.CHECK_INTUIT_USER_AVAIL_IS_AVAILABLE);
         }
 
         private void OnUnmanagedGetUserInfo(object sender, GetUserInfoEventArgs eventArgs)
         {
-            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthAPIVersion2;
+            IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpRequest requestToken;
             SignUpResponse response = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").GetUserInfoExternal(out requestToken, eventArgs.bMaintainSession);
             eventArgs.response = response;

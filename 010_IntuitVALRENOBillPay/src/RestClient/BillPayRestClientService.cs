@@ -36,8 +36,8 @@ namespace Intuit.VALRENO.BillPay.RestClient
             // this service can show sign-in UI before any request is made.
             IAuthenticationServices auth = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices");
             // The OAuth version is set before RequestAuthHeaders so the headers are requested
-            // under version 1.
-            auth.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion1;
+            // under version 2.
+            auth.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             RequestAuthHeadersEventArgs eventArgs = new RequestAuthHeadersEventArgs() { ShowUIAlways = true };
             auth.RequestAuthHeaders(eventArgs);
         }

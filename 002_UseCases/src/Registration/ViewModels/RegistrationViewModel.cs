@@ -517,7 +517,7 @@ namespace UseCases.Registration.ViewModels
 
         public bool CheckUser()
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             SignUpReturnCode ret = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).CheckUsernameAvailability(_data.EmailAddress);
 
@@ -544,7 +544,7 @@ namespace UseCases.Registration.ViewModels
         {
             //assigns user_name to email_address - user_name is eventually phased out as it is defunct on iTraq
             _data.UserName = _data.EmailAddress;
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpRequest regReq = (_data.GetSignUpRequest(this.CountryIsUS));
             SignUpResponse resp = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).SignUpUser(regReq);
             bool signUp = CheckIUSResponse(resp);
@@ -565,7 +565,7 @@ namespace UseCases.Registration.ViewModels
         {
 
             _data.UserName = _data.EmailAddress;
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpRequest regReq = (_data.GetSignUpRequestWithBasicInformation());
             SignUpResponse resp = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).SignUpUser(regReq);
             bool signUp = CheckIUSResponse(resp);
@@ -675,7 +675,7 @@ namespace UseCases.Registration.ViewModels
 
         public bool ReadSurveyInfo()
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SurveyGetInfo sgetinfo = new SurveyGetInfo();
             SignUpResponse resp = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).GetSurveyInfo(out sgetinfo);
             if (!CheckIUSResponse(resp))
@@ -740,13 +740,13 @@ namespace UseCases.Registration.ViewModels
 
         public bool NeedToCreateGrantForQuicken(string UserID)
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             bool ret = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).NeedToCreateGrantForQuicken(UserID);
             return ret;
         }
         public bool ReadUserInfo()
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             _signUpRequest = new SignUpRequest();
             // _signUpRequest is replaced by the out value here, so anything built earlier is
             // discarded.
@@ -819,7 +819,7 @@ namespace UseCases.Registration.ViewModels
 
         public bool UpdateSurvey()
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             SurveyUpdateInfo surveyParam = new SurveyUpdateInfo();
             surveyParam.ParticipantId = _data.UserId;
@@ -890,7 +890,7 @@ namespace UseCases.Registration.ViewModels
         // -----------------------------
         public bool RegisterProduct()
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             // The account is refreshed first so that the request built next carries the current
             // UserId and profile data. The result is not checked.
             ReadUserInfo();
@@ -964,7 +964,7 @@ namespace UseCases.Registration.ViewModels
         // -----------------------------
         public bool UpdateUserInfo(RegistrationData regData, bool isRegistrationInfo = false)
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be updated inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             _signUpRequest = new SignUpRequest();
             _signUpRequest.Username = regData.UserName;
@@ -1085,14 +1085,14 @@ namespace UseCases.Registration.ViewModels
         // --------------------
         SignUpResponse CreateUserGrantResponse(out string GrantID)
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be updated inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             SignUpResponse ret = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).CreateGrant(_data.UserId, out GrantID);
             return ret;
         }
 
         public SignUpResponse SignInUser()
         {
-            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.V1; //this will be changed to 1.0 inside the authentication library call
+            IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             return IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).SignInUser(_data.UserName, _data.Password);
         }
 

@@ -81,8 +81,8 @@ namespace UseCases.SignIn.ViewModels
             // Create instance of back-end services (normally injected)
             this.authServices = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices");
 
-            // Set the default Oauth version to v1.
-            this.authServices.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuth_v1;
+            // Set the default Oauth version to v2.
+            this.authServices.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
         }
 
         public EventArgs ClientArgs

@@ -340,7 +340,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             if (this.PrePopIntuitID)// check username if previously registered and registration setting indicates launch from menu.
             {
                 IAuthenticationServices authenticationServices = Intuit.Dalvevik.Quicken.Interface.IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices");
-                authenticationServices.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthValidityCheck;
+                authenticationServices.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
                 SignUpReturnCode statusCode = authenticationServices.CheckUsernameAvailability(this.UserName);
                 // The username is cleared and the wizard goes back to step one only if the
                 // sign-out dialog reports success. Otherwise the user stays on this page.
