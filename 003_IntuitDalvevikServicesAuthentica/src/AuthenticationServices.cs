@@ -1218,7 +1218,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             // The caller's bRestartSession is passed as bMaintainSession, and RequestAuthHeaders
             // signs the user out when that is true. So passing true forces a fresh sign-in rather
             // than keeping the current session.
-            RequestAuthHeaders(new RequestAuthHeadersEventArgs { bMaintainSession = bRestartSession, OpenVault = true });
+            RequestAuthHeaders(new RequestAuthHeadersEventArgs { bMaintainSession = bRestartSession, OpenVault = true, IsRequestForManaged = true });
             // Only AfterSignIn sets IsSignedIn to true. It runs synchronously inside
             // HandleAuthorizationFlow, either directly or after a successful token refresh.
             if (IsSignedIn)

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text;
 
 using Intuit.Dalvevik.Quicken.Interface.App;
@@ -161,13 +162,10 @@ namespace Intuit.Dalvevik.Services.Authentication
                 {
                     sbRepresentation.Append(propName);
                     sbRepresentation.Append("=");
-                    sbRepresentation.Append(valueStr);
+                    sbRepresentation.Append(WebUtility.UrlEncode(valueStr));
                     sbRepresentation.Append("&");
                 }
             }
-
-            // Finally replace occurances of space with +
-            sbRepresentation.Replace(' ', '+');
 
             // If the last character is &, remove it
             if(sbRepresentation[sbRepresentation.Length - 1] == '&')

@@ -492,7 +492,7 @@ namespace ObviLio.ViewModels
         private void OnDeactivateCommandExecuted(MenuItemViewModel menuItem)
         {
             authenticationService.OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
-            authenticationService.DeactivateGarmevo();
+            authenticationService.DeactivateQuicken();
         }
 
         private void OnEnableMainWindowCommandExecuted(MenuItemViewModel menuItem)
