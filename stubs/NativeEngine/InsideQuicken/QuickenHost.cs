@@ -1,0 +1,65 @@
+// Stand-in for the engine's host window (qw.dll): a plain window in place of the engine's main
+// window, showing the start type and the command lines it was given.
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
+using QuickenInteropNS;
+using Form = System.Windows.Forms.Form;
+using Label = System.Windows.Forms.Label;
+
+namespace InsideQuicken
+{
+    public class QuickenHost : HwndHost
+    {
+        /// <summary>
+        /// What the engine was started as: 0 the program, 1 the converter, 2 the validator.
+        /// </summary>
+        public int hostStartupType;
+
+        private readonly string commandLine;
+
+        private Label label;
+
+        public QuickenHost(string commandLine, int startupType)
+        {
+            this.commandLine = commandLine;
+            hostStartupType = startupType;
+        }
+
+        /// <summary>
+        /// Brings up the engine's UI: its menu state is read and announced, and its idle pump
+        /// starts.
+        /// </summary>
+        public void StartupUI()
+        {
+            label.Text = "Engine stand-in, start type " + hostStartupType + Environment.NewLine + commandLine;
+            QMenu.Reload();
+            CQWAppManager.Instance().idlePumpStarted = true;
+        }
+
+        /// <summary>
+        /// The command line of a later launch.
+        /// </summary>
+        public void SendCommandLineArguments(string arguments)
+        {
+            label.Text += Environment.NewLine + arguments;
+        }
+
+        /// <summary>
+        /// Like the engine's, the window is a top-level one: WPF refuses it as a child, and the
+        /// host control then moves it into its own panel.
+        /// </summary>
+        protected override HandleRef BuildWindowCore(HandleRef hwndParent)
+        {
+            var window = new Form { Text = "Quicken" };
+            label = new Label { Dock = System.Windows.Forms.DockStyle.Fill };
+            window.Controls.Add(label);
+            return new HandleRef(this, window.Handle);
+        }
+
+        protected override void DestroyWindowCore(HandleRef hwnd)
+        {
+            System.Windows.Forms.Control.FromHandle(hwnd.Handle).Dispose();
+        }
+    }
+}

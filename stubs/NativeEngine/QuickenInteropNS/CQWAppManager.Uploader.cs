@@ -1,0 +1,14 @@
+// Stand-in for the engine call of the usage tracker (007): the engine's own instrumentation
+// switch, from its state file.
+using InsideQuicken;
+
+namespace QuickenInteropNS
+{
+    public partial class CQWAppManager
+    {
+        public bool IsInstrumentationEnabled()
+        {
+            return QMenu.Flag("IsInstrumentationEnabled");
+        }
+    }
+}
