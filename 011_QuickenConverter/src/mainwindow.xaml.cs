@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObviLio.Data;
-using ObviLio.Manager;
 
 namespace QuickenConverter
 {
