@@ -264,7 +264,7 @@ namespace Intuit.VALRENO.BillPay.Helper
                     // keeps the previous list.
                     List<BillerDetails> billerList = restClient.GetBillers(out strErrorDetail);
 
-                    if (billerList.Count > 0)
+                    if (billerList != null && billerList.Count > 0)
                     {
                         BillPayHelper.Instance.BillerListFromServer.Clear();
                         BillPayHelper.Instance.BillerListFromServer.AddRange(billerList);

@@ -435,15 +435,13 @@ namespace Intuit.VALRENO.BillPay.Helper
                     Array.Reverse(bytes);
                 }
 
-                // The byte casts below wrap on overflow, e.g. 200 + 72 = 272 becomes 16, so bright
-                // channels turn dark.
                 int lightenColorShade = 72;
 
                 // The lowest byte feeds the red argument, the next the green argument and the
                 // third the blue one. Example: 0x102030 gives red 120, green 104 and blue 88.
-                byte red = (byte)(bytes[0] + lightenColorShade);
-                byte blue = (byte)(bytes[1] + lightenColorShade);
-                byte green = (byte)(bytes[2] + lightenColorShade);
+                byte red = (byte)Math.Min(bytes[0] + lightenColorShade, 255);
+                byte blue = (byte)Math.Min(bytes[1] + lightenColorShade, 255);
+                byte green = (byte)Math.Min(bytes[2] + lightenColorShade, 255);
                 return Color.FromRgb(red, blue, green);
             }
         }

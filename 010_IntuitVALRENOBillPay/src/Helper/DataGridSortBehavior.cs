@@ -48,14 +48,14 @@ namespace Intuit.VALRENO.BillPay.Helper
         }
 
         /// <summary>
-        /// Changing SortDescriptions reapplies sorting through the same path, passing the behavior
-        /// itself as sender.
+        /// Changing SortDescriptions reapplies sorting through the same path, passing the grid as
+        /// sender.
         /// </summary>
         private static void SortDescriptionsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is DataGridSortBehavior)
             {
-                ((DataGridSortBehavior)d).OnItemsSourceChanged(d, EventArgs.Empty);
+                ((DataGridSortBehavior)d).OnItemsSourceChanged(((DataGridSortBehavior)d).AssociatedObject, EventArgs.Empty);
             }
         }
 
@@ -63,8 +63,6 @@ namespace Intuit.VALRENO.BillPay.Helper
         {
             try
             {
-                // When called from SortDescriptionsPropertyChanged the sender is the behavior, not
-                // a DataGrid, so this cast throws and only the log entry results.
                 DataGrid dataGrid = (DataGrid)sender;
                 Type objType = dataGrid.DataContext.GetType();
                 // The DataContext is looked up by reflection for a public RestoreSorting method

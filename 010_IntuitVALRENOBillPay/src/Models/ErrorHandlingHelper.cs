@@ -203,8 +203,11 @@ namespace Intuit.VALRENO.BillPay.Models
         public static ErrorsInfo GetErrorHandler(string errorCode)
         {
             ErrorsInfo errorInfo;
-            // Unknown codes leave errorInfo null, so callers must handle a null result. A null
-            // errorCode makes TryGetValue throw ArgumentNullException instead.
+            // Unknown, null or empty codes give null, so callers must handle a null result.
+            if (string.IsNullOrEmpty(errorCode))
+            {
+                return null;
+            }
             _errorManager.TryGetValue(errorCode, out errorInfo);
             return errorInfo;
         }

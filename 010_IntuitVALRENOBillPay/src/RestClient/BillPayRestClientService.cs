@@ -18,7 +18,6 @@ namespace Intuit.VALRENO.BillPay.RestClient
   using Intuit.Dalvevik.Quicken.Interface.Net;
   using Resource;
   using Intuit.Dalvevik.Services.Authentication;
-  using Utility;
 
     /// <summary>
     /// Http Request for Bill Pay services
@@ -36,9 +35,10 @@ namespace Intuit.VALRENO.BillPay.RestClient
             // this service can show sign-in UI before any request is made.
             IAuthenticationServices auth = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices");
             // The OAuth version is set before RequestAuthHeaders so the headers are requested
-            // under version 1.
-            auth.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion1;
-            RequestAuthHeadersEventArgs eventArgs = new RequestAuthHeadersEventArgs() { ShowUIAlways = true };
+            // under version 2, the one version the service accepts.
+            auth.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
+            // A managed request: the headers come back here rather than going to a native caller.
+            RequestAuthHeadersEventArgs eventArgs = new RequestAuthHeadersEventArgs() { ShowUIAlways = true, IsRequestForManaged = true };
             auth.RequestAuthHeaders(eventArgs);
         }
 
@@ -234,8 +234,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
         public bool SearchForStaticBiller(string searchBiller, out string strErrorDetail)
         {
             BillPayHelper.Instance.StaticBillerItemList.Clear();
-            // The search text is appended to the query as given, with no URL encoding.
-            string strStaticBillerRequest = BillPayEndPoints.Instance.StaticBillerEndPoint + "?searchPattern=" + searchBiller;
+            string strStaticBillerRequest = BillPayEndPoints.Instance.StaticBillerEndPoint + "?searchPattern=" + Uri.EscapeDataString(searchBiller);
 
             WebResult result = MakeHttpsRequest(strStaticBillerRequest);
             strErrorDetail = string.Empty;

@@ -93,9 +93,8 @@ namespace Intuit.VALRENO.BillPay.RestClient
             {
                 if (!string.IsNullOrWhiteSpace(xmlResponse))
                 {
-                    // ASCII encoding turns every non-ASCII character into '?' before parsing. DTDs
-                    // are ignored and no resolver is used.
-                    XPathDocument xmlDoc = new XPathDocument(XmlReader.Create(new MemoryStream(Encoding.ASCII.GetBytes(xmlResponse)),
+                    // The text is read as it is. DTDs are ignored and no resolver is used.
+                    XPathDocument xmlDoc = new XPathDocument(XmlReader.Create(new StringReader(xmlResponse),
                         new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
                     var navigator = xmlDoc.CreateNavigator();
                     navigator.MoveToRoot();
@@ -162,7 +161,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
                             //Add BillPresentment based on if autopay or not
                             if (nav.Name == "amountDue")
                             {
-                                biller.BillPresentment.AmountDue = Convert.ToDouble(nav.Value);
+                                biller.BillPresentment.AmountDue = Convert.ToDouble(nav.Value, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             else if (nav.Name == "autoPay")
                             {
@@ -178,7 +177,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
                             }
                             else if (nav.Name == "minimumPaymentDue")
                             {
-                                biller.BillPresentment.MinimumPaymentDue = Convert.ToDouble(nav.Value);
+                                biller.BillPresentment.MinimumPaymentDue = Convert.ToDouble(nav.Value, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             else if (nav.Name == "paidStatus")
                             {

@@ -57,4 +57,26 @@ namespace Intuit.VALRENO.BillPay.Utility
         QuarterlyTax,
         Other
     }
+
+    /// <summary>
+    /// Kind of scheduled transaction behind a reminder, as the engine sends it (schTxnType).
+    /// </summary>
+    internal enum ReminderType
+    {
+    }
+
+    /// <summary>
+    /// Payment status the engine sends for a reminder's payment.
+    /// </summary>
+    internal enum BillerPaymentStatusType
+    {
+        ReadyToSend = 1
+    }
+
+    /// <summary>
+    /// Kind of data carried by BillPayArgs.
+    /// </summary>
+    public enum BillPayDataType
+    {
+    }
 }

@@ -391,9 +391,7 @@ namespace Intuit.VALRENO.BillPay.Utility
             RestClient.ResponseObjects.ErrorInfo returnData = new RestClient.ResponseObjects.ErrorInfo();
             try
             {
-                // Decoded as ASCII, so any non-ASCII character in the reply becomes '?' before
-                // parsing.
-                MemoryStream memStm = new MemoryStream(Encoding.ASCII.GetBytes(responseData));
+                StringReader memStm = new StringReader(responseData);
                 // DTDs are ignored and external resolution is off, so the reply cannot pull in
                 // outside entities.
                 System.Xml.XmlReaderSettings readerSettings = new System.Xml.XmlReaderSettings
@@ -462,9 +460,8 @@ namespace Intuit.VALRENO.BillPay.Utility
             // loop. After it closes the host is dimmed again and the handle cleared, so the setup
             // calls must stay in this order around ShowDialog.
             IQWAppManager iqwAppManageraAppManger = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager");
-            // The handle is read before the window is shown. WindowInteropHelper returns
-            // IntPtr.Zero until the window's handle has been created.
-            iqwAppManageraAppManger.SetManagedChildWindow(new WindowInteropHelper(windowToShow).Handle);
+            // The handle is created before the window is shown, so the host gets the real one.
+            iqwAppManageraAppManger.SetManagedChildWindow(new WindowInteropHelper(windowToShow).EnsureHandle());
             iqwAppManageraAppManger.DimWindow(false);
             windowToShow.ShowDialog();
             iqwAppManageraAppManger.DimWindow(true);

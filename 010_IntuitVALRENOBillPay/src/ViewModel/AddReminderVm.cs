@@ -254,7 +254,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                 // Failure is only tracked and logged; the user is not told the reminder was not
                 // stored.
                 TrackEvent("Failed/ReminderStore");
-                LogData("Exception in Storing reminders to qdb"+ ex.Message,ErrorReport.logType.NoLogWindow);
+                LogData("Exception in Storing reminders to qdb"+ ex.Message,Intuit.Dalvevik.Quicken.Interface.ErrorReport.logType.NoLogWindow);
             }
         }
         #endregion Private methods

@@ -1,5 +1,3 @@
-using Intuit.Dalvevik.DataAccess.Contracts;
-using Intuit.VALRENO.BillPay.BusinessLogic;
 namespace Intuit.VALRENO.BillPay.ViewModel
 {
     internal enum BillPayDialogType

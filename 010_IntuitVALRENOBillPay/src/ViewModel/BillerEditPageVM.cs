@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Intuit.Dalvevik.Quicken.Interface.Commanding;
-using Intuit.Dalvevik.Quicken.Interface.Resources;
 using Intuit.VALRENO.BillPay.Helper;
 using Intuit.VALRENO.BillPay.Models;
 using Intuit.VALRENO.BillPay.RestClient;

@@ -13,7 +13,6 @@ namespace Intuit.VALRENO.BillPay.ViewModel
     using Intuit.VALRENO.BillPay.Models;
     using Intuit.VALRENO.BillPay.Resource;
     using Intuit.VALRENO.BillPay.RestClient;
-    using Intuit.VALRENO.BillPay.Utility;
     using Intuit.VALRENO.BillPay.Views;
     using Intuit.Dalvevik.Quicken.Interface;
     using Intuit.Dalvevik.Quicken.Interface.Commanding;
@@ -412,7 +411,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
 
         protected override void OnNavigateBackExecuted()
         {
-            TrackEvent("LinkNowGetStartedPage/NaviateBack");
+            TrackEvent("SearchBillerPage/NavigateBack");
             MainModalWindow.Content = PreviousPage;
             // A dereference without a null check. This assumes Back is only offered when
             // PreviousPage is set, as ShowBackButton indicates.

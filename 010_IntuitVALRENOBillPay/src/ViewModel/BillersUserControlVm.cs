@@ -90,10 +90,13 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         private void PopulateBillers()
         {
             // No billers means the view has nothing to show, so the modal window is closed
-            // instead. This also runs after a removal empties the list.
+            // instead, once it is set. This also runs after a removal empties the list.
             if ((null == BillPayHelper.Instance.Billers) || (0 == BillPayHelper.Instance.Billers.Count))
             {
-                MainModalWindow.Close();
+                if (MainModalWindow != null)
+                {
+                    MainModalWindow.Close();
+                }
                 return;
             }
 
@@ -117,7 +120,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             var window = new RemoveBillerWindow(obj as BillerDetails) { Owner = System.Windows.Application.Current.MainWindow };
 
             // Pass window window handle to Quicken so that it can handle wait dialog correctly
-            qwAppManager.SetManagedChildWindow(new WindowInteropHelper(window).Handle);
+            qwAppManager.SetManagedChildWindow(new WindowInteropHelper(window).EnsureHandle());
             // Dimming is switched off while the dialog is up and restored afterwards. The child
             // window handle is cleared so the host no longer treats the closed dialog as active.
             qwAppManager.DimWindow(false);
@@ -133,7 +136,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             catch (Exception ex)
             {
                 TrackEvent("Failed/RefreshBiller");
-                LogData("Exception in refreshing billers" + ex.Message, ErrorReport.logType.NoLogWindow);
+                LogData("Exception in refreshing billers" + ex.Message, Intuit.Dalvevik.Quicken.Interface.ErrorReport.logType.NoLogWindow);
             }
             PopulateBillers();
         }

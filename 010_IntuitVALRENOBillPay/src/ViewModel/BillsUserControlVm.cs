@@ -165,7 +165,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             }
             catch (Exception ex)
             {
-                LogData("Exception in refresh billers" + ex.Message, ErrorReport.logType.NoLogWindow);
+                LogData("Exception in refresh billers" + ex.Message, Intuit.Dalvevik.Quicken.Interface.ErrorReport.logType.NoLogWindow);
             }
         }
 
@@ -269,7 +269,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             catch(Exception ex)
             {
                 TrackEvent("Failed/SkipTransaction");
-                LogData("Exception in skip bill" + ex.Message, ErrorReport.logType.NoLogWindow);
+                LogData("Exception in skip bill" + ex.Message, Intuit.Dalvevik.Quicken.Interface.ErrorReport.logType.NoLogWindow);
             }
         }
         /// <summary>
@@ -293,7 +293,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             catch (Exception ex)
             {
                 TrackEvent("Failed/EnterTransction");
-                LogData("Exception in enter transaction" + ex.Message, ErrorReport.logType.NoLogWindow);
+                LogData("Exception in enter transaction" + ex.Message, Intuit.Dalvevik.Quicken.Interface.ErrorReport.logType.NoLogWindow);
             }
         }
         /// <summary>
@@ -312,7 +312,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             }
             catch (Exception ex)
             {
-                LogData("Exception in Send payment instructions" + ex.Message, ErrorReport.logType.NoLogWindow);
+                LogData("Exception in Send payment instructions" + ex.Message, Intuit.Dalvevik.Quicken.Interface.ErrorReport.logType.NoLogWindow);
             }
         }
         /// <summary>

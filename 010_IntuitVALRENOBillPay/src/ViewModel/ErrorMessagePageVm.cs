@@ -44,7 +44,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             else
             {
                 // Falls back to showing the raw code in all three places, so the page is never
-                // blank for an unknown code; a null code still throws in the lookup above.
+                // blank for an unknown code.
                 ErrorMessage = errorCode;
                 ErrorMessageName = errorCode;
                 ErrorMessageTitle = errorCode;

@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using System.Windows;
 using Intuit.VALRENO.BillPay.Utility;
-using Intuit.Dalvevik.Quicken.Interface.Evaluation;
 
 namespace Intuit.VALRENO.BillPay.ViewModel
 {

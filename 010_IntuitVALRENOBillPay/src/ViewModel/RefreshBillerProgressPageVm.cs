@@ -140,6 +140,12 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             BillerAccountResponse response = e.Result as BillerAccountResponse;
             if (response != null)
             {
+                // A reply for one account fills BillerAccount; it joins the list read below.
+                if (response.BillerAccount != null && !string.IsNullOrEmpty(response.BillerAccount.AccountId)
+                    && !response.BillerAccounts.BillerAccount.Contains(response.BillerAccount.AccountId))
+                {
+                    response.BillerAccounts.BillerAccount.Add(response.BillerAccount);
+                }
 
                 List<BillerDetails> billerList = new List<BillerDetails>();
                 foreach (BillerDetails info in BillPayHelper.Instance.Billers)

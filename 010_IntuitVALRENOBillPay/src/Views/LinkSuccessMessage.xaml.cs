@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Intuit.Dalvevik.Quicken.Interface;
-using Intuit.Dalvevik.Quicken.Interface.Resources;
 using Intuit.VALRENO.BillPay.ViewModel;
 using Intuit.VALRENO.BillPay.Models;
 using System.Diagnostics.CodeAnalysis;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Intuit.Dalvevik.Quicken.Interface;
-using Intuit.Dalvevik.Quicken.Interface.Resources;
 using System.Windows.Controls;
 using Intuit.VALRENO.BillPay.Models;
 using Intuit.VALRENO.BillPay.RestClient.ResponseObjects;

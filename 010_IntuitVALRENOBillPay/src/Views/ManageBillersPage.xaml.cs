@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.VALRENO.BillPay.ViewModel;
 using System.Windows;
-using Intuit.Dalvevik.Quicken.Interface.Resources;
 
 namespace Intuit.VALRENO.BillPay.Views
 {
@@ -12,12 +11,12 @@ namespace Intuit.VALRENO.BillPay.Views
     {
         
         /// <summary>
-        /// parentWindow is accepted but not handed to the view model.
+        /// The view model gets the window and this page so its error pages can replace it.
         /// </summary>
         public ManageBillersPage(Window parentWindow)
         {
             InitializeComponent();
-            DataContext = new ManageBillersPageVm();            
+            DataContext = new ManageBillersPageVm() { MainModalWindow = parentWindow, CurrentPage = this };            
 
         }
     }

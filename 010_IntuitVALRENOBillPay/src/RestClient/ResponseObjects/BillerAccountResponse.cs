@@ -13,7 +13,6 @@ namespace Intuit.VALRENO.BillPay.RestClient.ResponseObjects
   using Intuit.Dalvevik.Quicken.Interface;
   using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
   using Resource;
-  using Utility;
 
     /// <summary>
     /// Account Response
@@ -212,9 +211,9 @@ namespace Intuit.VALRENO.BillPay.RestClient.ResponseObjects
         /// </summary>
         private void ParseXmlResponse()
         {
-            // The text is encoded as ASCII, so any non-ASCII character becomes '?' before parsing.
-            // DTDs are ignored and no resolver is used, so no outside content is loaded.
-            XPathDocument xpathDocument = new XPathDocument(XmlReader.Create(new MemoryStream(Encoding.ASCII.GetBytes(this.responseData)), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
+            // The text is read as it is. DTDs are ignored and no resolver is used, so no outside
+            // content is loaded.
+            XPathDocument xpathDocument = new XPathDocument(XmlReader.Create(new StringReader(this.responseData), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
             XPathNavigator xpathNav = xpathDocument.CreateNavigator();
             xpathNav.MoveToRoot();
             xpathNav.MoveToFirstChild();

@@ -104,7 +104,7 @@ namespace Intuit.VALRENO.BillPay.RestClient.ResponseObjects
             {
                 if (!string.IsNullOrWhiteSpace(responseData))
                 {
-                    XPathDocument xpathDocument = new XPathDocument(XmlReader.Create(new MemoryStream(Encoding.ASCII.GetBytes(responseData)), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
+                    XPathDocument xpathDocument = new XPathDocument(XmlReader.Create(new StringReader(responseData), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }));
                     XPathNavigator xpathNav = xpathDocument.CreateNavigator();
                     xpathNav.MoveToRoot();
                     xpathNav.MoveToFirstChild();
