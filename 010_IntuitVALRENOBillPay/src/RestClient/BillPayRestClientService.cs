@@ -35,7 +35,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
             // this service can show sign-in UI before any request is made.
             IAuthenticationServices auth = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices");
             // The OAuth version is set before RequestAuthHeaders so the headers are requested
-            // under version 2, the one version the service accepts.
+            // under version 2.
             auth.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             // A managed request: the headers come back here rather than going to a native caller.
             RequestAuthHeadersEventArgs eventArgs = new RequestAuthHeadersEventArgs() { ShowUIAlways = true, IsRequestForManaged = true };
