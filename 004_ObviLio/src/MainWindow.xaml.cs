@@ -115,7 +115,7 @@ namespace ObviLio
                                 "Quicken encountered a problem while starting and needs to close.\nPlease restart Quicken.",
                                 "Quicken", MessageBoxButton.OK, MessageBoxImage.Hand);
 
-                appManager.SetModalLoop(true);
+                appManager.SetModalLoop(false);
                 Application.Current.Shutdown();
             }
 

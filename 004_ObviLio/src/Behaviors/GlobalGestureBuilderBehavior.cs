@@ -159,7 +159,9 @@ namespace ObviLio.Behaviors
                 throw new InvalidOperationException(string.Format(PROPERTY_NOT_FOUND_EXCEPTION_MESSAGE, propertyName));
             }
 
-            if (propertyInfo.PropertyType is T)
+            // Key? and ModifierKeys? properties are read as Key and ModifierKeys.
+            var propertyType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
+            if (!typeof(T).IsAssignableFrom(propertyType))
             {
                 throw new InvalidOperationException(string.Format(PROPERTY_TYPE_EXCEPTION_MESSAGE, propertyName));
             }

@@ -12,16 +12,16 @@ using System.Windows.Threading;
 using UseCases.Registration.ViewModels;
 
 using Intuit.Dalvevik.Map.Interactions;
-using Intuit.Dalvevik.Garmevo.Interface;
-using Intuit.Dalvevik.Garmevo.Interface.Commanding;
-using Intuit.Dalvevik.Garmevo.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface;
+using Intuit.Dalvevik.Quicken.Interface.Commanding;
+using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Services.Authentication;
 
 using ObviLio.Controls;
 using ObviLio.Extensions;
 using ObviLio.Helpers;
-using InsideGarmevo;
-using Intuit.Dalvevik.Garmevo.Interface.IniReader;
+using InsideQuicken;
+using Intuit.Dalvevik.Quicken.Interface.IniReader;
 
 namespace ObviLio.ViewModels
 {
@@ -122,10 +122,14 @@ namespace ObviLio.ViewModels
                 // The order matters. ShowUserControl must be updated before
                 // DoAccessibilityStuffForIAM reads it, and the menu is rebuilt without the
                 // standard and classic menus while a control is shown. menuManager is assigned
-                // only on window load, so this setter must not run before that.
+                // only on window load (the engine may ask
+                // for a control before that) and builds the menu then.
                 ShowUserControl = !(userControlContent == null);
-                menuManager.CanShowStandardAndClassicMenu = userControlContent == null;
-                menuManager.GenerateMenu();
+                if (menuManager != null)
+                {
+                    menuManager.CanShowStandardAndClassicMenu = userControlContent == null;
+                    menuManager.GenerateMenu();
+                }
                 DoAccessibilityStuffForIAM();
                 RaisePropertyChanged(() => UserControlContent);
             }
@@ -301,33 +305,33 @@ namespace ObviLio.ViewModels
             // All native application events are wired here, in the constructor, so they are in
             // place before the window loads. Several handlers use qMenu or menuManager, which are
             // set only in OnWindowLoadedCommandExecuted.
-            GarmevoInteropNS.CQWAppManager.Instance().InstrumentationChange += new EventHandler<InstrumentationEventArgs>(MainViewModel_InstrumentationChange);
-            GarmevoInteropNS.CQWAppManager.Instance().InstrumentationUpload += new EventHandler<EventArgs>(MainViewModel_InstrumentationUpload);
-            GarmevoInteropNS.CQWAppManager.Instance().FileUpdate += new EventHandler<FileEventArgs>(OnFileUpdate);
-            GarmevoInteropNS.CQWAppManager.Instance().ApplicationTitleChange += new EventHandler<TitleEventArgs>(OnUnmanagedApplicationTitleChanged);
-            GarmevoInteropNS.CQWAppManager.Instance().SymbolLookUpRequest += new EventHandler<SymbolLookupResultArgs>(OnSymbolLookupRequest);
+            QuickenInteropNS.CQMainManager.Instance().InstrumentationEvent += new EventHandler<InstrumentationEventArgs>(MainViewModel_InstrumentationChange);
+            QuickenInteropNS.CQMainManager.Instance().InstrumentationUpload += new EventHandler<EventArgs>(MainViewModel_InstrumentationUpload);
+            QuickenInteropNS.CQMainManager.Instance().FileUpdate += new EventHandler<FileEventArgs>(OnFileUpdate);
+            QuickenInteropNS.CQMainManager.Instance().TitleChange += new EventHandler<TitleEventArgs>(OnUnmanagedApplicationTitleChanged);
+            QuickenInteropNS.CQMainManager.Instance().SymbolLookUpRequest += new EventHandler<SymbolLookupResultArgs>(OnSymbolLookupRequest);
 
-            GarmevoInteropNS.CQWAppManager.Instance().SymbolLookUpSelection += new EventHandler<SymbolLookupResultArgs>(OnSymbolLookupSelection);
-            GarmevoInteropNS.CQWAppManager.Instance().UserRegistrationEvent += new EventHandler<EventArgs>(OnUserRegistrationRequest);
+            QuickenInteropNS.CQMainManager.Instance().SymbolLookUpSelection += new EventHandler<SymbolLookupResultArgs>(OnSymbolLookupSelection);
+            QuickenInteropNS.CQMainManager.Instance().StartRegistration += OnUserRegistrationRequest;
 
-            GarmevoInteropNS.CQWAppManager.Instance().RequestAuthHeadersEvent += new EventHandler<RequestAuthHeadersEventArgs>(OnUnmanagedRequestAuthHeaders);
-            GarmevoInteropNS.CQWAppManager.Instance().GetUserInfoEvent += new EventHandler<GetUserInfoEventArgs>(OnUnmanagedGetUserInfo);
-            GarmevoInteropNS.CQWAppManager.Instance().ResetUserAuthToken += new EventHandler<EventArgs>(OnUnmanagedResetUserAuthToken);
-            GarmevoInteropNS.CQWAppManager.Instance().RegIntroEvent += new EventHandler<RegistrationIntroEventArgs>(OnUserRegistrationIntroRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().CloseManagedWindowsEvent += new EventHandler<EventArgs>(OnCloseManagedWindowsRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().EndUpdateSessionEvent += new EventHandler<EventArgs>(OnUnmanagedEndUpdateSessionRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().ValidateFieldEvent += new EventHandler<ValidateFieldEventArgs>(OnUnmanagedValidateField);
-            GarmevoInteropNS.CQWAppManager.Instance().SignOutEvent += new EventHandler<EventArgs>(OnUnmanagedSignOut);
-            GarmevoInteropNS.CQWAppManager.Instance().UpdateUserAttributeEvent += new EventHandler<UserAttributeEventArgs>(OnUpdateUserAttribute);
-            GarmevoInteropNS.CQWAppManager.Instance().GetUserAttributeEvent += new EventHandler<UserAttributeEventArgs>(OnGetUserAttribute);
-            GarmevoInteropNS.CQWAppManager.Instance().SignInEvent += new EventHandler<UpdateUserInfoEventArgs>(OnSignInEvent);
-            GarmevoInteropNS.CQWAppManager.Instance().ValidateIntuitIDEvent += new EventHandler<UpdateUserInfoEventArgs>(OnValidateIntuitIdEvent);
-            GarmevoInteropNS.CQWAppManager.Instance().AutoPatchFileDownloaderRequest += new EventHandler<AutoPatchFileDownloaderArgs>(OnAutoPatchFileDownloaderRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().ContactMessageRequest += new EventHandler<ContactsMessageArgs>(OnContactMessageRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().TurboTaxImportInitializeRequest += new EventHandler<TT_InitializeEventArgs>(OnTurboTaxImportInitializeRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().TurboTaxGetTaxPayerNamesRequest += new EventHandler<TT_GetTaxPayerNamesEventArgs>(OnTurboTaxGetTaxPayerNamesRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().TurboTaxImportDataRequest += new EventHandler<TT_DoImportEventArgs>(OnTurboTaxImportDataRequest);
-            GarmevoInteropNS.CQWAppManager.Instance().SingleSignOnForTaxOptimizerRequest += new EventHandler<TaxOptimizerSSOEventArgs>(OnSingleSignOnForTaxOptimizerRequest);
+            QuickenInteropNS.CQMainManager.Instance().RequestAuthHeaders += new EventHandler<RequestAuthHeadersEventArgs>(OnUnmanagedRequestAuthHeaders);
+            QuickenInteropNS.CQMainManager.Instance().GetUserInfo += new EventHandler<GetUserInfoEventArgs>(OnUnmanagedGetUserInfo);
+            QuickenInteropNS.CQMainManager.Instance().ResetUserAuthToken += new EventHandler<EventArgs>(OnUnmanagedResetUserAuthToken);
+            QuickenInteropNS.CQMainManager.Instance().RegistrationProcessIntro += new EventHandler<RegistrationIntroEventArgs>(OnUserRegistrationIntroRequest);
+            QuickenInteropNS.CQMainManager.Instance().CloseManagedWindows += new EventHandler<EventArgs>(OnCloseManagedWindowsRequest);
+            QuickenInteropNS.CQMainManager.Instance().EndUpdateSession += new EventHandler<EventArgs>(OnUnmanagedEndUpdateSessionRequest);
+            QuickenInteropNS.CQMainManager.Instance().ValidateField += new EventHandler<ValidateFieldEventArgs>(OnUnmanagedValidateField);
+            QuickenInteropNS.CQMainManager.Instance().SignOut += new EventHandler<EventArgs>(OnUnmanagedSignOut);
+            QuickenInteropNS.CQMainManager.Instance().UpdateUserAttribute += new EventHandler<UserAttributeEventArgs>(OnUpdateUserAttribute);
+            QuickenInteropNS.CQMainManager.Instance().GetUserAttribute += new EventHandler<UserAttributeEventArgs>(OnGetUserAttribute);
+            QuickenInteropNS.CQMainManager.Instance().SignIn += new EventHandler<UpdateUserInfoEventArgs>(OnSignInEvent);
+            QuickenInteropNS.CQMainManager.Instance().ValidateIntuitID += new EventHandler<UpdateUserInfoEventArgs>(OnValidateIntuitIdEvent);
+            QuickenInteropNS.CQMainManager.Instance().AutoPatchFileDownloaderRequest += new EventHandler<AutoPatchFileDownloaderArgs>(OnAutoPatchFileDownloaderRequest);
+            QuickenInteropNS.CQMainManager.Instance().ContactMessageRequest += new EventHandler<ContactsMessageArgs>(OnContactMessageRequest);
+            QuickenInteropNS.CQMainManager.Instance().TurboTaxImportInitializeRequest += new EventHandler<TT_InitializeEventArgs>(OnTurboTaxImportInitializeRequest);
+            QuickenInteropNS.CQMainManager.Instance().TurboTaxGetTaxPayerNamesRequest += new EventHandler<TT_GetTaxPayerNamesEventArgs>(OnTurboTaxGetTaxPayerNamesRequest);
+            QuickenInteropNS.CQMainManager.Instance().TurboTaxImportDataRequest += new EventHandler<TT_DoImportEventArgs>(OnTurboTaxImportDataRequest);
+            QuickenInteropNS.CQMainManager.Instance().SingleSignOnForTaxOptimizerRequest += new EventHandler<TaxOptimizerSSOEventArgs>(OnSingleSignOnForTaxOptimizerRequest);
 
             // Sign-up and sign-in outcomes from the authentication service are routed through
             // AuthorizationStateCheck.
@@ -363,10 +367,10 @@ namespace ObviLio.ViewModels
             // Only the SignUp and SignIn states are handled; any other state is ignored.
             switch (e.TargetAuthState)
             {
-                case Intuit.Dalvevik.Service.Authentication.AuthEventArgs.AuthState.SignUp:
+                case Intuit.Dalvevik.Service.Authentication.AuthEventArgs.AuthState.GetSignUp:
                     SignUpExecution(e);
                     break;
-                case Intuit.Dalvevik.Service.Authentication.AuthEventArgs.AuthState.SignIn:
+                case Intuit.Dalvevik.Service.Authentication.AuthEventArgs.AuthState.GetSignIn:
                     SignInExecution(e);
                     break;
             }
@@ -402,9 +406,8 @@ namespace ObviLio.ViewModels
             // This cast throws if e is not AuthEventArgs. Both callers pass that type.
             Intuit.Dalvevik.Service.Authentication.AuthEventArgs authEventArgs = (Intuit.Dalvevik.Service.Authentication.AuthEventArgs)e;
             bool attemptPasswordRecovery = false;
-            bool enableIntuitIdTextBox = false;
 
-            IAuth PassswordVault = Intuit.Dalvevik.Garmevo.Interface.IoC.Resolve<IAuth>("Intuit.Dalvevik.Garmevo.Interface.Auth.IAuth");
+            IAuth PassswordVault = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
             if (PassswordVault.IsPasswordVaultExist())
             {
@@ -422,16 +425,9 @@ namespace ObviLio.ViewModels
                 {
                     attemptPasswordRecovery = true;
                 }
-
-                // For these codes the dialog allows the ID to be edited, so a different account
-                // can be entered.
-                if (serviceCode == SignUpReturnCode.SERVICE_NOT_BOUND || serviceCode == SignUpReturnCode.NOT_ENTITLED_TO_APPLICATION)
-                {
-                    enableIntuitIdTextBox = true;
-                }
             }
 
-            SignInDialogIneractionRequest.Raise(new UseCases.SignIn.ViewModels.SignInViewModel(attemptPasswordRecovery, PassswordVault.GetAuthUserName(), enableIntuitIdTextBox, e), OnServiceSignInComplete);
+            SignInDialogIneractionRequest.Raise(new UseCases.SignIn.ViewModels.SignInViewModel(attemptPasswordRecovery, PassswordVault.GetAuthUserName(), false, e), OnServiceSignInComplete);
         }
 
         private void OnRegistrationDialogInteractionComplete(RegistrationViewModel regDialogViewModel)
@@ -446,7 +442,7 @@ namespace ObviLio.ViewModels
                 // before the native side receives the response.
                 if (signUpEventArgs.Async)
                 {
-                    GarmevoInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, true);
+                    QuickenInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, true);
                 }
                 
                 CSignupResponseObj response = new CSignupResponseObj();
@@ -462,7 +458,7 @@ namespace ObviLio.ViewModels
                     response._bCancelled = true;
                 }
 
-                IAuth vault = Intuit.Dalvevik.Garmevo.Interface.IoC.Resolve<IAuth>("Intuit.Dalvevik.Garmevo.Interface.Auth.IAuth");
+                IAuth vault = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
                 response._bStatus = vault.IsUserSignedup();
                 response._userObject = signUpEventArgs.CallerStruct;
@@ -512,7 +508,7 @@ namespace ObviLio.ViewModels
         {
             bool attemptPasswordRecovery = false;
 
-            IAuth auth = Intuit.Dalvevik.Garmevo.Interface.IoC.Resolve<IAuth>("Intuit.Dalvevik.Garmevo.Interface.Auth.IAuth");
+            IAuth auth = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
             if (auth.IsPasswordVaultExist())
             {
@@ -529,13 +525,13 @@ namespace ObviLio.ViewModels
                 }
                 else if (ResponseCode == SignUpReturnCode.SERVICE_NOT_BOUND)
                 {
-                    SignInDialogIneractionRequest.Raise(new UseCases.SignIn.ViewModels.SignInViewModel(attemptPasswordRecovery, auth.GetAuthUserName(), true, null), OnSignInExecuted);
+                    SignInDialogIneractionRequest.Raise(new UseCases.SignIn.ViewModels.SignInViewModel(attemptPasswordRecovery, auth.GetAuthUserName(), false, null), OnSignInExecuted);
 
                     return;
                 }
                 else if (ResponseCode == SignUpReturnCode.NOT_ENTITLED_TO_APPLICATION)
                 {
-                    SignInDialogIneractionRequest.Raise(new UseCases.SignIn.ViewModels.SignInViewModel(attemptPasswordRecovery, auth.GetAuthUserName(), true, null), OnSignInExecuted);
+                    SignInDialogIneractionRequest.Raise(new UseCases.SignIn.ViewModels.SignInViewModel(attemptPasswordRecovery, auth.GetAuthUserName(), false, null), OnSignInExecuted);
 
                     return;
                 }
@@ -602,7 +598,7 @@ namespace ObviLio.ViewModels
             IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             string authPassword = null;
-            bool retVal = vault.GetAuthPassword(ref authPassword);
+            bool retVal = vault.GetAuthPassword(out authPassword);
             if (!retVal)
             {
                 return false;
@@ -725,7 +721,7 @@ namespace ObviLio.ViewModels
             if (retData.Count > 0)
             {
                 turboTaxArgs.DataList = retData;
-                turboTaxArgs.Result = GarmevoInteropNS.CQWAppManager.Instance().TT_ConvertAndWriteValueToDB(turboTaxArgs);
+                turboTaxArgs.Result = QuickenInteropNS.CQWAppManager.Instance().TT_ConvertAndWriteValueToDB(turboTaxArgs);
             }
         }
 
@@ -738,30 +734,28 @@ namespace ObviLio.ViewModels
         {
             // The native side is held in a modal loop, and the dialog handle is registered as its
             // managed child, for as long as the dialog is open.
-            GarmevoInteropNS.CQWAppManager.Instance().SetModalLoop(true);
+            QuickenInteropNS.CQWAppManager.Instance().SetModalLoop(true);
             UseCases.SymbolLookup.SymbolLookup wnd = new UseCases.SymbolLookup.SymbolLookup(symbolRequestArgs.SecurityName,false);
             wnd.Owner = System.Windows.Application.Current.MainWindow;
           
-            // This handle is read before ShowDialog. Reading it does not create the window, so it
-            // may still be zero here.
-            GarmevoInteropNS.CQWAppManager.Instance().SetManagedChildWindow(new WindowInteropHelper(wnd).Handle);
+            QuickenInteropNS.CQWAppManager.Instance().SetManagedChildWindow(new WindowInteropHelper(wnd).EnsureHandle());
             wnd.ShowDialog();
             // If ShowDialog throws, the modal loop is never reset.
-            GarmevoInteropNS.CQWAppManager.Instance().SetModalLoop(false);
+            QuickenInteropNS.CQWAppManager.Instance().SetModalLoop(false);
             symbolRequestArgs.Result = wnd.GetUserSelection();         
         }
 
         private void OnSymbolLookupSelection(object sender, SymbolLookupResultArgs symbolSelectionArgs)
         {
-            GarmevoInteropNS.CQWAppManager.Instance().SetModalLoop(true);
+            QuickenInteropNS.CQWAppManager.Instance().SetModalLoop(true);
             // The same flow as the lookup request; the second constructor argument, true, marks
             // this as the selection variant.
             UseCases.SymbolLookup.SymbolLookup wnd = new UseCases.SymbolLookup.SymbolLookup(symbolSelectionArgs.SecurityName,true);
             wnd.Owner = System.Windows.Application.Current.MainWindow;
          
-            GarmevoInteropNS.CQWAppManager.Instance().SetManagedChildWindow(new WindowInteropHelper(wnd).Handle);
+            QuickenInteropNS.CQWAppManager.Instance().SetManagedChildWindow(new WindowInteropHelper(wnd).EnsureHandle());
             wnd.ShowDialog();
-            GarmevoInteropNS.CQWAppManager.Instance().SetModalLoop(false);
+            QuickenInteropNS.CQWAppManager.Instance().SetModalLoop(false);
             symbolSelectionArgs.Result = wnd.GetUserSelection();
         }
 
@@ -778,6 +772,7 @@ namespace ObviLio.ViewModels
                 authEventArgs.OpenVault = e.OpenVault;
                 authEventArgs.IsRequestForManaged = e.IsRequestForManaged;
                 authEventArgs.StorePasswordInVault = e.StorePasswordInVault;
+                authEventArgs.CallerStruct = e.CallerStruct;
 
                 SignInExecution(authEventArgs);
             }
@@ -1000,14 +995,14 @@ namespace ObviLio.ViewModels
             // The window dim is cleared before the registration view appears and set again at the
             // end. For an asynchronous request, the view is created later on the dispatcher, after
             // the dim has been reapplied, so the queued action clears it once more.
-            GarmevoInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, false);
+            QuickenInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, false);
 
             SignupEventArgs eventArgs = (SignupEventArgs)e;
 
             if (eventArgs.Async)
             {
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action( ()=> {
-                    GarmevoInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, false);
+                    QuickenInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, false);
                     UserControlContent = new UseCases.Registration.ViewModels.RegistrationViewModel(qMenu.IsMobileEnabled(), e, OnRegistrationDialogInteractionComplete);
                 }));                
             }
@@ -1016,7 +1011,7 @@ namespace ObviLio.ViewModels
                 UserControlContent = new UseCases.Registration.ViewModels.RegistrationViewModel(qMenu.IsMobileEnabled(), e, OnRegistrationDialogInteractionComplete);
             }
 
-            GarmevoInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, true);
+            QuickenInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, true);
         }
 
         #endregion Unmanaged Interaction
@@ -1061,8 +1056,8 @@ namespace ObviLio.ViewModels
             // Grid rows depend on accessibility mode: in accessibility mode the host starts at row
             // 0 and spans all 3 rows; otherwise it sits in row 2 alone, leaving rows 0 and 1 for
             // the menu and toolbar.
-            GarmevoHostGridRow = GarmevoHostControl.InAccessibilityMode ? 0 : 2;
-            GarmevoHostGridRowSpan = GarmevoHostControl.InAccessibilityMode ? 3 : 1;
+            GarmevoHostGridRow = QuickenHostControl.InAccessibilityMode ? 0 : 2;
+            GarmevoHostGridRowSpan = QuickenHostControl.InAccessibilityMode ? 3 : 1;
         }
 
         /// <summary>
@@ -1190,7 +1185,7 @@ namespace ObviLio.ViewModels
 
         private void OnDimWindowCommandExecuted(MenuItemViewModel item)
         {
-            GarmevoInteropNS.CQWAppManager.Instance().DimWindow(unmanagedHostHandle, false);
+            QuickenInteropNS.CQWAppManager.Instance().DimWindow(unmanagedHostHandle, false);
         }
 
         private bool CanExcecuteDimWindowCommand(MenuItemViewModel item)
@@ -1213,15 +1208,15 @@ namespace ObviLio.ViewModels
             // When a user control is shown in accessibility mode, the menu is made visible.
             // Setting IsMenuVisible runs DoAccessibilityStuffForMenu, which records the previous
             // mode before InIAMAccessibilityMode is set.
-            if (ShowUserControl && GarmevoHostControl.InAccessibilityMode)
+            if (ShowUserControl && QuickenHostControl.InAccessibilityMode)
             {
                 IsMenuVisible = Visibility.Visible;
-                GarmevoHostControl.InIAMAccessibilityMode = true;
+                QuickenHostControl.InIAMAccessibilityMode = true;
             }
             else if (!ShowUserControl && wasGarmevoInAccessibilityMode)
             {
                 IsMenuVisible = Visibility.Collapsed;
-                GarmevoHostControl.InIAMAccessibilityMode = false;
+                QuickenHostControl.InIAMAccessibilityMode = false;
             }
         }
 
@@ -1230,17 +1225,17 @@ namespace ObviLio.ViewModels
             // While a user control is shown, the host's accessibility mode is turned off and
             // remembered in wasGarmevoInAccessibilityMode, so it can be restored once the control
             // is removed.
-            if (ShowUserControl && GarmevoHostControl.InAccessibilityMode)
+            if (ShowUserControl && QuickenHostControl.InAccessibilityMode)
             {
                 wasGarmevoInAccessibilityMode = true;
-                GarmevoHostControl.InAccessibilityMode = false;
-                GarmevoHostControl.InDebugMode = false;
+                QuickenHostControl.InAccessibilityMode = false;
+                QuickenHostControl.InDebugMode = false;
             }
             else if (!ShowUserControl && wasGarmevoInAccessibilityMode)
             {
                 wasGarmevoInAccessibilityMode = false;
-                GarmevoHostControl.InAccessibilityMode = true;
-                GarmevoHostControl.InDebugMode = true;
+                QuickenHostControl.InAccessibilityMode = true;
+                QuickenHostControl.InDebugMode = true;
             }
 
 
@@ -1251,15 +1246,15 @@ namespace ObviLio.ViewModels
             {
                 GarmevoHostGridRow = 0;
                 GarmevoHostGridRowSpan = 3;
-                GarmevoHostControl.InAccessibilityMode = true;
-                GarmevoHostControl.InDebugMode = true;
+                QuickenHostControl.InAccessibilityMode = true;
+                QuickenHostControl.InDebugMode = true;
             }
             else
             {
                 GarmevoHostGridRow = 2;
                 GarmevoHostGridRowSpan = 1;
-                GarmevoHostControl.InAccessibilityMode = false;
-                GarmevoHostControl.InDebugMode = false;
+                QuickenHostControl.InAccessibilityMode = false;
+                QuickenHostControl.InDebugMode = false;
             }
         }
 
@@ -1338,7 +1333,7 @@ namespace ObviLio.ViewModels
             {
                 return;
             }
-            GarmevoInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, true);
+            QuickenInteropNS.CQWAppManager.Instance().DimWindow(ManagedHandle, true);
             NativeMethodsHelper.EnableWindow(ManagedHandle, true);            
         }
 
@@ -1354,10 +1349,10 @@ namespace ObviLio.ViewModels
 
         private void SetMenuFontSize()
         {
-            const string UseLargeFontsIniFilePath = @"\Intuit\Garmevo\Config\Garmevo.ini";
+            const string UseLargeFontsIniFilePath = @"\Intuit\Quicken\Config\Quicken.ini";
             // The file is read from the common application data folder on every menu change.
             IniParser UseLargeFontsIniFile = new IniParser(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + UseLargeFontsIniFilePath);
-            string UseLargeFonts = UseLargeFontsIniFile.Read("UseLargeFonts", "Garmevo", "");    
+            string UseLargeFonts = UseLargeFontsIniFile.Read("UseLargeFonts", "Quicken", "");    
 
             int value;
             bool ret = int.TryParse(UseLargeFonts, out value);           

@@ -10,5 +10,9 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
         public bool bMaintainSession { get; set; }
 
         public bool bStatus { get; set; }
+
+        public SignUpResponse response { get; set; }
+
+        public SignUpRequest UserInfoData { get; set; }
     }
 }

@@ -12,5 +12,7 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
         public string CurrentPassword { get; set; }
 
         public bool bStatus { get; set; }
+
+        public SignUpResponse response { get; set; }
     }
 }

@@ -18,5 +18,7 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
         public string UserId { get; set; }
 
         public bool Status { get; set; }
+
+        public SignUpResponse response { get; set; }
     }
 }
