@@ -122,6 +122,28 @@ namespace ObviLio
             MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
         }
 
+        /// <summary>
+        /// Submenu events bubble up through the parent items, so only the item's own one runs its
+        /// loader.
+        /// </summary>
+        private void OnMenuItemSubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            var menuItem = ((FrameworkElement)sender).DataContext as MenuItemViewModel;
+            if (e.OriginalSource == sender && menuItem != null)
+            {
+                menuItem.MenuDelegateCommand.Execute(null);
+            }
+        }
+
+        private void OnMenuItemSubmenuClosed(object sender, RoutedEventArgs e)
+        {
+            var menuItem = ((FrameworkElement)sender).DataContext as MenuItemViewModel;
+            if (e.OriginalSource == sender && menuItem != null)
+            {
+                menuItem.SubmenuDelegateCommand.Execute(null);
+            }
+        }
+
         private void OnQuickenHostHandleChanged(object sender, EventArgs eventArgs)
         {
             _hostHandle = hostControl.QuickenHostHandle;
