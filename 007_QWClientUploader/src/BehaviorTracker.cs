@@ -50,15 +50,15 @@ namespace QWClientUploader
                 System.IO.Directory.CreateDirectory(dataFolderPath + @"User\");
                 System.IO.Directory.CreateDirectory(dataFolderPath + @"Common\");
 
+                maximumNumberOfFiles = Convert.ToInt32(iniParser.Read("MaxNoOfFiles", "Instrumentation", "30"));
+                bformatter = new BinaryFormatter();
+
                 browser = new BrowserContainer();
                 browser.PageLoaded += new EventHandler<EventArgs>(browser_PageLoaded);
                 browser.Show();
 
                 mainThreadContext = SynchronizationContext.Current;
                 browser.Hide();
-
-                maximumNumberOfFiles = Convert.ToInt32(iniParser.Read("MaxNoOfFiles", "Instrumentation", "30"));
-                bformatter = new BinaryFormatter();
             }
             catch (Exception ex)
             {
@@ -153,7 +153,7 @@ namespace QWClientUploader
         /// <returns></returns>
         private string CreateNewFileName()
         {
-            return DateTime.Now.ToString("yyyymmmmddHHmmssf") + ".txt";
+            return DateTime.Now.ToString("yyyyMMddHHmmssf") + ".txt";
         }
 
         /// <summary>
@@ -207,8 +207,8 @@ namespace QWClientUploader
                                     }
                                     browser.JSon = "{category: '" + be.Category.ToString() + be.EventAction.ToString() + "', segments:{" + segmentString + "}}";
                                 }
+                                browser.SendData(browser.JSon);
                             }
-                            browser.SendData(browser.JSon);
                         }
                         istream.Close();
                         System.IO.File.Delete(txtfile);
