@@ -10,11 +10,12 @@ namespace QWClientUploader
     /// </summary>
     public class BrowserContainer : Form
     {
-        private readonly WebBrowser webBrowser = new WebBrowser { Dock = DockStyle.Fill, ScriptErrorsSuppressed = true };
+        private readonly WebBrowser webBrowser;
 
         public BrowserContainer()
         {
             ShowInTaskbar = false;
+            webBrowser = new WebBrowser { Dock = DockStyle.Fill, ScriptErrorsSuppressed = true };
             Controls.Add(webBrowser);
             webBrowser.DocumentCompleted += OnDocumentCompleted;
             webBrowser.Navigate(ConfigurationManager.AppSettings["UsagePageUrl"]);
