@@ -29,7 +29,7 @@ namespace InsideQuicken
             remove { menuChange -= value; }
         }
 
-        public static string DataFile
+        private static string DataFile
         {
             get { return Path.Combine(Path.GetDirectoryName(typeof(QMenu).Assembly.Location), "QMenu.txt"); }
         }
