@@ -188,7 +188,7 @@ namespace LocalServices
             }
             if (user != null && user.LockedUntil > now)
             {
-                return Error(400, "account_locked", "The account is locked.", ((long)(user.LockedUntil - now).TotalSeconds).ToString());
+                return Error(400, "account_locked", "The account is locked.", Math.Ceiling((user.LockedUntil - now).TotalSeconds).ToString());
             }
             if (user == null || user.Password != password)
             {

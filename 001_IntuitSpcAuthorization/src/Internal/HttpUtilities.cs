@@ -6,8 +6,8 @@ namespace Intuit.Spc.Authorization.Internal
     internal class HttpUtilities
     {
         /// <summary>
-        /// A leading '?' is trimmed from names. Pairs without '=' are skipped, and only the text
-        /// between the first and second '=' is kept, so "a=b=c" gives "b". Repeated names are added
+        /// A leading '?' is trimmed from names. Pairs without '=' are skipped, and the value is
+        /// everything after the first '=', so "a=b=c" gives "b=c". Repeated names are added
         /// as multiple values, and a null query throws.
         /// </summary>
         public static NameValueCollection ParseQueryString(String query)
@@ -16,7 +16,7 @@ namespace Intuit.Spc.Authorization.Internal
 
             foreach (String nameValuePair in query.Split('&'))
             {
-                String[] parts = nameValuePair.Split('=');
+                String[] parts = nameValuePair.Split(new[] { '=' }, 2);
                 if (parts.Length >= 2)
                 {
                     String name = parts[0].Trim(new[] { '?', ' ' });

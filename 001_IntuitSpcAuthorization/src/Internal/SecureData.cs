@@ -103,7 +103,7 @@ namespace Intuit.Spc.Authorization.Internal {
 			return mAuthorizationServerHost + "-" + AppToken + "-" + mAuthorizedIdentitySlot; }
 
 		private string CreateFilePathFromItemName(string name) {
-			return GetDataFolderName() + "\\" + name; }
+			return GetDataFolderName() + "/" + name; }
 
 		/// <summary>
 		/// Serializes the value, encrypts it with DPAPI under the chosen scope, and then overwrites
@@ -213,15 +213,15 @@ namespace Intuit.Spc.Authorization.Internal {
 			if (!isolatedStorageContainer.DirectoryExists(directoryPath)) {
 				return; }
 
-			string[] fileNames = isolatedStorageContainer.GetFileNames(directoryPath + "\\*");
+			string[] fileNames = isolatedStorageContainer.GetFileNames(directoryPath + "/*");
 
 			foreach(string fileName in fileNames) {
-				isolatedStorageContainer.DeleteFile(directoryPath + "\\" + fileName); }
+				isolatedStorageContainer.DeleteFile(directoryPath + "/" + fileName); }
 
-			string[] directoryNames = isolatedStorageContainer.GetDirectoryNames(directoryPath + "\\*");
+			string[] directoryNames = isolatedStorageContainer.GetDirectoryNames(directoryPath + "/*");
 
 			foreach(string directoryName in directoryNames) {
-				RecursivelyDeleteIsolatedStorageDirectory(isolatedStorageContainer, directoryPath + "\\" + directoryName); }
+				RecursivelyDeleteIsolatedStorageDirectory(isolatedStorageContainer, directoryPath + "/" + directoryName); }
 
 			if (isolatedStorageContainer.DirectoryExists(directoryPath)) {
 				isolatedStorageContainer.DeleteDirectory(directoryPath); } }

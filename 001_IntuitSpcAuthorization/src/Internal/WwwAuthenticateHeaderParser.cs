@@ -41,9 +41,8 @@ namespace Intuit.Spc.Authorization.Internal
 
         /// <summary>
         /// Parses "Scheme a=b, c=\"d e\"" into challenges and throws FormatException on characters
-        /// the current state does not accept. A header that ends mid-token is not reported:
-        /// whatever was being collected is dropped, so a scheme with no trailing whitespace adds no
-        /// challenge.
+        /// the current state does not accept. A header that ends in a scheme or an unquoted value
+        /// keeps it, as if a delimiter followed.
         /// </summary>
         public static WwwAuthenticateHeaderData Parse(String header)
         {
@@ -192,9 +191,8 @@ namespace Intuit.Spc.Authorization.Internal
                         }
                     case ParsingMode.ExpectingAttributeUnquotedValueEnd:
                         {
-                            // An unquoted value that runs to the end of the header is never
-                            // stored, because storing only happens on whitespace or a comma. The
-                            // last attribute must therefore be quoted or followed by a delimiter.
+                            // An unquoted value ends at whitespace or a comma; one that runs to
+                            // the end of the header is stored after the loop.
                             if (Char.IsWhiteSpace(c) || c == ',')
                             {
                                 // End of the attribute -- add the one we're currently collecting to the collection
@@ -215,6 +213,15 @@ namespace Intuit.Spc.Authorization.Internal
                             break;
                         }
                 }
+            }
+
+            if (parsingMode == ParsingMode.ExpectingSchemeEnd)
+            {
+                wwwAuthenticateHeaderData.Challenges.Add(String.Compare(currentToken, BearerChallenge.SchemeName, StringComparison.OrdinalIgnoreCase) == 0 ? new BearerChallenge() : new WwwAuthenticateChallenge(currentToken));
+            }
+            else if (parsingMode == ParsingMode.ExpectingAttributeUnquotedValueEnd)
+            {
+                currentChallenge.AttributeNameValuePairs.Add(currentAttributeName, currentToken);
             }
 
             return wwwAuthenticateHeaderData;

@@ -73,7 +73,7 @@ namespace Intuit.Spc.Authorization.Internal.Transactions {
 
 				// Only the first challenge in the header is examined.
 				if(!(wwwAuthenticateHeader.Challenges[0] is BearerChallenge)) {
-					throw new AuthorizationException(webException.Message, webException); }
+					throw new AuthorizationException(FailureMessage(httpStatusCode, webException), webException); }
 
 				BearerChallenge			bearerChallenge		= (BearerChallenge)wwwAuthenticateHeader.Challenges[0];
 				AuthorizationServerError	authorizationServerError= AuthorizationServerErrorParser.Parse(bearerChallenge.Error);
@@ -102,7 +102,11 @@ namespace Intuit.Spc.Authorization.Internal.Transactions {
 				throw; }
 			catch (Exception exception) {
 				CustomTraceSource.Instance.Error(exception);
-				// The wrapper uses webException.Message, so the overload with a null webException
-				// would fail here with a NullReferenceException.
-				throw new AuthorizationException(webException.Message, webException); } } }
+				throw new AuthorizationException(FailureMessage(httpStatusCode, webException), webException); } }
+
+		/// <summary>
+		/// The overload without a WebException takes its message from the status.
+		/// </summary>
+		private static string FailureMessage(HttpStatusCode httpStatusCode, WebException webException) {
+			return webException != null ? webException.Message : "The remote server returned an error: (" + (int)httpStatusCode + ") " + httpStatusCode + "."; } }
 }

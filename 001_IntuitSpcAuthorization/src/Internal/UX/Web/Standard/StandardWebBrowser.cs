@@ -113,7 +113,7 @@ namespace Intuit.Spc.Authorization.Internal.UX.Web.Standard
             else
             {
                 // The flag is set before the load check, so a failed page still counts as handled.
-                // Later events are ignored until Navigate clears the flag.
+                // Later events are ignored until Navigate or GoBack clears the flag.
                 mNavigatedEventHandled = true;
             }
 
@@ -159,6 +159,7 @@ namespace Intuit.Spc.Authorization.Internal.UX.Web.Standard
 
         internal override void GoBack()
         {
+            mNavigatedEventHandled = false;
             mWebBrowser.GoBack();
         }
 
