@@ -175,5 +175,12 @@ namespace Intuit.Dalvevik.Services.Authentication
         {
             get { return (string)this["Investing_GetAuthTokenUrl"]; }
         }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("www.google.com")]
+        public string ConnectivityProbeHost
+        {
+            get { return (string)this["ConnectivityProbeHost"]; }
+        }
     }
 }

@@ -1529,15 +1529,15 @@ namespace Intuit.Dalvevik.Services.Authentication
         }
 
         /// <summary>
-        /// Connectivity is judged only by whether a DNS lookup of a fixed public host succeeds. It
-        /// is a blocking call made at the start of nearly every request, and any exception counts
-        /// as offline.
+        /// Connectivity is judged only by whether a DNS lookup of a public host (the
+        /// ConnectivityProbeHost setting) succeeds. It is a blocking call made at the start of
+        /// nearly every request, and any exception counts as offline.
         /// </summary>
         public bool IsConnectedToInternet()
         {
             try
             {
-                System.Net.Dns.GetHostEntry("www.google.com");
+                System.Net.Dns.GetHostEntry((string)AuthSettings.Default["ConnectivityProbeHost"]);
                 return true;
             }
             catch
