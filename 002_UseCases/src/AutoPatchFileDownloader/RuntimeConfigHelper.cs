@@ -40,9 +40,12 @@ namespace UseCases.AutoPatchFileDownloader
                         {
                             runtimeConfigData.SupportMessage = iniParser.Read(Message, Contact, string.Empty);
                         }
-                        bValue = false;
-                        bool.TryParse(iniParser.Read(BlockOIPDuringReg, OIP, string.Empty), out bValue);
-                        runtimeConfigData.BlockOIPDuringReg = bValue;
+                        // The file exists even when the download failed (GetTempFileName creates it), so
+                        // the default stays unless the answer holds a value.
+                        if (bool.TryParse(iniParser.Read(BlockOIPDuringReg, OIP, string.Empty), out bValue))
+                        {
+                            runtimeConfigData.BlockOIPDuringReg = bValue;
+                        }
                     }
                 }
                 catch (System.Exception e)

@@ -5,10 +5,9 @@ using System.Windows;
 using System.Xml.Serialization;
 using Ionic.Zip;
 using Intuit.Dalvevik.Garmevo.Interfaces;
-using Intuit.Dalvevik.Garmevo.Interface;
-using Intuit.Dalvevik.Garmevo.Interface.ErrorReport;
+using Intuit.Dalvevik.Quicken.Interface;
+using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
 using Intuit.Dalvevik.Services.Authentication;
-using Intuit.Dalvevik.Services.Authentication.Behaviors;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 
@@ -41,7 +40,7 @@ namespace QInformationSender
         {
             // The app manager fills diskDrive with the log folder path. The FI info XML is read
             // from the Log subfolder of that path.
-            GarmevoInteropNS.CQWAppManager.Instance().GetLogFilePath(ref diskDrive);
+            QuickenInteropNS.CQWAppManager.Instance().GetLogFilePath(ref diskDrive);
             var parser = new FIInfoXMLParser();
             var filePath = diskDrive + @"\Log\CCLogToolXML.xml";
             FiInfo = parser.Parse(filePath, false);
@@ -62,44 +61,44 @@ namespace QInformationSender
                 case 1:
                     if (String.IsNullOrEmpty(ConnLog))
                     {
-                        ConnLog = GarmevoInteropNS.CQWAppManager.Instance().GetConnLogFileContents();
+                        ConnLog = QuickenInteropNS.CQWAppManager.Instance().GetConnLogFileContents();
                     }
 
                     break;
                 case 2:
                     if (String.IsNullOrEmpty(OldConnLog))
                     {
-                        OldConnLog = GarmevoInteropNS.CQWAppManager.Instance().GetOldConnLogFileContents();
+                        OldConnLog = QuickenInteropNS.CQWAppManager.Instance().GetOldConnLogFileContents();
                     }
                     break;
                 case 3:
                     if (String.IsNullOrEmpty(OfxLog))
                     {
-                        OfxLog = GarmevoInteropNS.CQWAppManager.Instance().GetOFXLogFileContents();
+                        OfxLog = QuickenInteropNS.CQWAppManager.Instance().GetOFXLogFileContents();
                     }
                     break;
                 case 4:
                     if (String.IsNullOrEmpty(OldOfxLog))
                     {
-                        OldOfxLog = GarmevoInteropNS.CQWAppManager.Instance().GetOldOFXLogFileContents();
+                        OldOfxLog = QuickenInteropNS.CQWAppManager.Instance().GetOldOFXLogFileContents();
                     }
                     break;
                 case 5:
                     if (String.IsNullOrEmpty(CloudSyncLog))
                     {
-                        CloudSyncLog = GarmevoInteropNS.CQWAppManager.Instance().GetCloudSyncLogFileContents();
+                        CloudSyncLog = QuickenInteropNS.CQWAppManager.Instance().GetCloudSyncLogFileContents();
                     }
                     break;
                 case 6:
                     if (String.IsNullOrEmpty(OldCloudSyncLog))
                     {
-                        OldCloudSyncLog = GarmevoInteropNS.CQWAppManager.Instance().GetOldCloudSyncLogFileContents();
+                        OldCloudSyncLog = QuickenInteropNS.CQWAppManager.Instance().GetOldCloudSyncLogFileContents();
                     }
                     break;
                 case 7:
                     if (String.IsNullOrEmpty(DotNetLoger))
                     {
-                        DotNetLoger = GarmevoInteropNS.CQWAppManager.Instance().GetDotNetLogerFileContents();
+                        DotNetLoger = QuickenInteropNS.CQWAppManager.Instance().GetDotNetLogerFileContents();
                     }
                     break;
             }
@@ -113,31 +112,31 @@ namespace QInformationSender
             // StartProcessing.
             if (String.IsNullOrEmpty(ConnLog))
             {
-                ConnLog = GarmevoInteropNS.CQWAppManager.Instance().GetConnLogFileContents();
+                ConnLog = QuickenInteropNS.CQWAppManager.Instance().GetConnLogFileContents();
             }
             if (String.IsNullOrEmpty(OldConnLog))
            {
-               OldConnLog = GarmevoInteropNS.CQWAppManager.Instance().GetOldConnLogFileContents();
+               OldConnLog = QuickenInteropNS.CQWAppManager.Instance().GetOldConnLogFileContents();
            }
             if (String.IsNullOrEmpty(OfxLog))
             {
-                OfxLog = GarmevoInteropNS.CQWAppManager.Instance().GetOFXLogFileContents();
+                OfxLog = QuickenInteropNS.CQWAppManager.Instance().GetOFXLogFileContents();
             }
             if (String.IsNullOrEmpty(OldOfxLog))
             {
-                OldOfxLog = GarmevoInteropNS.CQWAppManager.Instance().GetOldOFXLogFileContents();
+                OldOfxLog = QuickenInteropNS.CQWAppManager.Instance().GetOldOFXLogFileContents();
             }
           if (String.IsNullOrEmpty(DotNetLoger))
            {
-               DotNetLoger = GarmevoInteropNS.CQWAppManager.Instance().GetDotNetLogerFileContents();
+               DotNetLoger = QuickenInteropNS.CQWAppManager.Instance().GetDotNetLogerFileContents();
            }
           if (String.IsNullOrEmpty(CloudSyncLog))
           {
-              CloudSyncLog = GarmevoInteropNS.CQWAppManager.Instance().GetCloudSyncLogFileContents();
+              CloudSyncLog = QuickenInteropNS.CQWAppManager.Instance().GetCloudSyncLogFileContents();
           }
           if (String.IsNullOrEmpty(OldCloudSyncLog))
           {
-              OldCloudSyncLog = GarmevoInteropNS.CQWAppManager.Instance().GetOldCloudSyncLogFileContents();
+              OldCloudSyncLog = QuickenInteropNS.CQWAppManager.Instance().GetOldCloudSyncLogFileContents();
           }
         }
 
@@ -161,7 +160,7 @@ namespace QInformationSender
 		{
             // The log path is fetched again, so every call trims one level from a fresh value
             // instead of cutting further from an earlier result.
-            GarmevoInteropNS.CQWAppManager.Instance().GetLogFilePath(ref diskDrive);
+            QuickenInteropNS.CQWAppManager.Instance().GetLogFilePath(ref diskDrive);
 
             // Keeps everything before the last backslash, e.g. "C:\Data\Log" becomes "C:\Data".
             int index = diskDrive.LastIndexOf(@"\");
@@ -337,25 +336,13 @@ namespace QInformationSender
 	            return false;
 	        }
 
-	        int startIndex;
-	        int length;
-	        int endIndex;
-	        try
+	        // The Authorization value alone ("Bearer <token>"), without the line end of the
+	        // collection's text form.
+	        var token = header[HttpRequestHeader.Authorization];
+	        if (string.IsNullOrEmpty(token))
 	        {
-	            // The Authorization value is the header text from "Bearer" up to the first
-	            // newline.
-	            startIndex = header.ToString().IndexOf("Bearer");
-	            endIndex = header.ToString().IndexOf("\n");
-
-	            length = endIndex - startIndex;
-	        }
-	        catch (ArgumentNullException nullException)
-	        {
-	            IoC.Resolve<IErrorReport>("Intuit.Dalvevik.Garmevo.Interface.ErrorReport.IErrorReport").LogData(nullException.Message, logType.WARNING);
 	            return false;
 	        }
-
-	        var token = header.ToString().Substring(startIndex, length);
 
 	        var request = new RestRequest(mintLogUploadAPIURL, Method.POST);
 

@@ -5,12 +5,11 @@ using System.Net;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using InsideGarmevo;
-using Intuit.Dalvevik.Garmevo.Interface.App;
-using Intuit.Dalvevik.Garmevo.Interface.Commanding;
-using Intuit.Dalvevik.Garmevo.Interface.HelpService;
+using InsideQuicken;
+using Intuit.Dalvevik.Quicken.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using Newtonsoft.Json;
-using GarmevoInteropNS;
+using QuickenInteropNS;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -457,7 +456,7 @@ namespace UseCases.SymbolLookup
             // Watchlist is off by default
             this.bAddToWatchList = false;
 
-            InsideGarmevo.QMenu qMenuDetails = new InsideGarmevo.QMenu();
+            InsideQuicken.QMenu qMenuDetails = new InsideQuicken.QMenu();
 
             // Use the advanced query for Canadian country settings
             this.useAdvancedQuery = qMenuDetails.Country_CA();
@@ -602,7 +601,7 @@ namespace UseCases.SymbolLookup
             // The help topic is shown relative to the dialog's native window handle.
             var handle = new WindowInteropHelper(window).Handle;
             // Pop-up help
-            CQWAppManager.Instance().DoGarmevoHelp(handle, 56093);
+            CQWAppManager.Instance().DoQuickenHelp(handle, 56093);
         }
 
         private void ExecuteAddManualCommand(object parameter)
@@ -763,6 +762,12 @@ namespace UseCases.SymbolLookup
             }
             catch
             {
+                // A failed request leaves the no-results message in place of the results.
+                this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
+                this.QueryInProgress = false;
+                this.ShowSimpleResults = false;
+                this.ShowAdvancedResults = false;
+                this.ShowNoResultsMessage = true;
             }
         }
 
@@ -826,6 +831,8 @@ namespace UseCases.SymbolLookup
             // Asks for at most 10 rows of a single issue type per request.
             builder.Query = string.Format("inputs={{\"searchStr\":{0},\"issueType\":\"{1}\",\"numRows\":\"10\"}}", escapedQuery, searchStocksType);
             var request = WebRequest.Create(builder.Uri);
+            try
+            {
             using (var response = request.GetResponse() as HttpWebResponse)
             {
                 if (response == null || response.StatusCode != HttpStatusCode.OK)
@@ -880,6 +887,17 @@ namespace UseCases.SymbolLookup
                             break;
                     }
                 }
+            }
+            }
+            catch (WebException)
+            {
+                // A failed request throws here rather than answering with an error status.
+                this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
+                this.QueryInProgress = false;
+                this.ShowSimpleResults = false;
+                this.ShowAdvancedResults = false;
+                this.ShowNoResultsMessage = true;
+                return;
             }
 
             this.QueryInProgress = false;

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using Intuit.Dalvevik.Map.ViewModels;
-using Intuit.Dalvevik.Garmevo.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.App;
 
 namespace UseCases.Help.ViewModels
 {

@@ -103,7 +103,7 @@ namespace UseCases.SignIn.ViewModels
             set
             {
                 this.vaultError = value;
-                this.RaisePropertyChanged(() => this.CheckBoxText);
+                this.RaisePropertyChanged(() => this.VaultError);
             }
         }
 
@@ -491,6 +491,11 @@ namespace UseCases.SignIn.ViewModels
             switch (response.ResponseCodeEnum)
             {
                 case SignUpReturnCode.INVALID_USER:
+                // The service reports a wrong password as AUTH_FAIL_INVALID_APP and a locked or
+                // blocked account as one of the two codes below.
+                case SignUpReturnCode.AUTH_FAIL_INVALID_APP:
+                case SignUpReturnCode.AUTH_FAIL_EMAIL_AUTH_FAILED:
+                case SignUpReturnCode.AUTH_FAIL_ACCESS_DENIED:
                     {
                         this.DialogMessage = Res.SignIn_Error_BadUserPassword;
                         this.OnError = true;
