@@ -8,6 +8,10 @@ namespace Intuit.Dalvevik.Quicken.Interface
     /// </summary>
     public static class IoC
     {
+        public const string IAuth = "Intuit.Dalvevik.Quicken.Interface.Auth.IAuth";
+
+        public const string IAuthenticationServices = "Intuit.Dalvevik.Services.Authentication.IAuthenticationServices";
+
         private static readonly Dictionary<string, object> services = new Dictionary<string, object>();
 
         public static void Register<T>(string key, T instance)

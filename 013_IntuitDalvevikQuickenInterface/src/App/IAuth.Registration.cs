@@ -1,0 +1,51 @@
+namespace Intuit.Dalvevik.Quicken.Interface.App
+{
+    /// <summary>
+    /// The engine calls of the registration wizard (002): edition, product registration, vault,
+    /// the signed-up user and the one-password (OIP) choices.
+    /// </summary>
+    public partial interface IAuth
+    {
+        bool IsCheckBookSKU();
+
+        bool IsProductRegistered();
+
+        bool IsConvertedToIAM();
+
+        bool IsPasswordVaultOpen();
+
+        bool IsPasswordVaultExist();
+
+        bool OpenPasswordVault(string vaultPassword);
+
+        void ClearSignUpInfo();
+
+        void SetUserAsRegistered(bool registered);
+
+        void FTUFlowComplete();
+
+        void SetAuthUserNameAndSignedUpState(string userName, bool signedUp);
+
+        void SetRegId(string regId);
+
+        void SaveAuthPassword(string userName, string password);
+
+        void SetUserGrantID(string grantId);
+
+        void SetUserId(string userId);
+
+        bool LaunchSignOutDialog();
+
+        bool IsDataFilePwdProtected();
+
+        bool ShowOIPOptionsForDataFilePwd();
+
+        void LaunchOneIntuitPasswordOnBoardDialog(string password);
+
+        void InvokeAddAccountFlow();
+
+        void OnboardUserForOneIntuitPassword(string password, bool asDataFilePassword);
+
+        bool IsSyncInProgress();
+    }
+}
