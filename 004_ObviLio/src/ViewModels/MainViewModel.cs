@@ -436,9 +436,9 @@ namespace ObviLio.ViewModels
 
         private void OnRegistrationDialogInteractionComplete(RegistrationViewModel regDialogViewModel)
         {
-            // A direct cast yields null for a null ClientArgs, which skips the response. Any other
-            // non-SignupEventArgs type throws.
-            SignupEventArgs signUpEventArgs = (SignupEventArgs)regDialogViewModel.ClientArgs;
+            // Null for a null ClientArgs or one of another type (the sign-up state request passes
+            // AuthEventArgs), which skips the response.
+            SignupEventArgs signUpEventArgs = regDialogViewModel.ClientArgs as SignupEventArgs;
 
             if (signUpEventArgs != null)
             {
@@ -964,7 +964,7 @@ namespace ObviLio.ViewModels
             UseCases.Registration.ViewModels.RegistrationViewModel.IUSERROR iUSERRoR = default(UseCases.Registration.ViewModels.RegistrationViewModel.IUSERROR);
             string errMsg = null;
             // The error text replaces the service's own response message, even on success.
-            UseCases.Registration.ViewModels.RegistrationViewModel.GetErrorDetails(response, ref bIsLockOut, ref iUSERRoR, ref errMsg);
+            UseCases.Registration.ViewModels.RegistrationViewModel.GetErrorDetails(response, out bIsLockOut, out iUSERRoR, out errMsg);
             eventArgs.response.ResponseMessage = errMsg;
 
             if (response.ResponseCodeEnum == SignUpReturnCode.SUCCESS)

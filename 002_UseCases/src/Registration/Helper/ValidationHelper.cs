@@ -78,7 +78,7 @@ namespace UseCases.Registration.Helper
 
             // Return true if strIn is in valid e-mail format.
             isValid= Regex.IsMatch(strIn,
-                   @"^[A-Z0-9!#$%&'*+-/=?^_`{|}~]+" +
+                   @"^[A-Z0-9!#$%&'*+\-/=?^_`{|}~.]+" +
                    @"@" +
                    @"(?:[A-Z0-9-]+\.)+[A-Z0-9]+$",
                    RegexOptions.IgnoreCase);
@@ -188,7 +188,7 @@ namespace UseCases.Registration.Helper
                 }
             }
 
-            string emailAddressLengthActual = TextLengthValidation(emailAddress, "Email Addresss", 6, EmailIDMaxLen);
+            string emailAddressLengthActual = TextLengthValidation(emailAddress, "Email Address", 6, EmailIDMaxLen);
             if (emailError == string.Empty)
             {
                 if (emailAddressLengthActual != string.Empty)
@@ -363,25 +363,12 @@ namespace UseCases.Registration.Helper
             {
                 if (zipLength == 5)
                 {
-                    // int.TryParse accepts a leading sign or surrounding whitespace, so a value
-                    // such as "+1234" also passes as a 5-character ZIP.
-                    bool isUsZipCode = int.TryParse(zip, out zipInt);
+                    bool isUsZipCode = Regex.IsMatch(zip, "^[0-9]{5}$");
                     errorString = (isUsZipCode) ? String.Empty : "Zip code is not in a valid format.";
                 }
                 if (zipLength == 10)
                 {
-                    char[] zipcodePart = new char[] { '-' };
-                    string[] us9zipParts = zip.Split(zipcodePart);
-                    // More than one '-' gives more than two parts and is rejected. The lengths of
-                    // the two parts are not checked individually.
-                    if (us9zipParts.Length != 2)
-                    {
-                        return "Zip code is not in a valid format.";
-                    }
-                    bool isUsZipCode1 = int.TryParse(us9zipParts[0], out zipInt);
-                    int zipInt2;
-                    bool isUsZipCode2 = int.TryParse(us9zipParts[1], out zipInt2);
-                    errorString = (isUsZipCode1 && isUsZipCode2) ? string.Empty : "Zip code is not in a valid format.";
+                    errorString = Regex.IsMatch(zip, "^[0-9]{5}-[0-9]{4}$") ? string.Empty : "Zip code is not in a valid format.";
                 }
             }
             else if (m.Country_CA())
@@ -568,8 +555,7 @@ namespace UseCases.Registration.Helper
         /// <returns>Returns error string or empty string depending on the validation logic</returns>
         public static string CheckInvalidCharacters(string stringtocheck, string fieldName)
         {
-            char[] chars = new char[] { '(', ')', '<', '>', ';', ':', '[', ']', '{', '}' };
-            // The message lists a comma, but ',' is not in the checked set, so commas pass.
+            char[] chars = new char[] { '(', ')', '<', '>', ',', ';', ':', '[', ']', '{', '}' };
             if (chars.Any(c => stringtocheck.Contains(c.ToString(CultureInfo.InvariantCulture))))
             {
                 return fieldName + " cannot contain ()<>,;:[]{}";
@@ -580,7 +566,7 @@ namespace UseCases.Registration.Helper
         public static string CheckForInvalidCharactersEx(string stringtocheck, string fieldName)
         {
             // Same as CheckInvalidCharacters, with double quote and apostrophe added.
-            char[] chars = new char[] { '(', ')', '<', '>', ';', ':', '[', ']', '{', '}', '\"', '\'' };
+            char[] chars = new char[] { '(', ')', '<', '>', ',', ';', ':', '[', ']', '{', '}', '\"', '\'' };
             if (chars.Any(c => stringtocheck.Contains(c.ToString(CultureInfo.InvariantCulture))))
             {
                 return fieldName + " cannot contain ()<>,;:\"[]{}'";
@@ -644,7 +630,7 @@ namespace UseCases.Registration.Helper
 
             //if we got to here then this is a mon seq.
             //return error
-            return (fieldName + " shoud not be a monotonic sequence of numbers.");
+            return (fieldName + " should not be a monotonic sequence of numbers.");
         }
 
         /// <summary>

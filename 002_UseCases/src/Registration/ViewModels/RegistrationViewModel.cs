@@ -7,14 +7,11 @@ using Intuit.Dalvevik.Map;
 using Intuit.Dalvevik.Map.ViewModels;
 using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;
-using Intuit.Dalvevik.Quicken.Interface.Auth;
 using Intuit.Dalvevik.Quicken.Interface.Helpers;
-using Intuit.Dalvevik.Quicken.Interface.Runtime;
 using Intuit.Dalvevik.Services.Authentication;
 using UseCases.Registration.Model;
 using UseCases.Registration.ViewModels.RegistrationPages;
 using System.Windows;
-using Intuit.Dalvevik.Quicken.Framework.ExplorePageControl.ViewModels;
 using ObviLio.Helpers;
 using InsideQuicken;
 using QuickenInteropNS;
@@ -68,6 +65,8 @@ namespace UseCases.Registration.ViewModels
         #region Event Binding
         private Action<RegistrationViewModel> registrationCompletedAction;
         #endregion
+        // The type the wizard started with; the pages overwrite RegType on the way.
+        private RegFlowSelection.RegistrationType startRegType;
         private BackgroundWorker contactInfoFileDownloader;
 
         public RegistrationViewModel(bool isSynchUser, Action<RegistrationViewModel> registrationCompletedAction = null)   
@@ -83,6 +82,7 @@ namespace UseCases.Registration.ViewModels
             // the first page from it. The first constructor never sets it, so it stays at the enum
             // default.
             this.RegType = args != null ? args.RegType : RegFlowSelection.RegistrationType.NoType;
+            this.startRegType = this.RegType;
             this.InitializeRegistration(isSynchUser);
             // Assigned after InitializeRegistration because that method resets _clientArgs to
             // null.
@@ -337,9 +337,9 @@ namespace UseCases.Registration.ViewModels
             else if (RegType == RegFlowSelection.RegistrationType.RegistrationEUpgrade)
                 CurrentViewModel = new RegistrationUpgradeOptionPageViewModel(this);
             else if (RegType == RegFlowSelection.RegistrationType.RegistrationCheckBookUpgrade)
-                CurrentViewModel = new RegistrationSignInPageViewModel(this,isProfileMenu: true);
+                CurrentViewModel = new RegistrationSignInPageViewModel(this,prePopIntuitID: true);
             else if (RegType == RegFlowSelection.RegistrationType.RegistrationSignIn || RegType == RegFlowSelection.RegistrationType.NoType)
-                CurrentViewModel = new RegistrationSignInPageViewModel(this,isProfileMenu: false);
+                CurrentViewModel = new RegistrationSignInPageViewModel(this,prePopIntuitID: false);
 
             CurrentViewModel.PropertyChanged += OnCurrentWizardPartPropertyChanged;
         }
@@ -436,7 +436,7 @@ namespace UseCases.Registration.ViewModels
 
         public void FlagRegistrationForLater()
         {
-            if (RegType == RegFlowSelection.RegistrationType.RegistrationFirstTime)
+            if (startRegType == RegFlowSelection.RegistrationType.RegistrationFirstTime)
             {
                 CQWAppManager.Instance().DisplayNavigator();
             }
@@ -465,7 +465,7 @@ namespace UseCases.Registration.ViewModels
             this.Vault.FTUFlowComplete();
             CQWAppManager.Instance().SetFTUInProgress(false);
 
-            if (RegType == RegFlowSelection.RegistrationType.RegistrationFirstTime)
+            if (startRegType == RegFlowSelection.RegistrationType.RegistrationFirstTime)
             {
                CQWAppManager.Instance().DisplayNavigator();
             }
@@ -478,7 +478,7 @@ namespace UseCases.Registration.ViewModels
             }
         }
 
-        public void CloseDialog()
+        public override void CloseDialog()
         {
             base.RaiseRequestDialogClose();
 
@@ -534,8 +534,10 @@ namespace UseCases.Registration.ViewModels
                 return false;
             }
 
-            // All other codes are wrapped so that GetErrorDetails sets the error fields. In
-            // practice only Success returns true.
+            // A free name is the way on for a new account, so it counts as success. All other
+            // codes are wrapped so that GetErrorDetails sets the error fields.
+            if (ret == SignUpReturnCode.ErrorConditionUsernameAvailable)
+                ret = SignUpReturnCode.Success;
             SignUpResponse resp = new SignUpResponse { ResponseCodeEnum = ret };
             return CheckIUSResponse(resp);
         }
@@ -774,7 +776,7 @@ namespace UseCases.Registration.ViewModels
             try
             {
                 // A security level that does not parse falls back to Low. A null string throws
-                // ArgumentNullException, which is not caught here.
+                // ArgumentNullException, an ArgumentException, so it falls back to Low as well.
                 _secLevel = (SignUpRequest.eSecurityLevel)Enum.Parse(typeof(SignUpRequest.eSecurityLevel), _signUpRequest.SecurityLevel);
             }
             catch (ArgumentException)
@@ -826,6 +828,15 @@ namespace UseCases.Registration.ViewModels
             surveyParam.Entries = new SurveyUpdateInfo.EntryList();
             surveyParam.ApplicationID = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).Survey_GetAppID();
 
+            // The answers go under the ids of the purchase question (type 5) and the PFM question
+            // (type 4), wherever the survey lists them; without both there is nothing to answer.
+            RegistrationData.Question purchaseQuestion = _data.SurveyQuestion == null ? null : _data.SurveyQuestion.FirstOrDefault(q => q.QuestionType == 5);
+            RegistrationData.Question pfmQuestion = _data.SurveyQuestion == null ? null : _data.SurveyQuestion.FirstOrDefault(q => q.QuestionType == 4);
+            if (purchaseQuestion == null || pfmQuestion == null || _data.PFMList == null)
+            {
+                return false;
+            }
+
             // Entry 0 is always the purchase answer. Each checked PFM item adds one more entry, so
             // three checked items give four entries.
             int iTotalRows = 1; // one for "purchase decision"
@@ -837,17 +848,11 @@ namespace UseCases.Registration.ViewModels
             }
 
             surveyParam.Entries.Entry = new SurveyUpdateInfo.EntryInfo[iTotalRows];
-            if (_data.SurveyQuestion == null)
-            {
-                return false;
-            }
 
-            // This uses SurveyQuestion[0] for purchase and SurveyQuestion[1] for PFM. It needs at
-            // least two questions when any PFM item is checked, and SelectedPurchaseLocation must
-            // be non-null.
+            // SelectedPurchaseLocation must be non-null.
             surveyParam.Entries.Entry[0] = new SurveyUpdateInfo.EntryInfo
             {
-                QuestionID = _data.SurveyQuestion[0].QuestionId,
+                QuestionID = purchaseQuestion.QuestionId,
                 AnswerID = _data.SelectedPurchaseLocation.AnswerId
             };
 
@@ -865,7 +870,7 @@ namespace UseCases.Registration.ViewModels
                     {
                         surveyParam.Entries.Entry[i] = new SurveyUpdateInfo.EntryInfo
                         {
-                            QuestionID = _data.SurveyQuestion[1].QuestionId,
+                            QuestionID = pfmQuestion.QuestionId,
                             AnswerID = _data.PFMList[j].AnswerId
                         };
                         i++;

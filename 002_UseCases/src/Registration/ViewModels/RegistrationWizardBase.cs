@@ -1,12 +1,12 @@
 using Intuit.Dalvevik.Map.Validation;
-using Intuit.Dalvevik.Garmevo.Interface.Commanding;
+using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using Intuit.Dalvevik.Garmevo.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.App;
 using UseCases.Registration.Events;
 
 namespace UseCases.Registration.ViewModels
@@ -149,7 +149,7 @@ namespace UseCases.Registration.ViewModels
         protected virtual void OnHelpExecuted()
         {
             // Request help
-            GarmevoInteropNS.CQWAppManager.Instance().HandleMenuEvent((int)GarmevoInteropNS.EnumQWMenu.QMENU_HELP);
+            QuickenInteropNS.CQWAppManager.Instance().HandleMenuEvent((int)QuickenInteropNS.EnumQWMenu.QMENU_HELP);
         }
 
         /// <summary>

@@ -7,10 +7,8 @@ using System.Linq.Expressions;
 using System.Security;
 using System.Windows;
 using Intuit.Dalvevik.Map.Validation;
-using Intuit.Dalvevik.Quicken.ClientManager;
 using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;
-using Intuit.Dalvevik.Quicken.Interface.Contract;
 using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using UseCases.Registration.Helper;
 using UseCases.Registration.Model;
@@ -67,12 +65,6 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         public ObservableCollection<string> SecurityQuestions
         {
             get { return _securityQuestions; }
-        }
-
-        public string Error
-        {
-            get;
-            protected set;
         }
 
         public RegistrationData RegistrationInformation

@@ -4,7 +4,6 @@ using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using UseCases.Registration.Resources.Strings;
-using Intuit.Dalvevik.Quicken.Interface.UserMessage;
 
 namespace UseCases.Registration.ViewModels.RegistrationPages
 {

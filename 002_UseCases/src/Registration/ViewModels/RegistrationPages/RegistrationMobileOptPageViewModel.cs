@@ -1,7 +1,6 @@
-using Intuit.Dalvevik.Garmevo.Interface;
-using Intuit.Dalvevik.Garmevo.Interface.App;
-using Intuit.Dalvevik.Garmevo.Interface.Commanding;
-using Intuit.Dalvevik.Garmevo.Interface.Configuration;
+using Intuit.Dalvevik.Quicken.Interface;
+using Intuit.Dalvevik.Quicken.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using QWClientUploader;
 
 namespace UseCases.Registration.ViewModels.RegistrationPages
@@ -28,8 +27,8 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             vm.DialogTitle = Resources.Strings.RegistrationResources.MobileAppRegistrationLebel;
             _isMobileOpted = true;
             this.ViewModelMain.IsBusy = false;
-            // Passes true to RestrictClosingGarmevo while this step is shown.
-            this.ViewModelMain.RestrictClosingGarmevo(true);
+            // Passes true to RestrictClosingQuicken while this step is shown.
+            this.ViewModelMain.RestrictClosingQuicken(true);
         }
 
         /// <summary>
@@ -96,7 +95,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         {
             // Busy is set for the work below and cleared before navigating.
             this.ViewModelMain.IsBusy = true;
-            IAuth objAuth = IoC.Resolve<IAuth>("Intuit.Dalvevik.Garmevo.Interface.Auth.IAuth");
+            IAuth objAuth = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
             // For a non-mobile data file, the step records the choice, registers the cloud user
             // with the user name and zip, and stores the choice as the default cloud sync
@@ -105,13 +104,13 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             {
                 if (IsMobileOpted)
                 {
-                    BehaviorTracker.TrackBehavior(this, "FirstUse/Use Mobile", Intuit.Dalvevik.Garmevo.Interface.App.enumEventGroup.CloudServices);
+                    BehaviorTracker.TrackBehavior(this, "FirstUse/Use Mobile", Intuit.Dalvevik.Quicken.Interface.App.enumEventGroup.CloudServices);
                 }
                 else
                 {
-                    BehaviorTracker.TrackBehavior(this, "FirstUse/Don't Use Mobile", Intuit.Dalvevik.Garmevo.Interface.App.enumEventGroup.CloudServices);
+                    BehaviorTracker.TrackBehavior(this, "FirstUse/Don't Use Mobile", Intuit.Dalvevik.Quicken.Interface.App.enumEventGroup.CloudServices);
                 }
-                InsideGarmevo.CSyncInterface.Instance().RegisterCloudUser(this._data.UserName, this._data.Zip);
+                InsideQuicken.CSyncInterface.Instance().RegisterCloudUser(this._data.UserName, this._data.Zip);
                 // After user is registered, automatically set the default sync settings True or False, 
                 // True - To enable save alerts and in app messages
                 // False - To disable save alerts and in app messages
@@ -120,7 +119,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
                 // if user has selected to enable or disable these from the profile page.
                 // We will always try to overide the user selection of these to 
                 // true or false based on an optin at DAD screen
-                InsideGarmevo.CSyncInterface.Instance().SetDefCloudSyncPref(IsMobileOpted);
+                InsideQuicken.CSyncInterface.Instance().SetDefCloudSyncPref(IsMobileOpted);
             }
             else if (this.ViewModelMain.IsQW2013MobileUpgrader)
             {
@@ -129,7 +128,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
                 if (!objAuth.IsSyncInProgress() )
                 {
                     // Sync with cloud and get the latest data coz Qid is already there.
-                    GarmevoInteropNS.CQWAppManager.Instance().SyncCloudData();
+                    QuickenInteropNS.CQWAppManager.Instance().SyncCloudData();
                 }
             }
 

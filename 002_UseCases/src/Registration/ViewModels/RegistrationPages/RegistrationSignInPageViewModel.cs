@@ -211,11 +211,11 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         {
             if (ViewModelMain.PreExistingAccount)
             {
-                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/SignUpWithExistingUserName");
+                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/SignUpWithExistingUserName", enumEventGroup.MSDE_FirstUse);
             }
             else
             {
-                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/SignIn");
+                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/SignIn", enumEventGroup.MSDE_FirstUse);
             }
             // Runs on the worker thread. The result is cast to SignUpResponse in OnSignInComplete,
             // so SignInUser must return one.
@@ -458,7 +458,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             // usable.
             try
             {
-                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/ForgotID");
+                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/ForgotID", enumEventGroup.MSDE_FirstUse);
                 Process.Start(Intuit.Dalvevik.Quicken.Interface.IoC.Resolve<Intuit.Dalvevik.Services.Authentication.IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").GetIUSUsernameRecoveryURL(this.UserName));
             }
             catch { }
@@ -480,7 +480,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         {
             try
             {
-                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/ForgotPwd");
+                QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/ForgotPwd", enumEventGroup.MSDE_FirstUse);
                 Process.Start(Intuit.Dalvevik.Quicken.Interface.IoC.Resolve<Intuit.Dalvevik.Services.Authentication.IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").GetIUSPasswordRecoveryURL(this.UserName));
             }
             catch { }
@@ -493,7 +493,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
 
         private void OnRegisterLaterExecuted()
         {
-            QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/UseWithoutConnecting");
+            QWClientUploader.BehaviorTracker.TrackBehavior(this, "FirstUse/UseWithoutConnecting", enumEventGroup.MSDE_FirstUse);
             ViewModelMain.FlagRegistrationForLater();
         }
 

@@ -1,6 +1,6 @@
 using Intuit.Dalvevik.Map;
 using Intuit.Dalvevik.Map.Validation;
-using Intuit.Dalvevik.Garmevo.Interface.Commanding;
+using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,7 +12,7 @@ using UseCases.Registration.Helper;
 using UseCases.Registration.Model;
 using System.Diagnostics;
 using QWClientUploader;
-using Intuit.Dalvevik.Garmevo.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.App;
 using UseCases.Registration.Resources.Strings;
 
 namespace UseCases.Registration.ViewModels.RegistrationPages
@@ -61,15 +61,6 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             {
                 return _securityQuestions;
             }
-        }
-
-        /// <summary>
-        /// The error that will block the user from completing this page
-        /// </summary>
-        public string Error
-        {
-            get;
-            protected set; 
         }
 
         /// <summary>

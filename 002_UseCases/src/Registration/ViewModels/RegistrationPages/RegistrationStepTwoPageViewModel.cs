@@ -411,18 +411,20 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
 
         /// <summary>
         /// Runs on the BackgroundWorker thread. A new user is signed up before the product is
-        /// registered; existing or signed-in users only register the product.
+        /// registered; existing or signed-in users only register the product. A failed sign-up or
+        /// registration stops here, so the survey calls cannot clear its SignUpFailed.
         /// </summary>
         private void DoRegistrationWork(object sender, DoWorkEventArgs e)
         {
             if (ViewModelMain.PreExistingAccount || ViewModelMain.ExistingUserSignIn)
             {
-                ViewModelMain.RegisterProduct();
+                if (!ViewModelMain.RegisterProduct())
+                    return;
             }
             else
             {
-                ViewModelMain.SignUpUser();
-                ViewModelMain.RegisterProduct();
+                if (!ViewModelMain.SignUpUser() || !ViewModelMain.RegisterProduct())
+                    return;
             }
 
             // Read survey info

@@ -2,13 +2,11 @@ using System;
 using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Quicken.Interface.Commanding;
-using Intuit.Dalvevik.Quicken.Interface.UserMessage;
 using UseCases.Registration.Resources.Strings;
 using QuickenInteropNS;
 
 using System.Diagnostics;
 using System.ComponentModel;
-using QW;
 
 namespace UseCases.Registration.ViewModels.RegistrationPages
 {
@@ -42,8 +40,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         private bool openFileVisible = true;
 
         /// <summary>
-        /// This notifies only through the PropertyChanged event declared below, and it does so on
-        /// every set.
+        /// This notifies through the base PropertyChanged event on every set.
         /// </summary>
         public bool OpenFileVisible
         {
@@ -54,17 +51,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             set
             {
                 openFileVisible = value;
-                NotifyPropertyChanged("OpenFileVisible");
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void NotifyPropertyChanged(String info)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(info));
+                RaisePropertyChanged(() => OpenFileVisible);
             }
         }
         #endregion

@@ -3,9 +3,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
     using Intuit.Dalvevik.Quicken.Interface.App;
     using Intuit.Dalvevik.Quicken.Interface.Commanding;
     using Intuit.Dalvevik.Quicken.Interface.Helpers;
-    using Intuit.Dalvevik.Quicken.Interface.Win32SyscallWrapper;
     using System.Linq;
-    using UseCases.Registration.Dialogs;
     using UseCases.Registration.Model;
     using UseCases.Registration.Resources.Strings;
     using UseCases.Registration.UISurrogates;
