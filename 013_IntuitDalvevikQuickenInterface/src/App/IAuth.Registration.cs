@@ -1,8 +1,8 @@
 namespace Intuit.Dalvevik.Quicken.Interface.App
 {
     /// <summary>
-    /// The engine calls of the registration wizard (002): edition, product registration, vault,
-    /// the signed-up user and the one-password (OIP) choices.
+    /// The engine calls of the registration wizard (002): edition, product registration, the
+    /// signed-up user and the one-password (OIP) choices.
     /// </summary>
     public partial interface IAuth
     {
@@ -11,12 +11,6 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
         bool IsProductRegistered();
 
         bool IsConvertedToIAM();
-
-        bool IsPasswordVaultOpen();
-
-        bool IsPasswordVaultExist();
-
-        bool OpenPasswordVault(string vaultPassword);
 
         void ClearSignUpInfo();
 
@@ -27,8 +21,6 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
         void SetAuthUserNameAndSignedUpState(string userName, bool signedUp);
 
         void SetRegId(string regId);
-
-        void SaveAuthPassword(string userName, string password);
 
         void SetUserGrantID(string grantId);
 

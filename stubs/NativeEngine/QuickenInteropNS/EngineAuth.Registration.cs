@@ -1,14 +1,10 @@
-// Stand-in for the engine's IAuth calls of the registration wizard (002): the edition, vault and
-// one-password (OIP) flags as configured, and the signed-up user, registration, grant and vault
-// state it is given, kept in memory.
-using System.Collections.Generic;
-
+// Stand-in for the engine's IAuth calls of the registration wizard (002): the edition and
+// one-password (OIP) flags as configured, and the signed-up user, registration and grant state it
+// is given, kept in memory.
 namespace QuickenInteropNS
 {
     public partial class EngineAuth
     {
-        private readonly Dictionary<string, string> savedAuthPasswords = new Dictionary<string, string>();
-
         public bool CheckBookSKU { get; set; }
 
         public bool ConvertedToIAM { get; set; }
@@ -16,13 +12,6 @@ namespace QuickenInteropNS
         public bool ProductRegistered { get; private set; }
 
         public bool FTUComplete { get; private set; }
-
-        /// <summary>
-        /// The vault's password; null when no vault exists.
-        /// </summary>
-        public string VaultPassword { get; set; }
-
-        public bool VaultOpen { get; private set; }
 
         public bool DataFilePwdProtected { get; set; }
 
@@ -63,22 +52,6 @@ namespace QuickenInteropNS
             return ConvertedToIAM;
         }
 
-        public bool IsPasswordVaultOpen()
-        {
-            return VaultOpen;
-        }
-
-        public bool IsPasswordVaultExist()
-        {
-            return VaultPassword != null;
-        }
-
-        public bool OpenPasswordVault(string vaultPassword)
-        {
-            VaultOpen = VaultPassword != null && VaultPassword == vaultPassword;
-            return VaultOpen;
-        }
-
         public void ClearSignUpInfo()
         {
             AuthUserName = null;
@@ -107,17 +80,6 @@ namespace QuickenInteropNS
         public void SetRegId(string regId)
         {
             RegId = regId;
-        }
-
-        public void SaveAuthPassword(string userName, string password)
-        {
-            savedAuthPasswords[userName] = password;
-        }
-
-        public string SavedAuthPassword(string userName)
-        {
-            string password;
-            return savedAuthPasswords.TryGetValue(userName, out password) ? password : null;
         }
 
         public void SetUserGrantID(string grantId)
