@@ -358,6 +358,7 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                 if (this.listViewSource.Source == null)
                 {
                     this.listViewSource.Source = this.investmentAccountModelCollection;
+                    this.listViewSource.SortDescriptions.Clear();
                     this.listViewSource.SortDescriptions.Add(
                                                         new SortDescription("AccountName", ListSortDirection.Ascending));
                     this.Ascending = true;
@@ -1349,7 +1350,7 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                 var qWAppManager = IoC.Resolve<IQWAppManager>(AppManagerKey);
                 // The dialog handle is registered with the host app and the main window dimmed
                 // while it is shown; both are undone after ShowDialog returns, in reverse order.
-                qWAppManager.SetManagedChildWindow(new WindowInteropHelper(taxOptimizerIssuesMessage).Handle);
+                qWAppManager.SetManagedChildWindow(new WindowInteropHelper(taxOptimizerIssuesMessage).EnsureHandle());
                 qWAppManager.DimWindow(false);
 
                 // ShowDialog blocks until the dialog closes, so the undim and unregister steps
@@ -1785,14 +1786,15 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
         /// </param>
         private void OnStartSsoEventHandler(object sender, EventArgs e)
         {
-            // Unlike the first sign-on, this runs on the UI thread and blocks it for the length of
-            // the service call.
+            // The panel raises this event with BeginInvoke, so it runs on a thread-pool thread and
+            // nothing observes an exception thrown here.
             this.IsReconnecting = true;
             var result = this.authenticationServices.SingleSignOnForTaxOptimizer();
-            // On a blank result the old SsoUrl is kept, and polling restarts in either case.
-            if (!string.IsNullOrWhiteSpace(result))
+            // On a blank or malformed result the old SsoUrl is kept, and polling restarts in either case.
+            Uri uri;
+            if (Uri.TryCreate(result, UriKind.Absolute, out uri))
             {
-                this.SsoUrl = new Uri(result);
+                this.SsoUrl = uri;
             }
 
             // Restarting the poll lets OnQueryTimerElapsed clear IsReconnecting once the page

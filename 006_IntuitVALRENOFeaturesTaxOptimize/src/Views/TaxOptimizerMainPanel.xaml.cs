@@ -18,6 +18,7 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.Views
     {
         InvokeSubscription,
         InvokeLocationAnalysisRequest,
+        InvokeAlerts,
         None
     };
 
@@ -140,11 +141,13 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.Views
         {
             try
             {
-                if (File.Exists("C:\\ProgramData\\Intuit\\Quicken\\Inet\\Common\\Localweb\\TaxOptimizer\\QuickenPayload.xml"))
+                string payloadFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                    "Intuit", "Quicken", "Inet", "Common", "Localweb", "TaxOptimizer", "QuickenPayload.xml");
+                if (File.Exists(payloadFile))
                 {
                     IoC.Resolve<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport").LogData("Sending Location analysis", logType.INFORMATION);
                     IoC.Resolve<IBehaviorTracker>("Intuit.Dalvevik.Quicken.Interface.App.IBehaviorTracker").TrackFeatureEvent("TaxOptimizer/SendingPayload");
-                    string data = File.ReadAllText("C:\\ProgramData\\Intuit\\Quicken\\Inet\\Common\\Localweb\\TaxOptimizer\\QuickenPayload.xml");
+                    string data = File.ReadAllText(payloadFile);
                     // Escape replacing characters in JScript
                     data = data.Replace("%26", "&amp;");
                     data = data.Replace("'", "&apos;");
