@@ -1031,9 +1031,21 @@ namespace Intuit.VALRENO.BillPay.Resource {
             }
         }
         
+        public static string LinkedReminder {
+            get {
+                return ResourceManager.GetString("LinkedReminder", resourceCulture);
+            }
+        }
+        
         public static string LinkNewBillerDisplayName {
             get {
                 return ResourceManager.GetString("LinkNewBillerDisplayName", resourceCulture);
+            }
+        }
+        
+        public static string LinkNowText {
+            get {
+                return ResourceManager.GetString("LinkNowText", resourceCulture);
             }
         }
         
@@ -1178,6 +1190,12 @@ namespace Intuit.VALRENO.BillPay.Resource {
         public static string NoSearchResultsText {
             get {
                 return ResourceManager.GetString("NoSearchResultsText", resourceCulture);
+            }
+        }
+        
+        public static string NotLinkedToAnyReminder {
+            get {
+                return ResourceManager.GetString("NotLinkedToAnyReminder", resourceCulture);
             }
         }
         
@@ -1448,6 +1466,12 @@ namespace Intuit.VALRENO.BillPay.Resource {
         public static string UnlinkFromReminderMenuText {
             get {
                 return ResourceManager.GetString("UnlinkFromReminderMenuText", resourceCulture);
+            }
+        }
+        
+        public static string UnlinkNowTest {
+            get {
+                return ResourceManager.GetString("UnlinkNowTest", resourceCulture);
             }
         }
         
