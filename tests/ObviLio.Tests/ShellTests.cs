@@ -1,0 +1,56 @@
+using ObviLio.Helpers;
+using Xunit;
+
+namespace ObviLio.Tests
+{
+    /// <summary>
+    /// The start switches as Program.Main hands the command line to AppLoadHelper.
+    /// </summary>
+    public class ShellTests
+    {
+        private static AppLoadHelper Parse(params string[] args)
+        {
+            var helper = new AppLoadHelper();
+            helper.ParseCommandLineArguments(args);
+            return helper;
+        }
+
+        [Fact]
+        public void PlainStartShowsSplashAndWindow()
+        {
+            var helper = Parse();
+
+            Assert.True(helper.ShouldShowSplashScreen());
+            Assert.True(helper.ShouldShowMainWindow());
+            Assert.False(helper.IsPathRunning());
+        }
+
+        [Theory]
+        [InlineData("-s", false, true, false)]
+        [InlineData("/S", false, true, false)]
+        [InlineData("-b", false, false, false)]
+        [InlineData("/k", false, false, true)]
+        [InlineData("-x", true, true, false)]
+        [InlineData("/z", false, true, false)]
+        [InlineData("-x /b", false, false, false)]
+        [InlineData("s x", false, true, false)]
+        [InlineData("-foo C:\\Data\\Home.qdf", true, true, false)]
+        public void SwitchesDecideSplashWindowAndUpdate(string commandLine, bool splash, bool window, bool update)
+        {
+            var helper = Parse(commandLine.Split(' '));
+
+            Assert.Equal(splash, helper.ShouldShowSplashScreen());
+            Assert.Equal(window, helper.ShouldShowMainWindow());
+            Assert.Equal(update, helper.IsPathRunning());
+        }
+
+        [Fact]
+        public void ParsingAgainKeepsEarlierSwitches()
+        {
+            var helper = Parse("-b");
+            helper.ParseCommandLineArguments(new[] { "-x" });
+
+            Assert.False(helper.ShouldShowMainWindow());
+        }
+    }
+}
