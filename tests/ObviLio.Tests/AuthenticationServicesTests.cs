@@ -113,7 +113,7 @@ namespace ObviLio.Tests
             Assert.True(sent._bSuccess);
             Assert.Equal(new IntPtr(42), sent._userObject);
             Assert.Same(identity.Users["pat"], identity.Tokens[Bearer(sent._webHeaders)].User);
-            Assert.Equal("qk.desktop.us", sent._webHeaders["intuit_offeringId"]);
+            Assert.Equal(services.GetOfferingID(), sent._webHeaders["intuit_offeringId"]);
             Assert.Equal("US", sent._webHeaders["intuit_country"]);
         }
 
@@ -268,7 +268,7 @@ namespace ObviLio.Tests
             services.GetAttribute(out plain, false, "qdata");
 
             Assert.Equal("enc:0xA1B2", read.Attributes.Single().Value);
-            Assert.Equal("qk.desktop.us", read.Attributes.Single().Namespace);
+            Assert.Equal(services.GetOfferingID(), read.Attributes.Single().Namespace);
             Assert.Empty(plain.Attributes);
         }
 
@@ -291,8 +291,8 @@ namespace ObviLio.Tests
         public void TheSurveyIsReadAndAnswered()
         {
             SurveyService survey = server.Service<SurveyService>();
-            survey.ApiKey = "ApiKey qk-desktop-us";
-            survey.AddSurvey("qk-us-registration", "{\"questions\":{\"question\":[{\"questionId\":\"q1\",\"questionText\":\"Where did you buy?\",\"questionTypeId\":5,"
+            survey.ApiKey = AuthSettings.Default.HeaderValue_Authorization_Survey_US;
+            survey.AddSurvey(AuthSettings.Default.Survey_SurveyID_US, "{\"questions\":{\"question\":[{\"questionId\":\"q1\",\"questionText\":\"Where did you buy?\",\"questionTypeId\":5,"
                 + "\"answers\":{\"answer\":[{\"id\":\"a1\",\"answerText\":\"Online\"},{\"id\":\"a2\",\"answerText\":\"Store\"}]}}]}}");
 
             SurveyGetInfo questions;
