@@ -144,6 +144,33 @@ namespace ObviLio.Tests
         }
 
         [Fact]
+        public void ALockedAccountIsReportedAsSuch()
+        {
+            SignedUpUser();
+            for (int i = 0; i < IdentityService.MaxFailedSignIns; i++)
+            {
+                SignIn(password: "wrong");
+            }
+
+            Assert.Equal(SignUpReturnCode.AUTH_FAIL_EMAIL_AUTH_FAILED, SignIn().ResponseCodeEnum);
+        }
+
+        [Fact]
+        public void TheConnectionLogMasksPasswordsAndAttributeValues()
+        {
+            int before = CQWAppManager.Instance().ConnLog.Count;
+            services.SignUpUser(NewUser("kim"));
+            services.UpdateUserInfoExtended("kim", Password, new SignUpRequest { Username = "kim", Password = "Newer#2" });
+            engine.AuthUserName = "kim";
+            engine.UserSignedUp = true;
+            services.UpdateAttribute(new UserAttribute { Attributes = new[] { new UserAttribute.AttributeStruct { Name = "qdata", Value = "enc:0xA1B2" } } });
+
+            List<string> lines = CQWAppManager.Instance().ConnLog.Skip(before).ToList();
+            Assert.Contains(lines, line => line.Contains("\"password\":\"*****\""));
+            Assert.DoesNotContain(lines, line => line.Contains(Password) || line.Contains("Newer#2") || line.Contains("enc:0xA1B2"));
+        }
+
+        [Fact]
         public void AProfileNeverSignedUpIsAskedToSignUp()
         {
             WebHeaderCollection headers;
