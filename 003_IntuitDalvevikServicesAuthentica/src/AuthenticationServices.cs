@@ -1218,7 +1218,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             // The caller's bRestartSession is passed as bMaintainSession, and RequestAuthHeaders
             // signs the user out when that is true. So passing true forces a fresh sign-in rather
             // than keeping the current session.
-            RequestAuthHeaders(new RequestAuthHeadersEventArgs { bMaintainSession = bRestartSession, OpenVault = true });
+            RequestAuthHeaders(new RequestAuthHeadersEventArgs { bMaintainSession = bRestartSession, OpenVault = true, IsRequestForManaged = true });
             // Only AfterSignIn sets IsSignedIn to true. It runs synchronously inside
             // HandleAuthorizationFlow, either directly or after a successful token refresh.
             if (IsSignedIn)
@@ -1529,15 +1529,15 @@ namespace Intuit.Dalvevik.Services.Authentication
         }
 
         /// <summary>
-        /// Connectivity is judged only by whether a DNS lookup of a fixed public host succeeds. It
-        /// is a blocking call made at the start of nearly every request, and any exception counts
-        /// as offline.
+        /// Connectivity is judged only by whether a DNS lookup of a public host (the
+        /// ConnectivityProbeHost setting) succeeds. It is a blocking call made at the start of
+        /// nearly every request, and any exception counts as offline.
         /// </summary>
         public bool IsConnectedToInternet()
         {
             try
             {
-                System.Net.Dns.GetHostEntry("www.google.com");
+                System.Net.Dns.GetHostEntry((string)AuthSettings.Default["ConnectivityProbeHost"]);
                 return true;
             }
             catch
