@@ -113,7 +113,7 @@ namespace ObviLio.Tests
             Assert.True(sent._bSuccess);
             Assert.Equal(new IntPtr(42), sent._userObject);
             Assert.Same(identity.Users["pat"], identity.Tokens[Bearer(sent._webHeaders)].User);
-            Assert.Equal("qk.desktop.us", sent._webHeaders["intuit_offeringId"]);
+            Assert.Equal(services.GetOfferingID(), sent._webHeaders["intuit_offeringId"]);
             Assert.Equal("US", sent._webHeaders["intuit_country"]);
         }
 
@@ -141,6 +141,33 @@ namespace ObviLio.Tests
             Assert.False(services.RequestAuthHeadersManaged(out headers));
             Assert.Null(headers);
             Assert.Equal(AuthEventArgs.AuthState.GetSignIn, prompts.Single().TargetAuthState);
+        }
+
+        [Fact]
+        public void ALockedAccountIsReportedAsSuch()
+        {
+            SignedUpUser();
+            for (int i = 0; i < IdentityService.MaxFailedSignIns; i++)
+            {
+                SignIn(password: "wrong");
+            }
+
+            Assert.Equal(SignUpReturnCode.AUTH_FAIL_EMAIL_AUTH_FAILED, SignIn().ResponseCodeEnum);
+        }
+
+        [Fact]
+        public void TheConnectionLogMasksPasswordsAndAttributeValues()
+        {
+            int before = CQWAppManager.Instance().ConnLog.Count;
+            services.SignUpUser(NewUser("kim"));
+            services.UpdateUserInfoExtended("kim", Password, new SignUpRequest { Username = "kim", Password = "Newer#2" });
+            engine.AuthUserName = "kim";
+            engine.UserSignedUp = true;
+            services.UpdateAttribute(new UserAttribute { Attributes = new[] { new UserAttribute.AttributeStruct { Name = "qdata", Value = "enc:0xA1B2" } } });
+
+            List<string> lines = CQWAppManager.Instance().ConnLog.Skip(before).ToList();
+            Assert.Contains(lines, line => line.Contains("\"password\":\"*****\""));
+            Assert.DoesNotContain(lines, line => line.Contains(Password) || line.Contains("Newer#2") || line.Contains("enc:0xA1B2"));
         }
 
         [Fact]
@@ -268,7 +295,7 @@ namespace ObviLio.Tests
             services.GetAttribute(out plain, false, "qdata");
 
             Assert.Equal("enc:0xA1B2", read.Attributes.Single().Value);
-            Assert.Equal("qk.desktop.us", read.Attributes.Single().Namespace);
+            Assert.Equal(services.GetOfferingID(), read.Attributes.Single().Namespace);
             Assert.Empty(plain.Attributes);
         }
 
@@ -291,8 +318,8 @@ namespace ObviLio.Tests
         public void TheSurveyIsReadAndAnswered()
         {
             SurveyService survey = server.Service<SurveyService>();
-            survey.ApiKey = "ApiKey qk-desktop-us";
-            survey.AddSurvey("qk-us-registration", "{\"questions\":{\"question\":[{\"questionId\":\"q1\",\"questionText\":\"Where did you buy?\",\"questionTypeId\":5,"
+            survey.ApiKey = AuthSettings.Default.HeaderValue_Authorization_Survey_US;
+            survey.AddSurvey(AuthSettings.Default.Survey_SurveyID_US, "{\"questions\":{\"question\":[{\"questionId\":\"q1\",\"questionText\":\"Where did you buy?\",\"questionTypeId\":5,"
                 + "\"answers\":{\"answer\":[{\"id\":\"a1\",\"answerText\":\"Online\"},{\"id\":\"a2\",\"answerText\":\"Store\"}]}}]}}");
 
             SurveyGetInfo questions;
