@@ -1,45 +1,40 @@
-// Stand-in for the engine's password vault: one vault kept in memory, locked by its own password,
-// holding the sign-in passwords saved per user ID.
-using System.Collections.Generic;
-
+// Stand-in for the engine's password vault calls of the sign-in dialog, over the vault state of
+// EngineAuth.Authentication.cs: one vault, locked by its own password.
 namespace QuickenInteropNS
 {
     public partial class EngineAuth
     {
-        private string vaultPassword;
-        private bool vaultOpen;
         private string oneIntuitPassword;
-        private readonly Dictionary<string, string> vaultAuthPasswords = new Dictionary<string, string>();
 
         public bool IsPasswordVaultOpen()
         {
-            return this.vaultOpen;
+            return this.VaultOpen;
         }
 
         public bool IsPasswordVaultExist()
         {
-            return this.vaultPassword != null;
+            return this.VaultPassword != null;
         }
 
         /// <summary>Opens the vault with its password; a vault that does not exist yet is created with it.</summary>
         public bool OpenPasswordVault(string password)
         {
-            if (this.vaultPassword == null && !string.IsNullOrEmpty(password))
+            if (this.VaultPassword == null && !string.IsNullOrEmpty(password))
             {
-                this.vaultPassword = password;
+                this.VaultPassword = password;
             }
-            if (this.vaultPassword == null || this.vaultPassword != password)
+            if (this.VaultPassword == null || this.VaultPassword != password)
             {
                 return false;
             }
-            this.vaultOpen = true;
+            this.VaultOpen = true;
             return true;
         }
 
         /// <summary>Opens the vault when its password is the sign-in password last given.</summary>
         public bool OpenVaultIfOIPUsedAsVaultPwd()
         {
-            return this.vaultPassword != null && this.oneIntuitPassword != null && this.OpenPasswordVault(this.oneIntuitPassword);
+            return this.VaultPassword != null && this.oneIntuitPassword != null && this.OpenPasswordVault(this.oneIntuitPassword);
         }
 
         public void UpdateOneIntuitPassword(string password)
@@ -49,9 +44,9 @@ namespace QuickenInteropNS
 
         public void SaveAuthPassword(string userId, string password)
         {
-            if (this.vaultOpen)
+            if (this.VaultOpen)
             {
-                this.vaultAuthPasswords[userId] = password;
+                this.VaultAuthPasswords[userId] = password;
             }
         }
     }
