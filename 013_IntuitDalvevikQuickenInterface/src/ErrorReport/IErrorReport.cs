@@ -30,6 +30,6 @@ namespace Intuit.Dalvevik.Quicken.Interface.ErrorReport
     /// </summary>
     public interface IErrorReport
     {
-        void LogData(string data, logType type);
+        void LogData(string data, logType type = logType.INFORMATION);
     }
 }

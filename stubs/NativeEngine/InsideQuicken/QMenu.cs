@@ -138,6 +138,7 @@ namespace InsideQuicken
         public bool Country_US() { return Value("Country") == "US"; }
         public bool Country_UK() { return Value("Country") == "UK"; }
         public bool DeluxeVersion() { return Value("Edition") == "Deluxe"; }
+        public bool DeluxeGoldMasterVersion() { return Flag("DeluxeGoldMasterVersion"); }
         public bool BasicVersion() { return Value("Edition") == "Basic"; }
         public bool InvestingEnabled() { return Flag("InvestingEnabled"); }
         public bool EnableFind() { return Flag("EnableFind"); }

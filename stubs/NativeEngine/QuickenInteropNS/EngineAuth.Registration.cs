@@ -19,12 +19,6 @@ namespace QuickenInteropNS
 
         public bool SyncInProgress { get; set; }
 
-        public string AuthUserName { get; private set; }
-
-        public bool SignedUp { get; private set; }
-
-        public string UserId { get; private set; }
-
         public string RegId { get; private set; }
 
         public string GrantId { get; private set; }
@@ -55,7 +49,7 @@ namespace QuickenInteropNS
         public void ClearSignUpInfo()
         {
             AuthUserName = null;
-            SignedUp = false;
+            UserSignedUp = false;
             UserId = null;
             GrantId = null;
         }
@@ -74,7 +68,7 @@ namespace QuickenInteropNS
         public void SetAuthUserNameAndSignedUpState(string userName, bool signedUp)
         {
             AuthUserName = userName;
-            SignedUp = signedUp;
+            UserSignedUp = signedUp;
         }
 
         public void SetRegId(string regId)
@@ -97,7 +91,7 @@ namespace QuickenInteropNS
         /// </summary>
         public bool LaunchSignOutDialog()
         {
-            SignedUp = false;
+            UserSignedUp = false;
             GrantId = null;
             return true;
         }
