@@ -18,6 +18,14 @@ namespace ObviLio.Extensions
         {
         }
 
+        /// <summary>
+        /// Lets a built list of items be assigned where the collection is expected.
+        /// </summary>
+        public static implicit operator ObservableCollectionExt<T>(List<T> items)
+        {
+            return new ObservableCollectionExt<T>(items);
+        }
+
         public void AddRange(IEnumerable<T> items)
         {
             InsertRange(Count, items);

@@ -598,7 +598,7 @@ namespace ObviLio.ViewModels
             IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             string authPassword = null;
-            bool retVal = vault.GetAuthPassword(out authPassword);
+            bool retVal = vault.GetAuthPassword(ref authPassword);
             if (!retVal)
             {
                 return false;
