@@ -27,7 +27,9 @@ namespace ObviLio.Config
             IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", CQWAppManager.Instance());
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", new EngineAuth());
 
+            // Setting the version registers the OAuth service that other parts resolve directly.
             var authenticationServices = new AuthenticationServices();
+            authenticationServices.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             IoC.Register<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices", authenticationServices);
             IoC.Register<IBehaviorTracker>("Intuit.Dalvevik.Quicken.Interface.App.IBehaviorTracker", new BehaviorTrackerWrapper());
             IoC.Register<IWebResponse>(typeof(IWebResponse).ToString(), new WebResponse());
