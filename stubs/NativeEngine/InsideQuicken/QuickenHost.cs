@@ -3,6 +3,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using QuickenInteropNS;
 using Form = System.Windows.Forms.Form;
 using Label = System.Windows.Forms.Label;
@@ -33,7 +34,9 @@ namespace InsideQuicken
         public void StartupUI()
         {
             label.Text = "Engine stand-in, start type " + hostStartupType + Environment.NewLine + commandLine;
-            QMenu.Reload();
+            // Like the engine's, the menu state is announced once the UI has come up, after the
+            // window has loaded and its menu listens.
+            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)QMenu.Reload);
             CQWAppManager.Instance().idlePumpStarted = true;
         }
 
