@@ -1,5 +1,5 @@
-// Stand-in for the engine's log and help calls: the logs are the files the engine keeps in the
-// Log folder under LogFolder; help requests are only noted.
+// Stand-in for the engine's log calls: the logs are the files the engine keeps in the Log folder
+// under LogFolder.
 using System;
 using System.IO;
 
@@ -9,13 +9,6 @@ namespace QuickenInteropNS
     {
         /// <summary>The engine's data folder, the parent of its Log folder (names joined with '\', as the engine does).</summary>
         public string LogFolder { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Intuit\\Quicken";
-
-        public int LastHelpTopic { get; private set; }
-
-        public void DoQuickenHelp(IntPtr owner, int helpTopic)
-        {
-            this.LastHelpTopic = helpTopic;
-        }
 
         public void GetLogFilePath(ref string path)
         {
