@@ -598,7 +598,7 @@ namespace UseCases.Registration.Helper
             }
 
             //First assume that the first two numbers are the frequency of the mon
-            int mon = int.Parse(ch[0].ToString());
+            int mon = int.Parse(ch[1].ToString()); // the last digit checked: the loop starts at the third
             // The step can be negative or zero, so "1234", "9753" and "5555" are all reported.
             // Steps are not limited to ±1: "1357" is reported, "1235" is not.
             int freq = int.Parse(ch[1].ToString()) - int.Parse(ch[0].ToString());
