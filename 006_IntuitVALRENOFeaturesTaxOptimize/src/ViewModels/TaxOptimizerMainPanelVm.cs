@@ -1786,8 +1786,8 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
         /// </param>
         private void OnStartSsoEventHandler(object sender, EventArgs e)
         {
-            // The panel raises this event with BeginInvoke, so it runs on a thread-pool thread and
-            // nothing observes an exception thrown here.
+            // The panel raises this event with BeginInvoke, so it runs on a thread-pool thread
+            // where an exception would be lost; hence the URL is parsed without throwing.
             this.IsReconnecting = true;
             var result = this.authenticationServices.SingleSignOnForTaxOptimizer();
             // On a blank or malformed result the old SsoUrl is kept, and polling restarts in either case.
