@@ -96,6 +96,8 @@ namespace Intuit.VALRENO.BillPay.Utility
                         Owner = Application.Current.MainWindow
                     };
                     break;
+                // The account summary of the online update is the biller accounts page.
+                case QuickActionsType.ManageFundingAccount:
                 case QuickActionsType.ManageBillerAccount:
                     windowToRender = new Views.BillerModalWindow(BillerWindowType.ManageBillerAccount, billPayData)
                     {
