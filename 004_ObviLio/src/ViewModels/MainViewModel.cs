@@ -122,8 +122,8 @@ namespace ObviLio.ViewModels
                 // The order matters. ShowUserControl must be updated before
                 // DoAccessibilityStuffForIAM reads it, and the menu is rebuilt without the
                 // standard and classic menus while a control is shown. menuManager is assigned
-                // only on window load (the engine may ask
-                // for a control before that) and builds the menu then.
+                // only on window load, which the engine may ask for a control before; the menu
+                // is built then.
                 ShowUserControl = !(userControlContent == null);
                 if (menuManager != null)
                 {
