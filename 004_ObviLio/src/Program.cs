@@ -29,8 +29,9 @@ namespace ObviLio
 
             try
             {
+                SplashScreen splash = ShowSplashScreen();
                 var app = new App();
-                app.SplashScreen = ShowSplashScreen();
+                app.SplashScreen = splash;
                 app.InitializeComponent();
                 app.Run();
             }
