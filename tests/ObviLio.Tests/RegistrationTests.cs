@@ -1,8 +1,25 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
 using System.Security;
+using System.Threading;
+using System.Windows.Threading;
 using InsideQuicken;
+using Intuit.Dalvevik.Quicken.Capabilities.App;
+using Intuit.Dalvevik.Quicken.Interface;
+using Intuit.Dalvevik.Quicken.Interface.App;
+using Intuit.Dalvevik.Quicken.Interface.Commanding;
+using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
+using Intuit.Dalvevik.Services.Authentication;
+using LocalServices;
+using QuickenInteropNS;
 using UseCases.Registration.Helper;
+using UseCases.Registration.ViewModels;
+using UseCases.Registration.ViewModels.RegistrationPages;
 using Xunit;
 
 namespace ObviLio.Tests
@@ -131,6 +148,214 @@ namespace ObviLio.Tests
         {
             File.WriteAllText(file, original);
             QMenu.Reload();
+        }
+    }
+}
+
+namespace ObviLio.Tests
+{
+    /// <summary>
+    /// The registration wizard as the shell creates it, against the identity, survey and Canadian
+    /// registration stand-ins and the engine stand-in. The wizard runs on this thread's dispatcher,
+    /// as on the UI thread: its workers report back there, and the tests pump it until a page shows.
+    /// </summary>
+    public class RegistrationWizardTests : IDisposable
+    {
+        private const string Email = "pat@mail.example";
+        private const string PasswordText = "Maple#Tree9";
+        private readonly CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
+        private readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+        private readonly string iniFolder = Path.Combine(Path.GetTempPath(), "reg" + Guid.NewGuid().ToString("N"));
+        private readonly LocalServer server = new LocalServer();
+        private readonly IdentityService identity;
+        private readonly SurveyService survey;
+        private readonly EngineAuth engine;
+        private readonly CQWAppManager app = CQWAppManager.Instance();
+        private readonly AuthenticationServices services;
+        private RegistrationViewModel completed;
+
+        private class ErrorLog : IErrorReport
+        {
+            public void LogData(string data, logType type)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Posts to this thread's dispatcher, as the UI thread's context does. The sign-up page
+        /// queues its next step with BeginInvoke(Delegate), which Mono's dispatcher does not
+        /// implement; that step is run by SignUp below.
+        /// </summary>
+        private class DispatcherContext : SynchronizationContext
+        {
+            private readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    try
+                    {
+                        d(state);
+                    }
+                    catch (NotImplementedException)
+                    {
+                    }
+                }));
+            }
+        }
+
+        public RegistrationWizardTests()
+        {
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            WebRequest.DefaultWebProxy = server.Proxy;
+            Directory.CreateDirectory(iniFolder);
+            File.WriteAllText(Path.Combine(iniFolder, "BullseyeURLs.ini"), "[IAM]\nAuthServerBaseURL=" + server.BaseUrl + "/\nAppToken=app" + Guid.NewGuid().ToString("N")
+                + "\nIUS_ServerBaseURL=" + server.BaseUrl + "\nSurveyServerBaseURL=" + server.BaseUrl + "\nCanRegURL=" + server.BaseUrl + "/v1/registrations/ca\n");
+            identity = server.Service<IdentityService>();
+            survey = server.Service<SurveyService>();
+            survey.ApiKey = AuthSettings.Default.HeaderValue_Authorization_Survey_US;
+            // The method question comes first: answers go by question type, not by position.
+            survey.AddSurvey(AuthSettings.Default.Survey_SurveyID_US, "{\"questions\":{\"question\":["
+                + "{\"questionId\":\"q-pfm\",\"questionText\":\"What did you use before?\",\"questionTypeId\":4,\"answers\":{\"answer\":[{\"id\":\"102416\",\"answerText\":\"Quicken\"},{\"id\":\"102417\",\"answerText\":\"Online Banking\"}]}},"
+                + "{\"questionId\":\"q-buy\",\"questionText\":\"Where did you buy?\",\"questionTypeId\":5,\"answers\":{\"answer\":[{\"id\":\"101498\",\"answerText\":\"Intuit\"},{\"id\":\"101499\",\"answerText\":\"Costco\"}]}}]}}");
+            engine = new EngineAuth { IniFolder = iniFolder };
+            IoC.Register<IAuth>(IoC.IAuth, engine);
+            IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", app);
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new ErrorLog());
+            services = new AuthenticationServices();
+            IoC.Register<IAuthenticationServices>(IoC.IAuthenticationServices, services);
+            services.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
+            app.ftuFlowComplete = false;
+            app.FileDialogChoice = null;
+        }
+
+        public void Dispose()
+        {
+            services.DeactivateQuicken();
+            server.Dispose();
+            Directory.Delete(iniFolder, true);
+            WebRequest.DefaultWebProxy = proxy;
+            SynchronizationContext.SetSynchronizationContext(context);
+            Thread.CurrentThread.CurrentUICulture = uiCulture;
+        }
+
+        private static SecureString Secure(string text)
+        {
+            var secure = new SecureString();
+            foreach (char c in text)
+            {
+                secure.AppendChar(c);
+            }
+            return secure;
+        }
+
+        /// <summary>Reads each field's error as WPF validation does, which fills the page's Error.</summary>
+        private static void Validate(RegistrationWizardBase page, params string[] fields)
+        {
+            foreach (string field in fields)
+            {
+                Assert.Equal("", page[field]);
+            }
+        }
+
+        private static DelegateCommand Command(RegistrationWizardBase page, string name)
+        {
+            return (DelegateCommand)page.GetType().GetProperty(name).GetValue(page, null);
+        }
+
+        /// <summary>Runs the dispatcher until the condition holds or 30 seconds have passed.</summary>
+        private static void WaitUntil(Func<bool> condition)
+        {
+            var frame = new DispatcherFrame();
+            DateTime deadline = DateTime.Now.AddSeconds(30);
+            var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background, (s, e) =>
+            {
+                if (condition() || DateTime.Now > deadline)
+                {
+                    frame.Continue = false;
+                }
+            }, Dispatcher.CurrentDispatcher);
+            timer.Start();
+            Dispatcher.PushFrame(frame);
+            timer.Stop();
+        }
+
+        /// <summary>Runs the dispatcher until the wizard shows the named page.</summary>
+        private static RegistrationWizardBase WaitFor(RegistrationViewModel wizard, string page)
+        {
+            WaitUntil(() => wizard.CurrentViewModel.GetType().Name == page);
+            Assert.True(page == wizard.CurrentViewModel.GetType().Name, "DEBUG busy=" + wizard.IsBusy + " failed=" + wizard.SignUpFailed + " msg=" + wizard.SignUpErrorMessage + " pre=" + wizard.PreExistingAccount);
+            return wizard.CurrentViewModel;
+        }
+
+        private RegistrationViewModel Wizard(RegFlowSelection.RegistrationType type)
+        {
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            return new RegistrationViewModel(false, new SignupEventArgs { RegType = type }, vm => completed = vm);
+        }
+
+        /// <summary>Fills the sign-up page and goes on.</summary>
+        private void SignUp(RegistrationViewModel wizard)
+        {
+            var one = (RegistrationStepOnePageViewModel)WaitFor(wizard, "RegistrationStepOnePageViewModel");
+            one.EmailAddress = Email;
+            one.Password = Secure(PasswordText);
+            one.ConfirmedPassword = Secure(PasswordText);
+            one.SecurityQuestionAnswer = "Rex";
+            Validate(one, "EmailAddress", "Password", "ConfirmedPassword", "SecurityQuestionAnswer");
+            one.NavigateForwardCommand.Execute(null);
+            // The step the page queues on the dispatcher (see DispatcherContext) runs here.
+            WaitUntil(() => !wizard.IsBusy);
+            if (wizard.CurrentViewModel == one && !wizard.SignUpFailed)
+            {
+                typeof(RegistrationStepOnePageViewModel).GetMethod("DoForwardNavigation", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(one, null);
+            }
+        }
+
+        /// <summary>Fills the address and survey page and goes on.</summary>
+        private void Register(RegistrationViewModel wizard, string state, string zip)
+        {
+            var two = (RegistrationStepTwoPageViewModel)WaitFor(wizard, "RegistrationStepTwoPageViewModel");
+            two.FirstName = "Pat";
+            two.LastName = "Lee";
+            two.Address = "12 Elm St";
+            two.City = "Boise";
+            two.State = state;
+            two.Zip = zip;
+            two.SelectedPurchaseLocation = two.PurchaseLocations[1];
+            two.PFMList[0].IsChecked = true;
+            Validate(two, "FirstName", "LastName", "Address", "City", "State", "Zip", "SelectedPurchaseLocation", "PhoneNumber");
+            Assert.True(two.NavigateForwardCommand.CanExecute(null));
+            two.NavigateForwardCommand.Execute(null);
+        }
+
+        [Fact]
+        public void ANewUserSignsUpRegistersAndAnswersTheSurvey()
+        {
+            RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationFirstTime);
+            var intro = (RegistrationIntroPageViewModel)wizard.CurrentViewModel;
+            app.FileDialogChoice = "Home.QDF";
+            intro.CreateNewFileCommand.Execute(null);
+            SignUp(wizard);
+            Register(wizard, "ID", "83702");
+            Command(WaitFor(wizard, "RegistrationMobileOptPageViewModel"), "NavigateForwardCommand").Execute(null);
+            var done = (RegistrationYouAreDonePageViewModel)WaitFor(wizard, "RegistrationYouAreDonePageViewModel");
+            done.FinishRegistrationCommand.Execute(null);
+
+            Assert.Same(wizard, completed);
+            Assert.Equal(System.Windows.Forms.DialogResult.OK, wizard.DialogResult);
+            Assert.True(engine.IsProductRegistered() && engine.IsUserSignedup() && app.NavigatorShown && !app.RegistrationInProgress);
+            Assert.Equal(Email, engine.GetAuthUserName());
+            IdentityService.User user = identity.Users[Email];
+            Assert.Equal(engine.GetUserID(), user.Id);
+            Assert.Equal(engine.GrantId, user.Grants.Single()["grantId"]);
+            Assert.Contains("context=registration", user.ProfileUpdateQueries);
+            Assert.Equal("83702", ((Dictionary<string, object>)((object[])user.Profile["address"])[0])["postalCode"]);
+            var entries = ((object[])((Dictionary<string, object>)survey.Responses[user.Id]["entries"])["entry"]).Cast<Dictionary<string, object>>();
+            Assert.Equal(new[] { "q-buy:101499", "q-pfm:102416" }, entries.Select(e => e["questionId"] + ":" + e["answerId"]));
+            Assert.Equal(Email, CSyncInterface.Instance().CloudUser);
         }
     }
 }
