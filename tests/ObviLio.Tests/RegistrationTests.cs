@@ -286,7 +286,7 @@ namespace ObviLio.Tests
         private static RegistrationWizardBase WaitFor(RegistrationViewModel wizard, string page)
         {
             WaitUntil(() => wizard.CurrentViewModel.GetType().Name == page);
-            Assert.True(page == wizard.CurrentViewModel.GetType().Name, "DEBUG busy=" + wizard.IsBusy + " failed=" + wizard.SignUpFailed + " msg=" + wizard.SignUpErrorMessage + " pre=" + wizard.PreExistingAccount);
+            Assert.Equal(page, wizard.CurrentViewModel.GetType().Name);
             return wizard.CurrentViewModel;
         }
 
@@ -356,6 +356,70 @@ namespace ObviLio.Tests
             var entries = ((object[])((Dictionary<string, object>)survey.Responses[user.Id]["entries"])["entry"]).Cast<Dictionary<string, object>>();
             Assert.Equal(new[] { "q-buy:101499", "q-pfm:102416" }, entries.Select(e => e["questionId"] + ":" + e["answerId"]));
             Assert.Equal(Email, CSyncInterface.Instance().CloudUser);
+        }
+
+        [Fact]
+        public void AnExistingUserSignsIn()
+        {
+            IdentityService.User user = identity.AddUser(Email, PasswordText);
+            user.Profile["email"] = new Dictionary<string, object> { { "address", Email }, { "primary", true } };
+            user.Profile["securityLevel"] = "High";
+            user.Profile["address"] = new object[] { new Dictionary<string, object> { { "address1", "12 Elm St" }, { "postalCode", "83702" }, { "stateOrProvince", "ID" } } };
+            engine.SetUserAsRegistered(true);
+
+            RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationSignIn);
+            var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
+            signIn.UserName = Email;
+            signIn.Password = Secure(PasswordText);
+            Assert.True(signIn.NavigateForwardCommand.CanExecute(null));
+            signIn.NavigateForwardCommand.Execute(null);
+            Command(WaitFor(wizard, "RegistrationMobileOptPageViewModel"), "NavigateForwardCommand").Execute(null);
+            WaitFor(wizard, "RegistrationYouAreDonePageViewModel");
+
+            Assert.True(engine.IsUserSignedup());
+            Assert.Equal(Email, engine.GetAuthUserName());
+            Assert.Equal(user.Id, engine.GetUserID());
+            Assert.Equal(engine.GrantId, user.Grants.Single()["grantId"]);
+            Assert.Equal("83702", wizard.RegistrationInformation.Zip);
+        }
+
+        [Fact]
+        public void ARefusedSignUpEndsOnTheFailurePage()
+        {
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            var wizard = new RegistrationViewModel(false, vm => completed = vm);
+            Command(wizard.CurrentViewModel, "UseCreateLoginCommand").Execute(null);
+            SignUp(wizard);
+            WaitFor(wizard, "RegistrationStepTwoPageViewModel");
+            identity.AddUser(Email, "Other#Pass1");
+            Register(wizard, "ID", "83702");
+            WaitFor(wizard, "RegistrationSignInFailedPageViewModel");
+
+            Assert.Equal(RegistrationViewModel.IUSERROR.IUS_DUPLICATE_USER, wizard.SignUpError);
+            Assert.False(engine.IsProductRegistered());
+            Assert.Empty(identity.Users[Email].ProfileUpdateQueries);
+            Assert.Empty(survey.Responses);
+        }
+
+        [Fact]
+        public void ACanadianInstallRegistersThroughTheCanadianForm()
+        {
+            using (new EngineCountry("CA"))
+            {
+                RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationFirstTime);
+                app.FileDialogChoice = "Home.QDF";
+                ((RegistrationIntroPageViewModel)wizard.CurrentViewModel).CreateNewFileCommand.Execute(null);
+                SignUp(wizard);
+                Register(wizard, "ON", "K1A 0B1");
+                WaitFor(wizard, "RegistrationYouAreDonePageViewModel");
+            }
+
+            var registration = server.Service<CanadaRegistrationService>().Registrations.Single();
+            Assert.Equal(engine.RegId, registration.Key);
+            Assert.Equal(identity.Users[Email].Id, registration.Value["userId"]);
+            Assert.Equal("K1A0B1", registration.Value["postalCode"]);
+            Assert.Equal("ON", registration.Value["province"]);
+            Assert.True(engine.IsProductRegistered());
         }
     }
 }

@@ -584,6 +584,8 @@ namespace UseCases.Registration.Model
         {
             var s = new SignUpRequest();
             s.Username = this.UserName;
+            // The account's id, read before a registration; the Canadian form sends it.
+            s.UserID = this.UserId;
             // The password is converted to a plain string here and stays in the request object.
             s.Password = PasswordHelper.MarshallPasswordString(this.Password);
             s.EmailDetails.EmailID = this.EmailAddress;
