@@ -17,6 +17,7 @@ using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
 using Intuit.Dalvevik.Services.Authentication;
 using LocalServices;
 using QuickenInteropNS;
+using UseCases.Registration.Events;
 using UseCases.Registration.Helper;
 using UseCases.Registration.ViewModels;
 using UseCases.Registration.ViewModels.RegistrationPages;
@@ -334,19 +335,35 @@ namespace ObviLio.Tests
         [Fact]
         public void ANewUserSignsUpRegistersAndAnswersTheSurvey()
         {
+            bool? menuEnabled = null;
+            EventHandler<MenuEventArgs> menu = (s, e) => menuEnabled = e.EnableMenuItems;
+            RegistrationWizardBase.EnableDisableMenuEvent += menu;
             RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationFirstTime);
-            var intro = (RegistrationIntroPageViewModel)wizard.CurrentViewModel;
-            app.FileDialogChoice = "Home.QDF";
-            intro.CreateNewFileCommand.Execute(null);
-            SignUp(wizard);
-            Register(wizard, "ID", "83702");
-            Command(WaitFor(wizard, "RegistrationMobileOptPageViewModel"), "NavigateForwardCommand").Execute(null);
-            var done = (RegistrationYouAreDonePageViewModel)WaitFor(wizard, "RegistrationYouAreDonePageViewModel");
-            done.FinishRegistrationCommand.Execute(null);
+            try
+            {
+                app.FileDialogChoice = "Home.QDF";
+                ((RegistrationIntroPageViewModel)wizard.CurrentViewModel).CreateNewFileCommand.Execute(null);
+                Assert.Equal(CQWAppManager.RegTypeSelected.CREATE_NEW, app.LastFileOpen);
+                SignUp(wizard);
+                var two = WaitFor(wizard, "RegistrationStepTwoPageViewModel");
+                Assert.True(app.RegistrationInProgress);
+                Assert.False(menuEnabled);
+                Command(two, "PrivacyPolicyLinkCommand").Execute(null);
+                Assert.Equal("IAM_PrivacyPolicy.htm", CAuthInterface.LastPopUp);
+                Register(wizard, "ID", "83702");
+                Command(WaitFor(wizard, "RegistrationMobileOptPageViewModel"), "NavigateForwardCommand").Execute(null);
+                ((RegistrationYouAreDonePageViewModel)WaitFor(wizard, "RegistrationYouAreDonePageViewModel")).FinishRegistrationCommand.Execute(null);
+            }
+            finally
+            {
+                RegistrationWizardBase.EnableDisableMenuEvent -= menu;
+            }
 
             Assert.Same(wizard, completed);
             Assert.Equal(System.Windows.Forms.DialogResult.OK, wizard.DialogResult);
-            Assert.True(engine.IsProductRegistered() && engine.IsUserSignedup() && app.NavigatorShown && !app.RegistrationInProgress);
+            Assert.True(menuEnabled);
+            Assert.False(app.RegistrationInProgress);
+            Assert.True(engine.IsProductRegistered() && engine.IsUserSignedup() && app.NavigatorShown);
             Assert.Equal(Email, engine.GetAuthUserName());
             IdentityService.User user = identity.Users[Email];
             Assert.Equal(engine.GetUserID(), user.Id);

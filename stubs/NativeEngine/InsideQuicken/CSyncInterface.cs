@@ -1,5 +1,7 @@
 // Stand-in for the engine's cloud-sync interface: it keeps the cloud user and the default sync
-// choice it is given, and counts the valid accounts of the open data file.
+// choice it is given, and counts the accounts of the engine state (QMenu.txt).
+using System.Linq;
+
 namespace InsideQuicken
 {
     public class CSyncInterface
@@ -15,8 +17,6 @@ namespace InsideQuicken
             return myInstance;
         }
 
-        public int ValidAccounts { get; set; }
-
         public string CloudUser { get; private set; }
 
         public string CloudZip { get; private set; }
@@ -25,7 +25,9 @@ namespace InsideQuicken
 
         public int GetValidAccountsCount()
         {
-            return ValidAccounts;
+            var menu = new QMenu();
+            return menu.GetBankAccounts().Concat(menu.GetInvestingAccounts()).Concat(menu.GetHouseAccts())
+                .Concat(menu.GetBizAccounts()).Concat(menu.GetRentalAccounts()).Count();
         }
 
         public void RegisterCloudUser(string user, string zip)
