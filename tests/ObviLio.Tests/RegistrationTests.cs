@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,7 @@ using System.Security;
 using System.Threading;
 using System.Windows.Threading;
 using InsideQuicken;
+using Intuit.Dalvevik.Map.ViewModels;
 using Intuit.Dalvevik.Quicken.Capabilities.App;
 using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;
@@ -416,6 +418,42 @@ namespace ObviLio.Tests
             Assert.False(engine.IsProductRegistered());
             Assert.Empty(identity.Users[Email].ProfileUpdateQueries);
             Assert.Empty(survey.Responses);
+        }
+
+        [Fact]
+        public void AnUpgradeWithoutAnOpenedFileAsksForTheUpgradeFlowAgain()
+        {
+            var requests = new List<RegistrationIntroEventArgs>();
+            EventHandler<RegistrationIntroEventArgs> handler = (s, e) => requests.Add(e);
+            CQMainManager.Instance().RegistrationProcessIntro += handler;
+            try
+            {
+                RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationEUpgrade);
+                Command(wizard.CurrentViewModel, "UpgradeOptionSelected").Execute(null);
+            }
+            finally
+            {
+                CQMainManager.Instance().RegistrationProcessIntro -= handler;
+            }
+
+            Assert.Equal(CQWAppManager.RegTypeSelected.UPGRADE, app.LastFileOpen);
+            Assert.Equal(RegFlowSelection.RegistrationType.RegistrationEUpgrade, requests.Single().RegFlowEnum);
+            Assert.False(app.FTUInProgress);
+        }
+
+        [Fact]
+        public void TheHostClosesTheWizardThroughTheDialogInterface()
+        {
+            IDialogViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationSignIn);
+            bool closeRequested = false;
+            wizard.RequestDialogClose += (s, e) => closeRequested = true;
+            var closing = new CancelEventArgs();
+            wizard.OnDialogWindowClosing(this, closing);
+            wizard.CloseDialog();
+
+            Assert.False(closing.Cancel);
+            Assert.True(closeRequested);
+            Assert.Same(wizard, completed);
         }
 
         [Fact]
