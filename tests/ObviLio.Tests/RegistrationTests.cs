@@ -236,6 +236,7 @@ namespace ObviLio.Tests
 
         public void Dispose()
         {
+            app.SetRegistrationInProgress(false);
             services.DeactivateQuicken();
             server.Dispose();
             Directory.Delete(iniFolder, true);
