@@ -6,8 +6,7 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
     public class RegFlowSelection
     {
         /// <summary>
-        /// NoType, the default, is the plain registration dialog. The Reg* names of the older
-        /// registration pages share the value of the OPEN_* name that means the same step.
+        /// NoType, the default, is the plain registration dialog.
         /// </summary>
         public enum RegistrationType
         {
@@ -21,11 +20,7 @@ namespace Intuit.Dalvevik.Quicken.Interface.App
             OPEN_FILE_UPGRADE = 7,
             OPEN_MONEY_CONVERSION = 8,
             OPEN_FILE_UPGRADE_LOGIN = 9,
-            OPEN_FILE_UPGRADE_CREATED = 10,
-            RegRestore = 11,
-            RegNew = OPEN_NEW_FILE,
-            RegUpgrade = OPEN_FILE_UPGRADE,
-            RegConvert = OPEN_MONEY_CONVERSION
+            OPEN_FILE_UPGRADE_CREATED = 10
         }
     }
 }
