@@ -227,6 +227,8 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
 
             this.isContainerOpen = true;
             this.containerPath = filePath;
+            this.zipFileInstance?.Dispose();
+            this.zipFileInstance = null;
         }
 
         private void LoadManifestDocumentsList()
@@ -377,6 +379,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
             catch (UnauthorizedAccessException exception)
             {
                 Logger.Instance().Error("FileIO.ZipContainer.ZipFiles.UnauthorizedAccessException");
+                ZipContainerHelper.TryDelete(tempFileName);
                 throw new PersistenceException(ContainerErrorCodes.AccessDenied, exception.Message, exception);
             }
             catch (IOException exception)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Intuit.Dalvevik.Wte.TaxContainer;
 using Ionic.Zip;
@@ -148,6 +149,36 @@ namespace ObviLio.Tests
             }
 
             Assert.Equal(PlainText, ReadText(path, EntityType.TAXML));
+        }
+
+        [Fact]
+        public void OpeningAnotherContainerReadsThatContainer()
+        {
+            string first = Path.Combine(dir, "first.tax"), second = Path.Combine(dir, "second.tax");
+            Save(first, Doc(EntityType.TAXML, "first"));
+            Save(second, Doc(EntityType.TAXML, "second"));
+            using (var container = new ZipContainer())
+            {
+                container.OpenContainerAndPrepareManifest(first);
+                Assert.Equal("first", Encoding.UTF8.GetString(container.GetDocument(EntityType.TAXML).DocumentContent));
+
+                container.OpenContainerAndPrepareManifest(second);
+                Assert.Equal("second", Encoding.UTF8.GetString(container.GetDocument(EntityType.TAXML).DocumentContent));
+            }
+        }
+
+        [Fact]
+        public void TheErrorCodeSurvivesSerialization()
+        {
+            var formatter = new BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, new PersistenceException(ContainerErrorCodes.CorruptContainer, "Corrupt Tax Container"));
+                stream.Position = 0;
+                var error = (PersistenceException)formatter.Deserialize(stream);
+                Assert.Equal(ContainerErrorCodes.CorruptContainer, error.ContainerExceptionErrorCode);
+                Assert.Equal("Corrupt Tax Container", error.Message);
+            }
         }
 
         [Fact]
