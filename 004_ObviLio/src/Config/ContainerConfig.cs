@@ -7,6 +7,7 @@ using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
 using Intuit.Dalvevik.Quicken.Interface.Net;
 using Intuit.Dalvevik.Services.Authentication;
+using Intuit.VALRENO.BillPay.Helper;
 using ObviLio.Helpers;
 using ObviLio.ViewModels;
 using QuickenInteropNS;
@@ -25,6 +26,8 @@ namespace ObviLio.Config
                                           "ObviLio", "ObviLio.log");
             IoC.Register<IErrorReport>(typeof(IErrorReport).ToString(), new ErrorLog(logFile));
             IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", CQWAppManager.Instance());
+            // The engine hands its bill data to the bill-pay part after each change.
+            CQWAppManager.Instance().BillPayDataChanged += BillPayHelper.Instance.ParseBillPayData;
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", new EngineAuth());
 
             // Setting the version registers the OAuth service that other parts resolve directly.
