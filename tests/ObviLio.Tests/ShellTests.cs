@@ -1,10 +1,16 @@
+using Intuit.VALRENO.BillPay.Helper;
+using Intuit.VALRENO.BillPay.Models;
+using Newtonsoft.Json;
+using ObviLio.Config;
 using ObviLio.Helpers;
+using QuickenInteropNS;
 using Xunit;
 
 namespace ObviLio.Tests
 {
     /// <summary>
-    /// The start switches as Program.Main hands the command line to AppLoadHelper.
+    /// The start switches as Program.Main hands the command line to AppLoadHelper, and what the
+    /// start joins.
     /// </summary>
     public class ShellTests
     {
@@ -51,6 +57,23 @@ namespace ObviLio.Tests
             helper.ParseCommandLineArguments(new[] { "-x" });
 
             Assert.False(helper.ShouldShowMainWindow());
+        }
+
+        [Fact]
+        public void StartHandsTheEnginesBillDataToBillPay()
+        {
+            ContainerConfig.ConfigureContainer();
+            CQWAppManager engine = CQWAppManager.Instance();
+            try
+            {
+                uint billerQid = engine.StoreBillersInformation(JsonConvert.SerializeObject(new BillerDetails { BillerId = "BLR-1", DisplayName = "Water" }));
+
+                Assert.Equal("Water", BillPayHelper.Instance.Billers[billerQid].DisplayName);
+            }
+            finally
+            {
+                engine.BillPayDataChanged -= BillPayHelper.Instance.ParseBillPayData;
+            }
         }
     }
 }
