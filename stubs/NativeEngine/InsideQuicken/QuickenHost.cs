@@ -1,5 +1,6 @@
 // Stand-in for the engine's host window (qw.dll): a plain window in place of the engine's main
-// window, showing the start type and the command lines it was given.
+// window, showing the start type and the command lines it was given, with the engine's requests
+// of the managed side (EngineRequests.cs).
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
@@ -57,6 +58,7 @@ namespace InsideQuicken
             var window = new Form { Text = "Quicken" };
             label = new Label { Dock = System.Windows.Forms.DockStyle.Fill };
             window.Controls.Add(label);
+            EngineRequests.AddTo(window, label);
             return new HandleRef(this, window.Handle);
         }
 
