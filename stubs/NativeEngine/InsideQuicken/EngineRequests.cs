@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Intuit.Dalvevik.Quicken.Interface.App;
 using QuickenInteropNS;
 
 namespace InsideQuicken
@@ -13,7 +14,7 @@ namespace InsideQuicken
         /// <summary>
         /// Adds the requests below the label: security lookup and selection for the name in the
         /// box, a patch download of the URL in the box, the support contact message, the CC error
-        /// file update and the usage upload.
+        /// file update, a sign-in for the engine's auth headers and the usage upload.
         /// </summary>
         internal static void AddTo(Form window, Label label)
         {
@@ -46,6 +47,11 @@ namespace InsideQuicken
                     return IntPtr.Zero;
                 });
                 return path;
+            });
+            Add(panel, label, "Sign in", () =>
+            {
+                CQMainManager.Instance().FireRequestAuthHeaders(new RequestAuthHeadersEventArgs { ShowUIAlways = true, bMaintainSession = true });
+                return "requested";
             });
             Add(panel, label, "Upload usage", () =>
             {
