@@ -173,6 +173,8 @@ namespace ObviLio.Tests
         public void AnAccountAddedThroughTheServiceGivesItsBillerAndBill()
         {
             var client = new BillPayRestClientService();
+            // The client asks for headers for itself: nothing is handed to the engine.
+            Assert.Empty(fixture.Engine.SentAuthHeaders);
             string error;
             Assert.True(client.PopulateStaticBillersList(out error));
             Assert.Contains(BillPayHelper.Instance.StaticBillerItemList, item => item.DisplayName == "City Power" && item.CredentialFields.Password == "Password");
