@@ -404,6 +404,34 @@ namespace ObviLio.Tests
         }
 
         [Fact]
+        public void AnAccountWithoutASecurityAnswerCompletesItsProfile()
+        {
+            IdentityService.User user = identity.AddUser(Email, PasswordText);
+            user.Profile["email"] = new Dictionary<string, object> { { "address", Email }, { "primary", true } };
+            user.Profile["securityLevel"] = "Low";
+            user.Profile["address"] = new object[] { new Dictionary<string, object> { { "postalCode", "83702" } } };
+            engine.SetUserAsRegistered(true);
+
+            RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationSignIn);
+            var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
+            signIn.UserName = Email;
+            signIn.Password = Secure(PasswordText);
+            signIn.NavigateForwardCommand.Execute(null);
+            var profile = (RegistrationCompleteProfilePageViewModel)WaitFor(wizard, "RegistrationCompleteProfilePageViewModel");
+            Assert.False(profile.NavigateForwardCommand.CanExecute(null));
+            profile.SecurityQuestionAnswer = "Rex";
+            Validate(profile, "SecurityQuestionAnswer", "Zip");
+            Assert.True(profile.NavigateForwardCommand.CanExecute(null));
+            profile.NavigateForwardCommand.Execute(null);
+            WaitFor(wizard, "RegistrationMobileOptPageViewModel");
+
+            Assert.Equal(SignUpRequest.eSecurityLevel.High, Enum.Parse(typeof(SignUpRequest.eSecurityLevel), (string)user.Profile["securityLevel"]));
+            var challenge = (Dictionary<string, object>)((object[])user.Profile["challengeQuestionAnswer"]).Single();
+            Assert.Equal(wizard.RegistrationInformation.SelectedSecurityQuestion, challenge["question"]);
+            Assert.Equal("Rex", challenge["answer"]);
+        }
+
+        [Fact]
         public void ARefusedSignUpEndsOnTheFailurePage()
         {
             SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
@@ -440,6 +468,31 @@ namespace ObviLio.Tests
             Assert.Equal(CQWAppManager.RegTypeSelected.UPGRADE, app.LastFileOpen);
             Assert.Equal(RegFlowSelection.RegistrationType.RegistrationEUpgrade, requests.Single().RegFlowEnum);
             Assert.False(app.FTUInProgress);
+        }
+
+        [Fact]
+        public void SigningOutOfThePrefilledIdStartsTheWizardAgain()
+        {
+            engine.SetAuthUserNameAndSignedUpState(Email, true);
+            var requests = new List<RegistrationIntroEventArgs>();
+            EventHandler<RegistrationIntroEventArgs> handler = (s, e) => requests.Add(e);
+            CQMainManager.Instance().RegistrationProcessIntro += handler;
+            RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationCheckBookUpgrade);
+            try
+            {
+                var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
+                Assert.Equal(Email, signIn.UserName);
+                signIn.SignOutFromIntuitIdCommand.Execute(null);
+            }
+            finally
+            {
+                CQMainManager.Instance().RegistrationProcessIntro -= handler;
+            }
+
+            Assert.False(engine.IsUserSignedup());
+            Assert.Same(wizard, completed);
+            Assert.Equal(System.Windows.Forms.DialogResult.Cancel, wizard.DialogResult);
+            Assert.Equal(RegFlowSelection.RegistrationType.RegistrationSignIn, requests.Single().RegFlowEnum);
         }
 
         [Fact]

@@ -44,8 +44,9 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             UpdateUserInfoWorker.DoWork += DoUpdateUserInfo;
             UpdateUserInfoWorker.RunWorkerCompleted += OnUpdateUserInfoComplete;
 
-            // An empty question defaults to the first entry in the list.
-            if (RegistrationInformation.SelectedSecurityQuestion == string.Empty)
+            // An empty or unset question (none is read back from the account) defaults to the
+            // first entry in the list.
+            if (string.IsNullOrEmpty(RegistrationInformation.SelectedSecurityQuestion))
             {
                 RegistrationInformation.SelectedSecurityQuestion = _securityQuestions[0];
             }
