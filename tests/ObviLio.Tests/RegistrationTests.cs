@@ -432,6 +432,22 @@ namespace ObviLio.Tests
         }
 
         [Fact]
+        public void ATakenEmailGoesBackToSignIn()
+        {
+            identity.AddUser(Email, PasswordText);
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            var wizard = new RegistrationViewModel(false, vm => completed = vm);
+            Command(wizard.CurrentViewModel, "UseCreateLoginCommand").Execute(null);
+            SignUp(wizard);
+            WaitFor(wizard, "RegistrationSignInPageViewModel");
+
+            Assert.True(wizard.PreExistingAccount);
+            Assert.False(wizard.SignUpFailed);
+            Assert.Equal(Email, wizard.RegistrationInformation.UserName);
+            Assert.Single(identity.Users);
+        }
+
+        [Fact]
         public void ARefusedSignUpEndsOnTheFailurePage()
         {
             SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
@@ -471,7 +487,7 @@ namespace ObviLio.Tests
         }
 
         [Fact]
-        public void SigningOutOfThePrefilledIdStartsTheWizardAgain()
+        public void HelpAndSigningOutOfThePrefilledId()
         {
             engine.SetAuthUserNameAndSignedUpState(Email, true);
             var requests = new List<RegistrationIntroEventArgs>();
@@ -482,6 +498,8 @@ namespace ObviLio.Tests
             {
                 var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
                 Assert.Equal(Email, signIn.UserName);
+                signIn.HelpCommand.Execute(null);
+                Assert.Equal((int)EnumQWMenu.QMENU_HELP, app.LastMenuEvent);
                 signIn.SignOutFromIntuitIdCommand.Execute(null);
             }
             finally
