@@ -31,11 +31,11 @@ namespace QuickenInteropNS
         }
 
         /// <summary>
-        /// The engine refuses to close while it runs a modal loop.
+        /// The engine refuses to close while it runs a modal loop or a registration is in progress.
         /// </summary>
         public bool DoShutdownQuicken(bool force)
         {
-            ShutdownDone = force || !ModalLoop;
+            ShutdownDone = force || (!ModalLoop && !RegistrationInProgress);
             return ShutdownDone;
         }
 
