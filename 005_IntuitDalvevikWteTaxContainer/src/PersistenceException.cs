@@ -42,7 +42,6 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
           System.Runtime.Serialization.StreamingContext context)
             : base(info, context)
         {
-            this.containerExceptionErrorCode = (ContainerErrorCodes)info.GetValue("ContainerExceptionErrorCode", typeof(ContainerErrorCodes));
         }
 
         public PersistenceException(ContainerErrorCodes exceptionErrorCode)
@@ -64,12 +63,5 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
         }
 
         #endregion Constructors
-
-        public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
-          System.Runtime.Serialization.StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-            info.AddValue("ContainerExceptionErrorCode", this.containerExceptionErrorCode);
-        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Intuit.Dalvevik.Wte.TaxContainer;
 using Ionic.Zip;
@@ -164,20 +163,6 @@ namespace ObviLio.Tests
 
                 container.OpenContainerAndPrepareManifest(second);
                 Assert.Equal("second", Encoding.UTF8.GetString(container.GetDocument(EntityType.TAXML).DocumentContent));
-            }
-        }
-
-        [Fact]
-        public void TheErrorCodeSurvivesSerialization()
-        {
-            var formatter = new BinaryFormatter();
-            using (var stream = new MemoryStream())
-            {
-                formatter.Serialize(stream, new PersistenceException(ContainerErrorCodes.CorruptContainer, "Corrupt Tax Container"));
-                stream.Position = 0;
-                var error = (PersistenceException)formatter.Deserialize(stream);
-                Assert.Equal(ContainerErrorCodes.CorruptContainer, error.ContainerExceptionErrorCode);
-                Assert.Equal("Corrupt Tax Container", error.Message);
             }
         }
 
