@@ -3,7 +3,11 @@ using System.Windows.Input;
 
 namespace System.Windows.Interactivity
 {
-    public abstract class Behavior : Freezable, IAttachedObject
+    /// <summary>
+    /// What behaviors, triggers and actions share: the element they are attached to, and the
+    /// hooks run when they are attached and detached.
+    /// </summary>
+    public abstract class AttachedObject : Freezable, IAttachedObject
     {
         protected DependencyObject AssociatedObject { get; private set; }
 
@@ -12,13 +16,13 @@ namespace System.Windows.Interactivity
             get { return AssociatedObject; }
         }
 
-        public void Attach(DependencyObject dependencyObject)
+        public virtual void Attach(DependencyObject dependencyObject)
         {
             AssociatedObject = dependencyObject;
             OnAttached();
         }
 
-        public void Detach()
+        public virtual void Detach()
         {
             OnDetaching();
             AssociatedObject = null;
@@ -36,6 +40,10 @@ namespace System.Windows.Interactivity
         {
             return (Freezable)Activator.CreateInstance(GetType());
         }
+    }
+
+    public abstract class Behavior : AttachedObject
+    {
     }
 
     public abstract class Behavior<T> : Behavior where T : DependencyObject
@@ -46,46 +54,14 @@ namespace System.Windows.Interactivity
         }
     }
 
-    public abstract class TriggerAction : Freezable, IAttachedObject
+    public abstract class TriggerAction : AttachedObject
     {
-        protected DependencyObject AssociatedObject { get; private set; }
-
-        DependencyObject IAttachedObject.AssociatedObject
-        {
-            get { return AssociatedObject; }
-        }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            AssociatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
         internal void CallInvoke(object parameter)
         {
             Invoke(parameter);
         }
 
         protected abstract void Invoke(object parameter);
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
-        }
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject

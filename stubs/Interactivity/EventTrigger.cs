@@ -5,7 +5,7 @@ using System.Windows.Markup;
 namespace System.Windows.Interactivity
 {
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Freezable, IAttachedObject
+    public abstract class TriggerBase : AttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey = DependencyProperty.RegisterReadOnly(
             "Actions", typeof(TriggerActionCollection), typeof(TriggerBase), null);
@@ -22,20 +22,16 @@ namespace System.Windows.Interactivity
             get { return (TriggerActionCollection)GetValue(ActionsProperty); }
         }
 
-        public DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
+        public override void Attach(DependencyObject dependencyObject)
         {
-            AssociatedObject = dependencyObject;
             Actions.Attach(dependencyObject);
-            OnAttached();
+            base.Attach(dependencyObject);
         }
 
-        public void Detach()
+        public override void Detach()
         {
-            OnDetaching();
+            base.Detach();
             Actions.Detach();
-            AssociatedObject = null;
         }
 
         protected void InvokeActions(object parameter)
@@ -44,19 +40,6 @@ namespace System.Windows.Interactivity
             {
                 action.CallInvoke(parameter);
             }
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
         }
     }
 
