@@ -34,13 +34,6 @@ namespace ObviLio.Tests
         private readonly AuthenticationServices services;
         private readonly List<AuthEventArgs> prompts = new List<AuthEventArgs>();
 
-        private class ErrorLog : IErrorReport
-        {
-            public void LogData(string data, logType type)
-            {
-            }
-        }
-
         public AuthenticationServicesTests()
         {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
@@ -51,7 +44,7 @@ namespace ObviLio.Tests
             engine = new EngineAuth { IniFolder = iniFolder };
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", engine);
             IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", CQWAppManager.Instance());
-            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new ErrorLog());
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new NullErrorReport());
             services = new AuthenticationServices();
             IoC.Register<IAuthenticationServices>(IAuthenticationServices_Field.name, services);
             services.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;

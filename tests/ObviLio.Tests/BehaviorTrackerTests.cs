@@ -21,13 +21,6 @@ namespace ObviLio.Tests
     /// </summary>
     public class BehaviorTrackerTests : IDisposable
     {
-        private class Log : IErrorReport
-        {
-            public void LogData(string data, logType type)
-            {
-            }
-        }
-
         private readonly string previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly object tracker;
         private readonly string behaviorFolder;
@@ -36,7 +29,7 @@ namespace ObviLio.Tests
         public BehaviorTrackerTests()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ObviLioTests"));
-            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new Log());
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new NullErrorReport());
             tracker = typeof(BehaviorTracker).GetMethod("Instance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             var dataFolder = (string)Field("dataFolderPath").GetValue(tracker);
             behaviorFolder = dataFolder + @"Behavior\";

@@ -85,13 +85,6 @@ namespace ObviLio.Tests
         private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
         private readonly CQWAppManager engine = new CQWAppManager();
 
-        private class ErrorLog : IErrorReport
-        {
-            public void LogData(string data, logType type)
-            {
-            }
-        }
-
         public BillPayTests(BillPayFixture fixture)
         {
             this.fixture = fixture;
@@ -109,7 +102,7 @@ namespace ObviLio.Tests
         internal static void Register(BillPayFixture fixture)
         {
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", fixture.Engine);
-            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new ErrorLog());
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new NullErrorReport());
             IoC.Register<IWebResponse>(typeof(IWebResponse).ToString(), new WebResponse());
         }
 

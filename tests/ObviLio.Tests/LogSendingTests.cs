@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Intuit.Spc.Authorization;
 using Ionic.Zip;
 using LocalServices;
 using QInformationSender;
@@ -38,7 +39,7 @@ namespace ObviLio.Tests
         [Fact]
         public void TheLogsAreZippedAndUploadedWithTheBearerToken()
         {
-            services.SignInUser("pat", Secure(Password));
+            services.SignInUser("pat", SecureStringUtility.ConvertToSecureString(Password));
             var collector = new QWInformationCollector { IncidentID = "INC1234" };
 
             collector.StartProcessing();

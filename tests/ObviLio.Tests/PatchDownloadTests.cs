@@ -24,18 +24,11 @@ namespace ObviLio.Tests
         private readonly string file = Path.GetTempFileName();
         private readonly FieldInfo cache = typeof(RuntimeConfigHelper).GetField("runtimeConfigData", BindingFlags.NonPublic | BindingFlags.Static);
 
-        private class ErrorLog : IErrorReport
-        {
-            public void LogData(string data, logType type)
-            {
-            }
-        }
-
         public PatchDownloadTests()
         {
             WebRequest.DefaultWebProxy = server.Proxy;
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", new EngineAuth());
-            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new ErrorLog());
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new NullErrorReport());
             cache.SetValue(null, null);
         }
 

@@ -17,6 +17,7 @@ using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Quicken.Interface.Commanding;
 using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
 using Intuit.Dalvevik.Services.Authentication;
+using Intuit.Spc.Authorization;
 using LocalServices;
 using QuickenInteropNS;
 using UseCases.Registration.Events;
@@ -32,16 +33,6 @@ namespace ObviLio.Tests
     /// </summary>
     public class RegistrationValidationTests
     {
-        private static SecureString Secure(string text)
-        {
-            var secure = new SecureString();
-            foreach (char c in text)
-            {
-                secure.AppendChar(c);
-            }
-            return secure;
-        }
-
         [Fact]
         public void EmailAddress()
         {
@@ -53,12 +44,12 @@ namespace ObviLio.Tests
         [Fact]
         public void PasswordAndItsMatch()
         {
-            Assert.Equal("", ValidationHelper.PasswordValidator(Secure("Maple#Tree9")));
-            Assert.Contains("monotonic", ValidationHelper.PasswordValidator(Secure("123456")));
-            Assert.Contains("monotonic", ValidationHelper.PasswordValidator(Secure("97531")));
-            Assert.Contains("cannot contain spaces", ValidationHelper.PasswordValidator(Secure("Maple Tree9")));
-            Assert.True(ValidationHelper.SecureStringEqual(Secure("Maple#Tree9"), Secure("Maple#Tree9")));
-            Assert.False(ValidationHelper.SecureStringEqual(Secure("Maple#Tree9"), Secure("maple#tree9")));
+            Assert.Equal("", ValidationHelper.PasswordValidator(SecureStringUtility.ConvertToSecureString("Maple#Tree9")));
+            Assert.Contains("monotonic", ValidationHelper.PasswordValidator(SecureStringUtility.ConvertToSecureString("123456")));
+            Assert.Contains("monotonic", ValidationHelper.PasswordValidator(SecureStringUtility.ConvertToSecureString("97531")));
+            Assert.Contains("cannot contain spaces", ValidationHelper.PasswordValidator(SecureStringUtility.ConvertToSecureString("Maple Tree9")));
+            Assert.True(ValidationHelper.SecureStringEqual(SecureStringUtility.ConvertToSecureString("Maple#Tree9"), SecureStringUtility.ConvertToSecureString("Maple#Tree9")));
+            Assert.False(ValidationHelper.SecureStringEqual(SecureStringUtility.ConvertToSecureString("Maple#Tree9"), SecureStringUtility.ConvertToSecureString("maple#tree9")));
         }
 
         [Fact]
@@ -178,13 +169,6 @@ namespace ObviLio.Tests
         private readonly AuthenticationServices services;
         private RegistrationViewModel completed;
 
-        private class ErrorLog : IErrorReport
-        {
-            public void LogData(string data, logType type)
-            {
-            }
-        }
-
         /// <summary>
         /// Posts to this thread's dispatcher, as the UI thread's context does. The sign-up page
         /// queues its next step with BeginInvoke(Delegate), which Mono's dispatcher does not
@@ -226,7 +210,7 @@ namespace ObviLio.Tests
             engine = new EngineAuth { IniFolder = iniFolder };
             IoC.Register<IAuth>(IoC.IAuth, engine);
             IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", app);
-            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new ErrorLog());
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new NullErrorReport());
             services = new AuthenticationServices();
             IoC.Register<IAuthenticationServices>(IoC.IAuthenticationServices, services);
             services.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
@@ -243,16 +227,6 @@ namespace ObviLio.Tests
             WebRequest.DefaultWebProxy = proxy;
             SynchronizationContext.SetSynchronizationContext(context);
             Thread.CurrentThread.CurrentUICulture = uiCulture;
-        }
-
-        private static SecureString Secure(string text)
-        {
-            var secure = new SecureString();
-            foreach (char c in text)
-            {
-                secure.AppendChar(c);
-            }
-            return secure;
         }
 
         /// <summary>Reads each field's error as WPF validation does, which fills the page's Error.</summary>
@@ -305,8 +279,8 @@ namespace ObviLio.Tests
         {
             var one = (RegistrationStepOnePageViewModel)WaitFor(wizard, "RegistrationStepOnePageViewModel");
             one.EmailAddress = Email;
-            one.Password = Secure(PasswordText);
-            one.ConfirmedPassword = Secure(PasswordText);
+            one.Password = SecureStringUtility.ConvertToSecureString(PasswordText);
+            one.ConfirmedPassword = SecureStringUtility.ConvertToSecureString(PasswordText);
             one.SecurityQuestionAnswer = "Rex";
             Validate(one, "EmailAddress", "Password", "ConfirmedPassword", "SecurityQuestionAnswer");
             one.NavigateForwardCommand.Execute(null);
@@ -390,7 +364,7 @@ namespace ObviLio.Tests
             RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationSignIn);
             var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
             signIn.UserName = Email;
-            signIn.Password = Secure(PasswordText);
+            signIn.Password = SecureStringUtility.ConvertToSecureString(PasswordText);
             Assert.True(signIn.NavigateForwardCommand.CanExecute(null));
             signIn.NavigateForwardCommand.Execute(null);
             Command(WaitFor(wizard, "RegistrationMobileOptPageViewModel"), "NavigateForwardCommand").Execute(null);
@@ -415,7 +389,7 @@ namespace ObviLio.Tests
             RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationSignIn);
             var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
             signIn.UserName = Email;
-            signIn.Password = Secure(PasswordText);
+            signIn.Password = SecureStringUtility.ConvertToSecureString(PasswordText);
             signIn.NavigateForwardCommand.Execute(null);
             var profile = (RegistrationCompleteProfilePageViewModel)WaitFor(wizard, "RegistrationCompleteProfilePageViewModel");
             Assert.False(profile.NavigateForwardCommand.CanExecute(null));

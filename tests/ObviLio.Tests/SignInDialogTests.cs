@@ -10,6 +10,7 @@ using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Quicken.Interface.ErrorReport;
 using Intuit.Dalvevik.Services.Authentication;
+using Intuit.Spc.Authorization;
 using LocalServices;
 using QuickenInteropNS;
 using UseCases.SignIn.ViewModels;
@@ -30,13 +31,6 @@ namespace ObviLio.Tests
         protected readonly EngineAuth engine;
         protected readonly AuthenticationServices services;
 
-        private class ErrorLog : IErrorReport
-        {
-            public void LogData(string data, logType type)
-            {
-            }
-        }
-
         protected SignedInServicesFixture()
         {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
@@ -46,7 +40,7 @@ namespace ObviLio.Tests
             engine = new EngineAuth { IniFolder = folder };
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", engine);
             IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", CQWAppManager.Instance());
-            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new ErrorLog());
+            IoC.Register<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport", new NullErrorReport());
             services = new AuthenticationServices();
             IoC.Register<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices", services);
             services.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
@@ -64,15 +58,6 @@ namespace ObviLio.Tests
             Thread.CurrentThread.CurrentUICulture = uiCulture;
         }
 
-        protected static SecureString Secure(string text)
-        {
-            var secure = new SecureString();
-            foreach (char c in text)
-            {
-                secure.AppendChar(c);
-            }
-            return secure;
-        }
     }
 
     /// <summary>The sign-in dialog's view model as the shell creates it, against the identity stand-in.</summary>
@@ -89,7 +74,7 @@ namespace ObviLio.Tests
 
         private void SignIn(SignInViewModel vm, string password, Func<bool> done)
         {
-            vm.Password = Secure(password);
+            vm.Password = SecureStringUtility.ConvertToSecureString(password);
             Assert.True(vm.SignInCommand.CanExecute(null));
             vm.SignInCommand.Execute(null);
             Assert.True(SpinWait.SpinUntil(done, 20000));
@@ -127,7 +112,7 @@ namespace ObviLio.Tests
         public void AnEmptyIdCannotSignIn()
         {
             var vm = NewDialog("");
-            vm.Password = Secure(Password);
+            vm.Password = SecureStringUtility.ConvertToSecureString(Password);
 
             Assert.False(vm.SignInCommand.CanExecute(null));
         }
@@ -142,13 +127,13 @@ namespace ObviLio.Tests
             Assert.True(vm.CreatePasswordVault);
             Assert.False(closed);
 
-            vm.VaultPassword = Secure("abc");
+            vm.VaultPassword = SecureStringUtility.ConvertToSecureString("abc");
             Assert.Contains("Password", vm["VaultPassword"]);
             Assert.Equal("VaultPassword", vm.Error);
             Assert.False(vm.SignInOrCreateVaultCommand.CanExecute(null));
 
-            vm.VaultPassword = Secure("vault#123");
-            vm.ConfirmVaultPassword = Secure("vault#123");
+            vm.VaultPassword = SecureStringUtility.ConvertToSecureString("vault#123");
+            vm.ConfirmVaultPassword = SecureStringUtility.ConvertToSecureString("vault#123");
             Assert.Equal("", vm["VaultPassword"] + vm["ConfirmVaultPassword"]);
             vm.SignInOrCreateVaultCommand.Execute(null);
 
