@@ -245,8 +245,9 @@ namespace Intuit.Spc.Authorization
 
         /// <summary>
         /// Sends one request and returns the body of a success answer. A Bearer challenge goes to
-        /// ApplicationHttpTransaction, an error JSON becomes an AuthorizationException, and a
-        /// failure without either passes through as the WebException.
+        /// ApplicationHttpTransaction, an error JSON becomes an AuthorizationException (an unknown
+        /// client also drops the stored registration), and a failure without either passes
+        /// through as the WebException.
         /// </summary>
         private string Send(string method, string path, string form, string authorization)
         {
@@ -300,7 +301,16 @@ namespace Intuit.Spc.Authorization
                 {
                     throw;
                 }
-                throw AuthorizationException.CreateServerErrorException(errorResponse.StatusCode, error.Error, AuthorizationServerErrorParser.Parse(error.Error), error.ErrorDescription, error.ErrorReason, error.ErrorReasonDetail, webException);
+                AuthorizationServerError serverError = AuthorizationServerErrorParser.Parse(error.Error);
+                if (serverError == AuthorizationServerError.InvalidClient)
+                {
+                    // The server no longer knows this client: its registration and tokens are
+                    // dropped, so the next sign-in activates again.
+                    ClearTokens();
+                    mSecureData.ClientId = null;
+                    mSecureData.ClientSecret = null;
+                }
+                throw AuthorizationException.CreateServerErrorException(errorResponse.StatusCode, error.Error, serverError, error.ErrorDescription, error.ErrorReason, error.ErrorReasonDetail, webException);
             }
         }
     }

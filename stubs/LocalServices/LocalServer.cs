@@ -67,12 +67,15 @@ namespace LocalServices
         private readonly List<Route> routes = new List<Route>();
         private readonly Dictionary<Type, ILocalService> services = new Dictionary<Type, ILocalService>();
 
+        /// <summary>Starts on a free port, as the tests do.</summary>
         public LocalServer()
+            : this(FreePort())
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+        }
+
+        public LocalServer(int port)
+        {
+            Port = port;
             foreach (var type in typeof(LocalServer).Assembly.GetTypes().Where(t => typeof(ILocalService).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
             {
                 var service = (ILocalService)Activator.CreateInstance(type);
@@ -111,6 +114,15 @@ namespace LocalServices
         public void Dispose()
         {
             listener.Close();
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private void Serve()

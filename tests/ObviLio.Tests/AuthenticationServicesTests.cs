@@ -28,8 +28,8 @@ namespace ObviLio.Tests
         private const string Password = "Secret#1";
         private readonly CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
         private readonly string iniFolder = Path.Combine(Path.GetTempPath(), "auth" + Guid.NewGuid().ToString("N"));
-        private readonly LocalServer server = new LocalServer();
-        private readonly IdentityService identity;
+        private LocalServer server = new LocalServer();
+        private IdentityService identity;
         private readonly EngineAuth engine;
         private readonly AuthenticationServices services;
         private readonly List<AuthEventArgs> prompts = new List<AuthEventArgs>();
@@ -215,6 +215,23 @@ namespace ObviLio.Tests
 
             Assert.NotEqual(expired, Bearer(headers));
             Assert.Same(identity.Users["pat"], identity.Tokens[Bearer(headers)].User);
+        }
+
+        [Fact]
+        public void ASignInAfterTheServerRestartedActivatesAgain()
+        {
+            SignedUpUser();
+            SignIn();
+            int port = server.Port;
+            server.Dispose();
+            server = new LocalServer(port);
+            identity = server.Service<IdentityService>();
+            SignedUpUser();
+
+            // The first request finds the app unknown and drops its registration; the next activates.
+            Assert.Equal(SignUpReturnCode.AUTH_FAIL_INVALID_APP, SignIn().ResponseCodeEnum);
+            Assert.Equal(SignUpReturnCode.Success, SignIn().ResponseCodeEnum);
+            Assert.Same(identity.Users["pat"], identity.Tokens[Bearer(OAuth.GetAuthHeaderToken())].User);
         }
 
         [Fact]
