@@ -29,8 +29,8 @@ namespace InsideQuicken
         }
 
         /// <summary>
-        /// Brings up the engine's UI: its menu state is read and announced, and its idle pump
-        /// starts.
+        /// Brings up the engine's UI: its menu state is read and announced, its idle pump starts,
+        /// and the partner sign-on settings are put in place when missing.
         /// </summary>
         public void StartupUI()
         {
@@ -39,6 +39,7 @@ namespace InsideQuicken
             // window has loaded and its menu listens.
             Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)QMenu.Reload);
             CQWAppManager.Instance().idlePumpStarted = true;
+            CQWAppManager.WriteTaxOptimizerIni();
         }
 
         /// <summary>

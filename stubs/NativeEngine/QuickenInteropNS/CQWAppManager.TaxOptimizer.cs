@@ -45,6 +45,24 @@ namespace QuickenInteropNS
             }
         }
 
+        /// <summary>
+        /// As the engine's install does, writes the partner sign-on settings (TaxOptimizer.ini
+        /// beside the payload) when they are missing: the provider and connection of the stand-in
+        /// server's data file beside the program.
+        /// </summary>
+        public static void WriteTaxOptimizerIni()
+        {
+            string ini = Path.Combine(Path.GetDirectoryName(TaxOptimizerPayloadFile), "TaxOptimizer.ini");
+            string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LocalServices.json");
+            if (File.Exists(ini) || !File.Exists(data))
+            {
+                return;
+            }
+            var partner = (IDictionary<string, object>)((IDictionary<string, object>)new JavaScriptSerializer().DeserializeObject(File.ReadAllText(data)))["partner"];
+            Directory.CreateDirectory(Path.GetDirectoryName(ini));
+            File.WriteAllText(ini, "[SingleSignOn]\r\nproviderId=" + partner["providerId"] + "\r\nconnectionId=" + partner["connectionId"] + "\r\n");
+        }
+
         public void StoreTaxOptimizerUserInfo(string userInfo)
         {
             TaxOptimizerUserInfo = userInfo;
