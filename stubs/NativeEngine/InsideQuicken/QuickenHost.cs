@@ -18,6 +18,8 @@ namespace InsideQuicken
         /// </summary>
         public int hostStartupType;
 
+        private const int GWLP_WNDPROC = -4;
+
         private readonly string commandLine;
 
         private Label label;
@@ -59,6 +61,9 @@ namespace InsideQuicken
             label = new Label { Dock = System.Windows.Forms.DockStyle.Fill };
             window.Controls.Add(label);
             EngineRequests.AddTo(window, label);
+            // The engine's DummyMainWndProc (QWMain.dll) hands every message of the hooked window
+            // on to the window's own procedure, recorded here before the host control hooks it.
+            SetPropW(window.Handle, "QuickenHostWndProc", GetWindowLongPtrW(window.Handle, GWLP_WNDPROC));
             return new HandleRef(this, window.Handle);
         }
 
@@ -66,5 +71,11 @@ namespace InsideQuicken
         {
             System.Windows.Forms.Control.FromHandle(hwnd.Handle).Dispose();
         }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetWindowLongPtrW(IntPtr hWnd, int index);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern bool SetPropW(IntPtr hWnd, string name, IntPtr data);
     }
 }
