@@ -105,7 +105,7 @@ namespace InsideQuicken
             }
         }
 
-        private static string Value(string name)
+        internal static string Value(string name)
         {
             EnsureLoaded();
             string value;

@@ -14,7 +14,10 @@ namespace QuickenInteropNS
     {
         private const uint LWA_ALPHA = 0x2;
 
-        public bool ModalLoop { get; private set; }
+        /// <summary>
+        /// One flag for the process: the shell sets it on new instances and on Instance() alike.
+        /// </summary>
+        public static bool ModalLoop { get; private set; }
 
         public bool ShutdownDone { get; private set; }
 

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using InsideQuicken;
 using Intuit.Dalvevik.Quicken.Interface.App;
 using Intuit.Dalvevik.Quicken.Interface.IniReader;
 
@@ -101,9 +102,10 @@ namespace QuickenInteropNS
             return Environment.OSVersion.VersionString;
         }
 
+        /// <summary>The country of the engine's state (QMenu.txt).</summary>
         public string GetCountryName()
         {
-            return "US";
+            return QMenu.Value("Country");
         }
 
         /// <summary>No product key is installed.</summary>
