@@ -216,11 +216,11 @@ namespace ObviLio.Tests
             services.OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
             app.ftuFlowComplete = false;
             app.FileDialogChoice = null;
+            app.SetRegistrationInProgress(false);
         }
 
         public void Dispose()
         {
-            app.SetRegistrationInProgress(false);
             services.DeactivateQuicken();
             server.Dispose();
             Directory.Delete(iniFolder, true);
@@ -352,14 +352,17 @@ namespace ObviLio.Tests
             Assert.Equal(Email, CSyncInterface.Instance().CloudUser);
         }
 
+        /// <summary>
+        /// The product of this data file is not registered yet: the existing account registers it
+        /// with the address the user corrects on step two.
+        /// </summary>
         [Fact]
-        public void AnExistingUserSignsIn()
+        public void AnExistingUserSignsInAndRegistersWithACorrectedAddress()
         {
             IdentityService.User user = identity.AddUser(Email, PasswordText);
             user.Profile["email"] = new Dictionary<string, object> { { "address", Email }, { "primary", true } };
             user.Profile["securityLevel"] = "High";
-            user.Profile["address"] = new object[] { new Dictionary<string, object> { { "address1", "12 Elm St" }, { "postalCode", "83702" }, { "stateOrProvince", "ID" } } };
-            engine.SetUserAsRegistered(true);
+            user.Profile["address"] = new object[] { new Dictionary<string, object> { { "address1", "400 Pine St" }, { "cityOrLocality", "Portland" }, { "postalCode", "97201" }, { "stateOrProvince", "OR" } } };
 
             RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationSignIn);
             var signIn = (RegistrationSignInPageViewModel)wizard.CurrentViewModel;
@@ -367,14 +370,37 @@ namespace ObviLio.Tests
             signIn.Password = SecureStringUtility.ConvertToSecureString(PasswordText);
             Assert.True(signIn.NavigateForwardCommand.CanExecute(null));
             signIn.NavigateForwardCommand.Execute(null);
+            Assert.Equal("400 Pine St", ((RegistrationStepTwoPageViewModel)WaitFor(wizard, "RegistrationStepTwoPageViewModel")).Address);
+            Register(wizard, "ID", "83702");
             Command(WaitFor(wizard, "RegistrationMobileOptPageViewModel"), "NavigateForwardCommand").Execute(null);
             WaitFor(wizard, "RegistrationYouAreDonePageViewModel");
 
-            Assert.True(engine.IsUserSignedup());
+            Assert.True(engine.IsUserSignedup() && engine.IsProductRegistered());
             Assert.Equal(Email, engine.GetAuthUserName());
             Assert.Equal(user.Id, engine.GetUserID());
             Assert.Equal(engine.GrantId, user.Grants.Single()["grantId"]);
+            Assert.Contains("context=registration", user.ProfileUpdateQueries);
+            var address = (Dictionary<string, object>)((object[])user.Profile["address"])[0];
+            Assert.Equal("12 Elm St, Boise, ID 83702", address["address1"] + ", " + address["cityOrLocality"] + ", " + address["stateOrProvince"] + " " + address["postalCode"]);
             Assert.Equal("83702", wizard.RegistrationInformation.Zip);
+        }
+
+        [Fact]
+        public void UsingTheProgramWithoutConnectingOrCancellingReleasesTheRegistrationLock()
+        {
+            app.FileDialogChoice = "Home.QDF";
+            foreach (string command in new[] { "RegisterLaterCommand", "CancelWindowCommand" })
+            {
+                RegistrationViewModel wizard = Wizard(RegFlowSelection.RegistrationType.RegistrationFirstTime);
+                ((RegistrationIntroPageViewModel)wizard.CurrentViewModel).CreateNewFileCommand.Execute(null);
+                RegistrationWizardBase one = WaitFor(wizard, "RegistrationStepOnePageViewModel");
+                Assert.True(app.RegistrationInProgress);
+                Command(one, command).Execute(null);
+
+                Assert.Same(wizard, completed);
+                Assert.Equal(System.Windows.Forms.DialogResult.Cancel, wizard.DialogResult);
+                Assert.False(app.RegistrationInProgress);
+            }
         }
 
         [Fact]

@@ -312,7 +312,6 @@ namespace UseCases.Registration.ViewModels
             this.VaultIsOpen = Vault.IsPasswordVaultOpen();
             this.VaultExists = Vault.IsPasswordVaultExist();
             this.PreExistingAccount = false;
-            this.ExistingUserSignIn = false;
             _clientArgs = null;
             _qMenu = new QMenu();
             _countryIsUS = _qMenu.Country_US();
@@ -446,6 +445,7 @@ namespace UseCases.Registration.ViewModels
             // The CancelEventArgs passed here is never read afterwards, so this call only
             // evaluates CanCancelWindow and does not stop the close.
             OnDialogWindowClosing(this, new CancelEventArgs(true));
+            RestrictClosingQuicken(false);
             base.RaiseRequestDialogClose();
 
             if (registrationCompletedAction != null)
@@ -490,6 +490,7 @@ namespace UseCases.Registration.ViewModels
         public void CancelWindow()
         {
             DialogResult = DialogResult.Cancel;
+            RestrictClosingQuicken(false);
             base.RaiseRequestDialogClose();
 
             if (registrationCompletedAction != null)
@@ -896,9 +897,12 @@ namespace UseCases.Registration.ViewModels
         public bool RegisterProduct()
         {
             IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
-            // The account is refreshed first so that the request built next carries the current
-            // UserId and profile data. The result is not checked.
-            ReadUserInfo();
+            // The account is read again for its current UserId alone, so the name, address and
+            // phone entered on step two go into the request as typed; a failed read keeps the
+            // UserId held.
+            SignUpRequest account;
+            if (CheckIUSResponse(IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).GetUserInfoExtended(_data.UserName, _data.Password, out account)))
+                _data.UserId = account.UserID;
 
             _signUpRequest = _data.GetRegistrationRequest(this.CountryIsUS);
             string userPassword = _signUpRequest.Password;
