@@ -13,6 +13,7 @@ using Intuit.Dalvevik.Services.Authentication;
 using Intuit.Spc.Authorization;
 using LocalServices;
 using QuickenInteropNS;
+using UseCases.Help.ViewModels;
 using UseCases.SignIn.ViewModels;
 using Xunit;
 
@@ -106,6 +107,18 @@ namespace ObviLio.Tests
             SignIn(vm, "wrong again", () => closed);
             Assert.NotEqual(DialogResult.OK, vm.DialogResult);
             Assert.False(vm.SignInSuccessful);
+        }
+
+        [Fact]
+        public void HelpOpensTheSignInHelpPage()
+        {
+            var vm = NewDialog("pat");
+            BaseHelpViewModel help = null;
+            vm.OpenHelpWindowRequest.Raised += (sender, e) => help = e.Context;
+
+            vm.HelpCommand.Execute(null);
+
+            Assert.Contains("<title>Get Started with Garmevo</title>", File.ReadAllText(help.HelpSource));
         }
 
         [Fact]

@@ -778,6 +778,7 @@ namespace UseCases.SignIn.ViewModels
 
         private void OnHelpExecuted()
         {
+            this.OpenHelpWindowRequest.Raise(new BaseHelpViewModel { HelpSource = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SignInHelp.htm") }, null);
         }
 
         // Sign In Command
