@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Input;
 using ObviLio.Extensions;
 using ObviLio.Resources.Strings.Menus;
@@ -141,8 +142,9 @@ namespace ObviLio.Helpers
         }
 
         /// <summary>
-        /// A submenu opens (and so runs its loader) only when it has children, so one that only
-        /// its loader fills is loaded once here; one that is still empty is hidden.
+        /// A submenu is visible, and so can open and run its loader, only when one of its children
+        /// is a shown entry other than a separator; one without such a child is loaded once here,
+        /// and hidden if it still has none.
         /// </summary>
         private MenuItemViewModel BuildSubmenu(string text, Action<MenuItemViewModel> loader, params MenuItemViewModel[] children)
         {
@@ -152,12 +154,13 @@ namespace ObviLio.Helpers
                 MenuLoadedDelegate = loader,
                 SubmenuClosedDelegate = SubMenuClosed
             };
+            Func<bool> hasEntry = () => submenu.Children.Any(child => child.IsVisible && !child.IsSeparator);
             submenu.Children.AddRange(children);
-            if (submenu.Children.Count == 0 && loader != null)
+            if (!hasEntry() && loader != null)
             {
                 loader(submenu);
             }
-            submenu.IsVisible = submenu.Children.Count > 0;
+            submenu.IsVisible = hasEntry();
             return submenu;
         }
 
