@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Intuit.VALRENO.BillPay.Helper;
 using Intuit.VALRENO.BillPay.Models;
 using Newtonsoft.Json;
@@ -74,6 +75,22 @@ namespace ObviLio.Tests
             {
                 engine.BillPayDataChanged -= BillPayHelper.Instance.ParseBillPayData;
             }
+        }
+
+        [Fact]
+        public void StartHandsBillPayTheBillDataTheEngineHoldsAlready()
+        {
+            CQWAppManager engine = CQWAppManager.Instance();
+            engine.BillPayAccounts.Add(new Dictionary<string, object> { { "Qid", 71 }, { "AccountName", "Checking" } });
+            uint billerQid = engine.StoreBillersInformation(JsonConvert.SerializeObject(new BillerDetails { BillerId = "BLR-2", DisplayName = "Gas" }));
+            engine.StoreReminderInformation(JsonConvert.SerializeObject(new Reminders { PayeeName = "Gas bill", BillerQid = billerQid }));
+
+            ContainerConfig.ConfigureContainer();
+            engine.BillPayDataChanged -= BillPayHelper.Instance.ParseBillPayData;
+
+            Assert.Equal("Gas", BillPayHelper.Instance.Billers[billerQid].DisplayName);
+            Assert.Contains(BillPayHelper.Instance.Reminders, reminder => reminder.PayeeName == "Gas bill");
+            Assert.Equal("Checking", BillPayHelper.Instance.Accounts[71].AccountName);
         }
     }
 }

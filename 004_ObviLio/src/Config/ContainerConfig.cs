@@ -26,8 +26,9 @@ namespace ObviLio.Config
                                           "ObviLio", "ObviLio.log");
             IoC.Register<IErrorReport>(typeof(IErrorReport).ToString(), new ErrorLog(logFile));
             IoC.Register<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager", CQWAppManager.Instance());
-            // The engine hands its bill data to the bill-pay part after each change.
+            // The engine hands its bill data to the bill-pay part now and after each change.
             CQWAppManager.Instance().BillPayDataChanged += BillPayHelper.Instance.ParseBillPayData;
+            BillPayHelper.Instance.ParseBillPayData(CQWAppManager.Instance().GetBillPayData());
             IoC.Register<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth", new EngineAuth());
 
             // Setting the version registers the OAuth service that other parts resolve directly.
