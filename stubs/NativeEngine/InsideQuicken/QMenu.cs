@@ -1,5 +1,6 @@
 // Stand-in for the engine's menu interface (qw.dll): the menu and edition state and the lists of
-// views, accounts and commands, read from the data file QMenu.txt beside this assembly.
+// views, accounts and commands, read from the data file QMenu.txt beside this assembly, which also
+// holds the investment accounts the engine hands the tax optimizer (EnginePlugIns.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ namespace InsideQuicken
     {
         private static Dictionary<string, string> values;
         private static Dictionary<string, List<MenuItem>> lists;
+        private static Dictionary<string, List<string[]>> rows;
         private static EventHandler menuChange;
 
         /// <summary>
@@ -51,7 +53,9 @@ namespace InsideQuicken
         {
             var newValues = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var newLists = new Dictionary<string, List<MenuItem>>(StringComparer.OrdinalIgnoreCase);
+            var newRows = new Dictionary<string, List<string[]>>(StringComparer.OrdinalIgnoreCase);
             List<MenuItem> list = null;
+            List<string[]> listRows = null;
             foreach (var raw in File.Exists(DataFile) ? File.ReadAllLines(DataFile) : new string[0])
             {
                 var line = raw.Trim();
@@ -62,6 +66,7 @@ namespace InsideQuicken
                 if (line.StartsWith("["))
                 {
                     list = newLists[line.Trim('[', ']')] = new List<MenuItem>();
+                    listRows = newRows[line.Trim('[', ']')] = new List<string[]>();
                 }
                 else if (list == null)
                 {
@@ -75,15 +80,17 @@ namespace InsideQuicken
                 else
                 {
                     list.Add(ParseItem(line));
+                    listRows.Add(Fields(line));
                 }
             }
             lists = newLists;
+            rows = newRows;
             values = newValues;
         }
 
         private static MenuItem ParseItem(string line)
         {
-            var fields = line.Split(';').Select(x => x.Trim()).Concat(new[] { "", "", "", "" }).ToArray();
+            var fields = Fields(line);
             var item = new MenuItem { MenuId = Convert.ToInt32(fields[0]), Text = fields[1], Children = new List<MenuItem>(), Enabled = !fields[3].Contains("disabled"), Checked = fields[3].Contains("checked") };
             if (fields[2].Length > 0)
             {
@@ -97,6 +104,14 @@ namespace InsideQuicken
             return item;
         }
 
+        /// <summary>
+        /// The fields of a line, with empty ones added after the last.
+        /// </summary>
+        private static string[] Fields(string line)
+        {
+            return line.Split(';').Select(x => x.Trim()).Concat(new[] { "", "", "", "" }).ToArray();
+        }
+
         private static void EnsureLoaded()
         {
             if (values == null)
@@ -105,7 +120,7 @@ namespace InsideQuicken
             }
         }
 
-        private static string Value(string name)
+        internal static string Value(string name)
         {
             EnsureLoaded();
             string value;
@@ -122,6 +137,17 @@ namespace InsideQuicken
             EnsureLoaded();
             List<MenuItem> list;
             return lists.TryGetValue(name, out list) ? list : new List<MenuItem>();
+        }
+
+        /// <summary>
+        /// The fields of each entry of a section, for the sections whose entries are not menu
+        /// entries.
+        /// </summary>
+        internal static IEnumerable<string[]> Rows(string name)
+        {
+            EnsureLoaded();
+            List<string[]> section;
+            return rows.TryGetValue(name, out section) ? section : new List<string[]>();
         }
 
         /// <summary>
