@@ -604,6 +604,18 @@ namespace UseCases.SymbolLookup
             CQWAppManager.Instance().DoQuickenHelp(handle, 56093);
         }
 
+        /// <summary>
+        /// A failed request shows the no-results message with the connection hint in place of the results.
+        /// </summary>
+        private void ShowRequestFailed()
+        {
+            this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
+            this.QueryInProgress = false;
+            this.ShowSimpleResults = false;
+            this.ShowAdvancedResults = false;
+            this.ShowNoResultsMessage = true;
+        }
+
         private void ExecuteAddManualCommand(object parameter)
         {
             var window = parameter as Window;
@@ -696,22 +708,14 @@ namespace UseCases.SymbolLookup
                     this.QueryResults.Clear();
                     if (response == null || response.StatusCode != HttpStatusCode.OK)
                     {
-                        this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
-                        this.QueryInProgress = false;
-                        this.ShowSimpleResults = false;
-                        this.ShowAdvancedResults = false;
-                        this.ShowNoResultsMessage = true;
+                        this.ShowRequestFailed();
                         return;
                     }
 
                     var stream = response.GetResponseStream();
                     if (stream == null)
                     {
-                        this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
-                        this.QueryInProgress = false;
-                        this.ShowSimpleResults = false;
-                        this.ShowAdvancedResults = false;
-                        this.ShowNoResultsMessage = true;
+                        this.ShowRequestFailed();
                         return;
                     }
 
@@ -762,12 +766,7 @@ namespace UseCases.SymbolLookup
             }
             catch
             {
-                // A failed request leaves the no-results message in place of the results.
-                this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
-                this.QueryInProgress = false;
-                this.ShowSimpleResults = false;
-                this.ShowAdvancedResults = false;
-                this.ShowNoResultsMessage = true;
+                this.ShowRequestFailed();
             }
         }
 
@@ -837,11 +836,7 @@ namespace UseCases.SymbolLookup
             {
                 if (response == null || response.StatusCode != HttpStatusCode.OK)
                 {
-                    this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
-                    this.QueryInProgress = false;
-                    this.ShowSimpleResults = false;
-                    this.ShowAdvancedResults = false;
-                    this.ShowNoResultsMessage = true;
+                    this.ShowRequestFailed();
                     return;
                 }
 
@@ -892,11 +887,7 @@ namespace UseCases.SymbolLookup
             catch (WebException)
             {
                 // A failed request throws here rather than answering with an error status.
-                this.ResultErrorMessage = "Symbol lookup request did not succeed.\nPlease check your internet connection and try again.";
-                this.QueryInProgress = false;
-                this.ShowSimpleResults = false;
-                this.ShowAdvancedResults = false;
-                this.ShowNoResultsMessage = true;
+                this.ShowRequestFailed();
                 return;
             }
 
