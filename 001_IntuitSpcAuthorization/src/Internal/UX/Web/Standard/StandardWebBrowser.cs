@@ -189,7 +189,7 @@ namespace Intuit.Spc.Authorization.Internal.UX.Web.Standard
             IHTMLDocument2 htmlDocument2 = mWebBrowser.Document as IHTMLDocument2;
             // The control's own error pages load from res: resources, so that scheme marks a page
             // that failed to load.
-            if (htmlDocument2.url != null && htmlDocument2.url.StartsWith("res:"))
+            if (htmlDocument2 != null && htmlDocument2.url != null && htmlDocument2.url.StartsWith("res:"))
             {
                 throw new NetworkCommunicationException("Unable to load page");
             }
