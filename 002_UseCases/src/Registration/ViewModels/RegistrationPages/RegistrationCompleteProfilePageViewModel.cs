@@ -235,7 +235,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
 
             RegistrationWizardBase nextVM = null;
 
-            if (ViewModelMain.SignUpFailed == false)
+            if (runWorkerCompletedEventArgs.Error == null && ViewModelMain.SignUpFailed == false)
             {
                 if (ViewModelMain.IsProductRegistered == false)
                 {
