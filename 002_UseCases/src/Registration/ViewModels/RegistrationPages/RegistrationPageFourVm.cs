@@ -156,6 +156,11 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         private void OnVaultWorkComplete(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
             ViewModelMain.IsBusy = false;
+            if (runWorkerCompletedEventArgs.Error != null)
+            {
+                SignInResponse = RegistrationResources.INVALID_VAULT_PASSWORD;
+                return;
+            }
             DoNavigateForward();
         }
 
