@@ -265,7 +265,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         {
             ViewModelMain.IsBusy = false;
 
-            if (!ViewModelMain.SignUpFailed)
+            if (runWorkerCompletedEventArgs.Error == null && !ViewModelMain.SignUpFailed)
             {
                 ViewModelMain.SetUserAsSignedUp();
                 ViewModelMain.ReadUserInfo();
@@ -273,7 +273,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
                 ViewModelMain.CreateUserGrant();
                 Dispatcher.CurrentDispatcher.BeginInvoke((Action)DoForwardNavigation);
             }
-            else if (ViewModelMain.PreExistingAccount == true)
+            else if (runWorkerCompletedEventArgs.Error == null && ViewModelMain.PreExistingAccount == true)
             {
                 Dispatcher.CurrentDispatcher.BeginInvoke((Action)DoForwardNavigation);
             }
