@@ -303,6 +303,11 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         {
             ViewModelMain.IsBusy = false;
 
+            if ( runWorkerCompletedEventArgs.Error != null )
+            {
+                ViewModelMain.SignUpFailed = true;
+            }
+
             // The branch is chosen by ViewModelMain.SignUpFailed, not by the worker's Result, so
             // the work done in the background must set that flag on failure;
             // OnNavigateForwardExecuted clears it before every attempt so an earlier failure
