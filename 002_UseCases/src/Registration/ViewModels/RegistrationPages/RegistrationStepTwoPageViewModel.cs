@@ -444,9 +444,9 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             ViewModelMain.IsBusy = false;
 
             RegistrationWizardBase vmTmp = null;
-            // The user is marked as registered only when sign-up did not fail. Canada and the
-            // DeluxeGoldMasterVersion build skip the mobile opt-in page.
-            if (ViewModelMain.SignUpFailed)
+            // The user is marked as registered only when the background work and sign-up did not
+            // fail. Canada and the DeluxeGoldMasterVersion build skip the mobile opt-in page.
+            if (runWorkerCompletedEventArgs.Error != null || ViewModelMain.SignUpFailed)
             {
                 vmTmp = new RegistrationSignInFailedPageViewModel(ViewModelMain);
             }
