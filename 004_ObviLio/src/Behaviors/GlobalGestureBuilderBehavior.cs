@@ -113,12 +113,23 @@ namespace ObviLio.Behaviors
             {
                 foreach (var gesture in e.OldItems)
                 {
-                    var binding = GetInputBindingFromVm(gesture);
-                    // A new KeyBinding instance is created here, so Contains only matches if
-                    // KeyBinding equality does.
-                    if (InputBindingElement.InputBindings.Contains(binding))
+                    var binding = (KeyBinding)GetInputBindingFromVm(gesture);
+                    // A new KeyBinding instance is created here, so the existing binding is found
+                    // by its key, modifiers and command.
+                    KeyBinding match = null;
+                    foreach (InputBinding existing in InputBindingElement.InputBindings)
                     {
-                        InputBindingElement.InputBindings.Remove(binding);
+                        var keyBinding = existing as KeyBinding;
+                        if (keyBinding != null && keyBinding.Key == binding.Key && keyBinding.Modifiers == binding.Modifiers && keyBinding.Command == binding.Command)
+                        {
+                            match = keyBinding;
+                            break;
+                        }
+                    }
+
+                    if (match != null)
+                    {
+                        InputBindingElement.InputBindings.Remove(match);
                     }
                 }
             }
