@@ -145,9 +145,9 @@ namespace ObviLio.Behaviors
 
         private static void OnWindowProcEventFired(IntPtr hWinEventHook, uint eventType, IntPtr hWnd, int idObject, int idChild, uint dwEventThread, uint dwmsEventTime)
         {
-            // Ancestor flag 2u is applied to the foreground window. The result is compared with
-            // the main window handle below.
-            var focusedParent = NativeMethodsHelper.GetAncestor(hWnd, 2u);
+            // Ancestor flag 3u (root owner) is applied to the foreground window. The result is
+            // compared with the main window handle below.
+            var focusedParent = NativeMethodsHelper.GetAncestor(hWnd, 3u);
 
 			if (Application.Current == null || Application.Current.MainWindow == null || _hostHandle == IntPtr.Zero)
 			{
