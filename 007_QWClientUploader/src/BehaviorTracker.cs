@@ -69,6 +69,7 @@ namespace QWClientUploader
         void browser_PageLoaded(object sender, EventArgs e)
         {
             IsWebPageLoaded = true;
+            pageLoadedEvent.Set();
         }
 
         /// <summary>
@@ -110,7 +111,7 @@ namespace QWClientUploader
         private void ThreadpoolCallback(object context)
         {
             bool lockWasTaken = false;
-            var temp = behaviorEnvironmentPath;
+            var temp = fileLock;
             try
             {
                 System.Threading.Monitor.Enter(temp, ref lockWasTaken);
@@ -133,9 +134,10 @@ namespace QWClientUploader
             while (!IsWebPageLoaded)
             {
                 //Wait till page gets loaded
+                pageLoadedEvent.WaitOne();
             }
             bool lockWasTaken = false;
-            var temp = behaviorEnvironmentPath;
+            var temp = fileLock;
             try
             {
                 System.Threading.Monitor.Enter(temp, ref lockWasTaken);
@@ -191,7 +193,16 @@ namespace QWClientUploader
                         istream = System.IO.File.Open(txtfile, FileMode.Open);
                         while (istream.Position < istream.Length)
                         {
-                            BehaviorEvents be = bformatter.Deserialize(istream) as BehaviorEvents;
+                            BehaviorEvents be;
+                            try
+                            {
+                                be = bformatter.Deserialize(istream) as BehaviorEvents;
+                            }
+                            catch (System.Runtime.Serialization.SerializationException ex)
+                            {
+                                IoC.Resolve<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport").LogData(ex.Message, logType.FILE_LOG);
+                                break;
+                            }
                             if (be != null)
                             {
                                 {
@@ -248,7 +259,9 @@ namespace QWClientUploader
         private static BehaviorTracker m_singleUploader = null;
         private string behaviorEnvironmentPath;
         public static SynchronizationContext mainThreadContext;
-        private bool IsWebPageLoaded;
+        private volatile bool IsWebPageLoaded;
+        private readonly ManualResetEvent pageLoadedEvent = new ManualResetEvent(false);
+        private readonly object fileLock = new object();
         private string dataFolderPath = "";
         private static BehaviorTracker Instance()
         {

@@ -131,6 +131,26 @@ namespace ObviLio.Tests
         }
 
         [Fact]
+        public void ATruncatedEventFileIsDroppedByTheUpload()
+        {
+            var truncated = behaviorFolder + "20200101000000.txt";
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, new BehaviorEvents(enumEventGroup.enumEventBehaviour, "Reports/Open"));
+                File.WriteAllBytes(truncated, stream.ToArray().Take((int)stream.Length / 2).ToArray());
+            }
+            Field("IsWebPageLoaded").SetValue(tracker, true);
+
+            BehaviorTracker.UploadEvents();
+
+            for (int tries = 0; tries < 100 && File.Exists(truncated); tries++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.False(File.Exists(truncated));
+        }
+
+        [Fact]
         public void InstrumentationOffRecordsNothingButCountsTheActiveDay()
         {
             BehaviorTracker.TrackBehavior(this, "TaxOptimizer/Dashboard", enumEventGroup.EG_FEATURE_USAGE);
