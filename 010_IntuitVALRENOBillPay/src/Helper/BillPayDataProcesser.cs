@@ -183,9 +183,9 @@ namespace Intuit.VALRENO.BillPay.Helper
         /// </summary>
         private void OnBackgroundWorkerForGettingBillerInfoCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // If the fetch threw, reading e.Result rethrows that error here. A result of another
+            // If the fetch threw, the result is taken as null. A result of another
             // type becomes null, and nothing is processed.
-            var billerListFromServer = e.Result as List<BillerDetails>;
+            var billerListFromServer = e.Error == null ? e.Result as List<BillerDetails> : null;
 
             List<BillerDetails> billerListFromQdb = BillPayHelper.Instance.BillerList;
             BillerListDataProcess(billerListFromServer, ref billerListFromQdb, staticBillerId, true);
