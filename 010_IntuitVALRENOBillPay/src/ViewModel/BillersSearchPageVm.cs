@@ -44,6 +44,10 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         /// 15 entries, and that method clears it again.
         /// </summary>
         private bool openQuery;
+        /// <summary>
+        /// Set while the unfiltered list is being downloaded on the background thread.
+        /// </summary>
+        private bool downloadInProgress;
         private string errorMessageText;
 
         public BillersSearchPageVm(uint reminderQid)
@@ -255,6 +259,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             downloadStaticBiller.DoWork += this.OnDownloadStaticBiller;
             downloadStaticBiller.RunWorkerCompleted += this.OnStaticBillerDownloaded;
             IsBusy = true;
+            this.downloadInProgress = true;
             downloadStaticBiller.RunWorkerAsync();
         }
 
@@ -262,6 +267,15 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         {
             // Runs on the UI thread after the background work ends, so adding to the bound
             // collection here happens on the thread that owns it.
+            this.downloadInProgress = false;
+            if (!string.IsNullOrWhiteSpace(this.SearchBiller))
+            {
+                // A search was entered meanwhile; the pending timer runs it now.
+                this.openQuery = false;
+                IsBusy = false;
+                return;
+            }
+
             this.PopulateAvailableBillersList();
             IsBusy = false;
         }
@@ -321,6 +335,12 @@ namespace Intuit.VALRENO.BillPay.ViewModel
 
         private void QueryTimerElapsed(object sender, EventArgs e)
         {
+            // The timer keeps ticking, so the search runs once the download has finished.
+            if (this.downloadInProgress)
+            {
+                return;
+            }
+
             this.StartBillerSearching();
         }
 
