@@ -75,6 +75,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                     // raised here for the view to switch to biller selection.
                     IsInUserOptionMode = false;
                     RaisePropertyChanged(() => IsInUserOptionMode);
+                    RaisePropertyChanged(() => ShowBackButton);
                 }
                 else
                 {
