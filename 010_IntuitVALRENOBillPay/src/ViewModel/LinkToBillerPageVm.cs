@@ -156,14 +156,15 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             try
             {
                 billerDetails = JsonConvert.SerializeObject(biller);
-                // On failure the error is logged and the flow continues, so the reminder below is
-                // still updated from the biller and the success page is shown.
+                // On failure the error is logged and the flow stops, so the reminder below is
+                // not updated and the success page is not shown.
                 biller.BillerQid = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").StoreBillersInformation(billerDetails);
             }
             catch (Exception ex)
             {
                 TrackEvent("Failed/BillerStore");
                 LogData("Exception in Storing billers to qdb" + ex.Message, logType.ERROR);
+                return;
             }
             // The reminder is copied from the biller after the store so it picks up the BillerQid
             // assigned by a successful store.
