@@ -121,9 +121,9 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         }
         protected override bool CanNavigateBackExecute()
         {
-            // Back is enabled only when there is a biller list to return to; without one the back
-            // handler would open the biller edit page instead.
-            return this.UnconfiguredBillerList != null;
+            // Back is always enabled; without a biller list to return to, the back handler opens
+            // the biller edit page instead.
+            return true;
         }
 
         /// <summary>
