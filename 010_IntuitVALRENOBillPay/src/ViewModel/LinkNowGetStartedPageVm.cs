@@ -237,14 +237,15 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             string billerDetails = JsonConvert.SerializeObject(biller);
             try
             {
-                // A store failure is only logged and tracked; the success page is still shown and
-                // BillerQid keeps its previous value.
+                // A store failure is logged and tracked, and the flow stops there: the success page
+                // is not shown.
                 biller.BillerQid = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").StoreBillersInformation(billerDetails);
             }
             catch (Exception ex)
             {
                 TrackEvent("Failed/BillerStore");
                 LogData("Exception in Storing billers to qdb" + ex.Message, logType.ERROR);
+                return;
             }
             var linkSuccessMessage = new LinkSuccessMessage(this.MainModalWindow, biller, string.Empty);
             this.MainModalWindow.Content = linkSuccessMessage;
