@@ -36,9 +36,9 @@ namespace QInformationSender
 		{
 			// Buffer capacity and size argument both use 255 characters, so longer values come
 			// back cut short. A missing key yields an empty string.
-			StringBuilder temp = new StringBuilder(255);
-			GetPrivateProfileString(Section, Key, "", temp, 255, path);
-			return temp.ToString();
+			StringBuilder buffer = new StringBuilder(255);
+			GetPrivateProfileString(Section, Key, "", buffer, 255, path);
+			return buffer.ToString();
 		}
 	}
 }

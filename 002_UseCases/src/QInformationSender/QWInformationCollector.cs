@@ -32,17 +32,17 @@ namespace QInformationSender
         public string OldConnLog { get; set; }
         public string FiInfo { get; set; }
 
-	    private String diskDrive;
+	    private String baseFolder;
 		private String zipFileName;
 		private String zipFilePath;
 
         public void StartProcessing()
         {
-            // The app manager fills diskDrive with the log folder path. The FI info XML is read
+            // The app manager fills baseFolder with the log folder path. The FI info XML is read
             // from the Log subfolder of that path.
-            QuickenInteropNS.CQWAppManager.Instance().GetLogFilePath(ref diskDrive);
+            QuickenInteropNS.CQWAppManager.Instance().GetLogFilePath(ref baseFolder);
             var parser = new FIInfoXMLParser();
-            var filePath = diskDrive + @"\Log\CCLogToolXML.xml";
+            var filePath = baseFolder + @"\Log\CCLogToolXML.xml";
             FiInfo = parser.Parse(filePath, false);
         }
 
@@ -146,11 +146,11 @@ namespace QInformationSender
 		public bool ZipAndSend()
 		{
 			// Order matters. The logs must be gathered before ZipFiles writes them, and
-			// SetZipLocation must run first because ZipFiles builds its folder from diskDrive.
+			// SetZipLocation must run first because ZipFiles builds its folder from baseFolder.
 			GetAllLogFiles();
 			SetZipLocation();
             ZipFiles();
-			return SendMail();
+			return UploadLogs();
 		}
 
 		/// <summary>
@@ -160,12 +160,12 @@ namespace QInformationSender
 		{
             // The log path is fetched again, so every call trims one level from a fresh value
             // instead of cutting further from an earlier result.
-            QuickenInteropNS.CQWAppManager.Instance().GetLogFilePath(ref diskDrive);
+            QuickenInteropNS.CQWAppManager.Instance().GetLogFilePath(ref baseFolder);
 
             // Keeps everything before the last backslash, e.g. "C:\Data\Log" becomes "C:\Data".
-            int index = diskDrive.LastIndexOf(@"\");
+            int index = baseFolder.LastIndexOf(@"\");
 
-			diskDrive = diskDrive.Substring(0, index);
+			baseFolder = baseFolder.Substring(0, index);
 		}
 
 		/// <summary>
@@ -174,9 +174,9 @@ namespace QInformationSender
 		private void ZipFiles()
 		{
 			zipFileName = IncidentID + ".zip";
-			// Working folder beside the log folder. With diskDrive "C:\Data" and IncidentID "123",
+			// Working folder beside the log folder. With baseFolder "C:\Data" and IncidentID "123",
 			// the zip is saved as "C:\Data\GarmevoLogFiles\123.zip".
-			zipFilePath = diskDrive  +  "\\GarmevoLogFiles\\";
+			zipFilePath = baseFolder  +  "\\GarmevoLogFiles\\";
 			using (ZipFile zip = new ZipFile())
 			{
 			    ZipEntry fileToAdd = null;
@@ -315,7 +315,7 @@ namespace QInformationSender
 	    /// Uploads the zipped log files with an incident report
 	    /// </summary>
 	    /// <returns></returns>
-	    private bool SendMail()
+	    private bool UploadLogs()
 	    {
 	        // Returns false when no auth header is available or when the service answers with
 	        // anything but 200 OK. In those cases the local zip is kept.
@@ -369,7 +369,7 @@ namespace QInformationSender
 	        // majorVersion holds the full version string and minorVersion the service pack name.
 	        // Empty values are sent as "unknown".
 	        var majorVersion = Environment.OSVersion.Version.ToString();
-	        var minorVersion = Environment.OSVersion.ServicePack.ToString();
+	        var minorVersion = Environment.OSVersion.ServicePack;
 
 	        incident.context.operatingSystem = new Intuit.Dalvevik.Garmevo.Interfaces.OperatingSystem();
 	        incident.context.operatingSystem.name = string.IsNullOrEmpty(platform) ? "unknown" : platform;

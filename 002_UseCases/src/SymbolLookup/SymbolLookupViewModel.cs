@@ -16,7 +16,6 @@ using System.Collections.Generic;
 
 namespace UseCases.SymbolLookup
 {
-    using System;
 
     /// <summary>
     /// View model for the security lookup dialog. Typing restarts a 500 ms timer, and when it ticks
@@ -729,8 +728,8 @@ namespace UseCases.SymbolLookup
                         // last character, the closing parenthesis, is dropped to leave plain JSON.
                         if (result.StartsWith("symbolSearch"))
                         {
-                            var result1 = result.Replace("symbolSearch.handleResults(", "");
-                            result = result1.Remove(result1.Length - 1);
+                            var unwrapped = result.Replace("symbolSearch.handleResults(", "");
+                            result = unwrapped.Remove(unwrapped.Length - 1);
                         }
                     }
 
@@ -803,32 +802,32 @@ namespace UseCases.SymbolLookup
             this.MfResultsSelectionIndex = -1;
             this.EtfResultsSelectionIndex = -1;
             this.IndexResultsSelectionIndex = -1;
-            string searchStocksType="EQ";
+            string issueType="EQ";
             // Maps the tab to the service's issue type code. Only that tab's list is cleared. The
             // other tabs keep the results of earlier queries until they are selected again.
             switch(advancedTabSelectionIndex)
             {
                 case 0:
-                    searchStocksType="EQ";  // Equity
+                    issueType="EQ";  // Equity
                     this.StockResults.Clear();
                     break;
                 case 1:
-                    searchStocksType="MF";  // Mutual Fund
+                    issueType="MF";  // Mutual Fund
                     this.MfResults.Clear();
                     break;
                 case 2:
-                    searchStocksType="ETF"; // Exchange Traded Fund
+                    issueType="ETF"; // Exchange Traded Fund
                     this.EtfResults.Clear();
                     break;
                 case 3:
-                    searchStocksType="IN";  // Index
+                    issueType="IN";  // Index
                     this.IndexResults.Clear();                    
                     break;
             }
             var builder = new UriBuilder(AdvancedQueryUrl);
             var escapedQuery = Uri.EscapeDataString(JsonConvert.ToString(UserQueryString));
             // Asks for at most 10 rows of a single issue type per request.
-            builder.Query = string.Format("inputs={{\"searchStr\":{0},\"issueType\":\"{1}\",\"numRows\":\"10\"}}", escapedQuery, searchStocksType);
+            builder.Query = string.Format("inputs={{\"searchStr\":{0},\"issueType\":\"{1}\",\"numRows\":\"10\"}}", escapedQuery, issueType);
             var request = WebRequest.Create(builder.Uri);
             try
             {
@@ -856,7 +855,7 @@ namespace UseCases.SymbolLookup
                 
                 foreach (var res in completeRoot.resultList)
                 {
-                    SymbolLookupSearchResults textResults = new SymbolLookupSearchResults()
+                    SymbolLookupSearchResults searchResult = new SymbolLookupSearchResults()
                     {
                         Symbol  = res.Symbol,
                         CompanyName = res.Name,
@@ -866,19 +865,19 @@ namespace UseCases.SymbolLookup
 
                     // Results are routed by the requested issue type, not by each row's IssueType
                     // field.
-                    switch(searchStocksType)
+                    switch(issueType)
                     {                    
                         case "EQ":
-                            this.StockResults.Add(textResults);
+                            this.StockResults.Add(searchResult);
                             break;
                         case "MF":
-                            this.MfResults.Add(textResults);
+                            this.MfResults.Add(searchResult);
                             break;
                         case "ETF":
-                            this.EtfResults.Add(textResults);
+                            this.EtfResults.Add(searchResult);
                             break;
                         case "IN":
-                            this.IndexResults.Add(textResults);
+                            this.IndexResults.Add(searchResult);
                             break;
                     }
                 }

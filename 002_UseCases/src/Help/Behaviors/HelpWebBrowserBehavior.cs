@@ -41,15 +41,11 @@ namespace UseCases.Help.Behaviors
                 {
                     if (vm != null)
                     {
-                        string filecontent = System.IO.File.ReadAllText (vm.HelpSource);
-                        AssociatedObject.NavigateToString(filecontent);
+                        AssociatedObject.NavigateToString(System.IO.File.ReadAllText (vm.HelpSource));
                     }
                 }
-                catch (Exception exc)
+                catch (Exception)
                 {
-                    string s = exc.Message;
-
-                    int len = s.Length; // for debugging
                 }
             }
         }

@@ -597,27 +597,27 @@ namespace UseCases.Registration.Helper
                 return string.Empty;
             }
 
-            //First assume that the first two numbers are the frequency of the mon
-            int mon = int.Parse(ch[1].ToString()); // the last digit checked: the loop starts at the third
+            //First assume that the first two numbers give the step of the sequence
+            int previousDigit = int.Parse(ch[1].ToString()); // the last digit checked: the loop starts at the third
             // The step can be negative or zero, so "1234", "9753" and "5555" are all reported.
             // Steps are not limited to ±1: "1357" is reported, "1235" is not.
-            int freq = int.Parse(ch[1].ToString()) - int.Parse(ch[0].ToString());
+            int step = int.Parse(ch[1].ToString()) - int.Parse(ch[0].ToString());
 
             //variable to keep track of which number we are processing
-            int cntr = 0;
+            int position = 0;
 
 
-            //if it isn't then this is not a mon seq.
+            //if it isn't then this is not a monotonic sequence.
             foreach (char x in ch)
             {
 
                 //skip the first two entries as they are already processed
-                if (cntr > 1)
+                if (position > 1)
                 {
                     //Check if the current number is as expected
-                    if ((mon + freq) == int.Parse(x.ToString()))
+                    if ((previousDigit + step) == int.Parse(x.ToString()))
                     {
-                        mon = int.Parse(x.ToString());
+                        previousDigit = int.Parse(x.ToString());
                     }
                     else
                     {
@@ -625,10 +625,10 @@ namespace UseCases.Registration.Helper
                     }
 
                 }
-                cntr++;
+                position++;
             }
 
-            //if we got to here then this is a mon seq.
+            //if we got to here then this is a monotonic sequence.
             //return error
             return (fieldName + " should not be a monotonic sequence of numbers.");
         }
@@ -775,9 +775,8 @@ namespace UseCases.Registration.Helper
 
             // The answer is limited to 1 to 64 characters in both countries.
             string SQAnswerErrors = ValidationHelper.TextLengthValidation(SecurityQuestionAnswer, "Security Question's Answer", 1, 64);
-            // The assignment inside the first branch has no extra effect. The two branches differ
-            // only in the joined message.
-            SQAnswerErrors = (SQAnswerErrors == string.Empty) ? SQAnswerErrors = CheckInvalidCharacters(SecurityQuestionAnswer, "Security Question's Answer")
+            // The two branches differ only in the joined message.
+            SQAnswerErrors = (SQAnswerErrors == string.Empty) ? CheckInvalidCharacters(SecurityQuestionAnswer, "Security Question's Answer")
                 : SQAnswerErrors + Environment.NewLine + CheckInvalidCharacters(SecurityQuestionAnswer, "Security Question's Answer");
 
             return SQAnswerErrors;

@@ -416,14 +416,13 @@ namespace UseCases.Registration.ViewModels
             CurrentViewModel.PropertyChanged += OnCurrentWizardPartPropertyChanged;
         }
 
-        public void NavigatgeBackward(RegistrationWizardBase ifnull)
+        public void NavigatgeBackward(RegistrationWizardBase fallbackPage)
         {
             CurrentViewModel.PropertyChanged -= OnCurrentWizardPartPropertyChanged;
             // The fallback is taken when there is no previous page or when the previous page has
             // the same type as the current one, so Back never lands on a page of the current
-            // page's type. The trailing ?? ifnull has no effect, because ifnull is already the
-            // fallback of the conditional.
-            CurrentViewModel = ((PreviousPageViewModel != null && CurrentViewModel.GetType() != PreviousPageViewModel.GetType()) ? PreviousPageViewModel: ifnull) ?? ifnull;
+            // page's type.
+            CurrentViewModel = (PreviousPageViewModel != null && CurrentViewModel.GetType() != PreviousPageViewModel.GetType()) ? PreviousPageViewModel : fallbackPage;
             CurrentViewModel.PropertyChanged += OnCurrentWizardPartPropertyChanged;
         }
 
@@ -744,8 +743,7 @@ namespace UseCases.Registration.ViewModels
         public bool NeedToCreateGrantForQuicken(string UserID)
         {
             IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
-            bool ret = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).NeedToCreateGrantForQuicken(UserID);
-            return ret;
+            return IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).NeedToCreateGrantForQuicken(UserID);
         }
         public bool ReadUserInfo()
         {
@@ -1095,8 +1093,7 @@ namespace UseCases.Registration.ViewModels
         SignUpResponse CreateUserGrantResponse(out string GrantID)
         {
             IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).OAuthVersion = AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
-            SignUpResponse ret = IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).CreateGrant(_data.UserId, out GrantID);
-            return ret;
+            return IoC.Resolve<IAuthenticationServices>(IoC.IAuthenticationServices).CreateGrant(_data.UserId, out GrantID);
         }
 
         public SignUpResponse SignInUser()

@@ -27,14 +27,14 @@ namespace UseCases.SignIn.ViewModels
         private string userId;
         private SecureString password;
         private string dialogTitle;
-        private string error;
+        private string dialogMessage;
         private bool isbusy;
         private bool noweb;
         private string checkBoxText;
         private bool success;
         private bool savecreds;
         
-        private bool forceStorePassword;
+        private bool doNotForceStorePassword;
         private bool createvault;
         private bool vaultIsOpen;
         private bool vaultpasswordshow;
@@ -203,12 +203,12 @@ namespace UseCases.SignIn.ViewModels
         {
             get
             {
-                return this.error;
+                return this.dialogMessage;
             }
 
             set
             {
-                this.error = value;
+                this.dialogMessage = value;
                 this.RaisePropertyChanged(() => this.DialogMessage);
             }
         }
@@ -309,11 +309,11 @@ namespace UseCases.SignIn.ViewModels
         {
             get 
             { 
-                return this.forceStorePassword;
+                return this.doNotForceStorePassword;
             }
             set
             {
-                this.forceStorePassword = value;
+                this.doNotForceStorePassword = value;
                 this.RaisePropertyChanged(() => this.DoNotForceStorePasswordInVault);
             }
         }

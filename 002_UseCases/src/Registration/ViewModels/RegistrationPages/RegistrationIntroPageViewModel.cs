@@ -52,7 +52,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         private void InitializeCommandsAndRequests()
         {
             CreateNewFileCommand = new DelegateCommand(CreateNewFileExecuted);
-            UpgradeQuickenFileCommand = new DelegateCommand(UpdateFileExecuted);
+            UpgradeQuickenFileCommand = new DelegateCommand(UpgradeFileExecuted);
             ConvertQuickenFileCommand = new DelegateCommand(ConvertFileExecuted);
             MoneyConversion = CQWAppManager.Instance().IsMSMoneyInstalled();            
         }
@@ -114,7 +114,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         /// This only records the registration type and moves to the option page; no file is opened
         /// here.
         /// </summary>
-        public void UpdateFileExecuted() //Upgrade Quicken Data
+        public void UpgradeFileExecuted() //Upgrade Quicken Data
         {
             ViewModelMain.RegType = RegFlowSelection.RegistrationType.OPEN_FILE_UPGRADE;
             ViewModelMain.NavigateForward(new RegistrationUpgradeOptionPageViewModel(ViewModelMain),this);

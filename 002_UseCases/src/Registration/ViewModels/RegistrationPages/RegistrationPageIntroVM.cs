@@ -36,7 +36,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         private void InitializeCommandsAndRequests()
         {
             CreateNewFileCommand = new DelegateCommand(CreateNewFileExecuted);
-            UpgradeQuickenFileCommand = new DelegateCommand(UpdateFileExecuted);
+            UpgradeQuickenFileCommand = new DelegateCommand(UpgradeFileExecuted);
             ConvertQuickenFileCommand = new DelegateCommand(ConvertFileExecuted);
             MoneyConversion = CQWAppManager.Instance().IsMSMoneyInstalled();
         }
@@ -81,7 +81,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
             ViewModelMain.FeatureInProgress = false;
         }
 
-        public void UpdateFileExecuted()
+        public void UpgradeFileExecuted()
         {
             // Only records the type and moves to the option page. No file is opened until an
             // option is confirmed there.

@@ -268,7 +268,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
                         ViewModelMain.SetUserAsSignedUp();
 						// Keeps the values entered earlier, because ReadUserInfo may overwrite
 						// them with what the service stores.
-						var tempdata = new RegistrationData()
+						var enteredValues = new RegistrationData()
 						{
 							EmailAddress = ViewModelMain.RegistrationInformation.EmailAddress,
 							SelectedSecurityQuestion = ViewModelMain.RegistrationInformation.SelectedSecurityQuestion,
@@ -281,11 +281,11 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
 							// filled back from the local copy. A null is not treated as empty, so
 							// it is not refilled.
 							if (ViewModelMain.RegistrationInformation.EmailAddress == string.Empty)
-								ViewModelMain.RegistrationInformation.EmailAddress = tempdata.EmailAddress;
+								ViewModelMain.RegistrationInformation.EmailAddress = enteredValues.EmailAddress;
 							if (ViewModelMain.RegistrationInformation.SelectedSecurityQuestion == string.Empty)
-								ViewModelMain.RegistrationInformation.SelectedSecurityQuestion = tempdata.SelectedSecurityQuestion;
+								ViewModelMain.RegistrationInformation.SelectedSecurityQuestion = enteredValues.SelectedSecurityQuestion;
 							if (ViewModelMain.RegistrationInformation.SecurityQuestionAnswer == string.Empty)
-								ViewModelMain.RegistrationInformation.SecurityQuestionAnswer = tempdata.SecurityQuestionAnswer;
+								ViewModelMain.RegistrationInformation.SecurityQuestionAnswer = enteredValues.SecurityQuestionAnswer;
 						}
 						ViewModelMain.ReadSurveyInfo();
 						// Runs after ReadUserInfo, because the user id it checks comes from the

@@ -443,22 +443,22 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
         {
             ViewModelMain.IsBusy = false;
 
-            RegistrationWizardBase vmTmp = null;
+            RegistrationWizardBase nextPage = null;
             // The user is marked as registered only when the background work and sign-up did not
             // fail. Canada and the DeluxeGoldMasterVersion build skip the mobile opt-in page.
             if (runWorkerCompletedEventArgs.Error != null || ViewModelMain.SignUpFailed)
             {
-                vmTmp = new RegistrationSignInFailedPageViewModel(ViewModelMain);
+                nextPage = new RegistrationSignInFailedPageViewModel(ViewModelMain);
             }
             else
             {
                 ViewModelMain.Vault.SetUserAsRegistered(true);
-                vmTmp = ViewModelMain.CountryIsCanada || ViewModelMain.MenuInterface.DeluxeGoldMasterVersion() ? 
+                nextPage = ViewModelMain.CountryIsCanada || ViewModelMain.MenuInterface.DeluxeGoldMasterVersion() ? 
                     (RegistrationWizardBase)new RegistrationYouAreDonePageViewModel(ViewModelMain) :
                     new RegistrationMobileOptPageViewModel(ViewModelMain);
             }
 
-            ViewModelMain.NavigateForward(vmTmp, this);
+            ViewModelMain.NavigateForward(nextPage, this);
         }
 
         #region Commands

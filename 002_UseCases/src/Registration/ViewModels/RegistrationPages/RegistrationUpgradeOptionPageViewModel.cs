@@ -115,8 +115,8 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
                 {
                     // A cancelled upgrade or restore goes back through handleRegistrationIntro
                     // with OPEN_FILE_UPGRADE. A cancelled new file does nothing.
-                    RegistrationIntroEventArgs eve = new RegistrationIntroEventArgs() { RegFlowEnum = RegFlowSelection.RegistrationType.OPEN_FILE_UPGRADE };
-                    QuickenInteropNS.CQWAppManager.Instance().handleRegistrationIntro(null, eve);
+                    RegistrationIntroEventArgs args = new RegistrationIntroEventArgs() { RegFlowEnum = RegFlowSelection.RegistrationType.OPEN_FILE_UPGRADE };
+                    QuickenInteropNS.CQWAppManager.Instance().handleRegistrationIntro(null, args);
                 }            
             }
             else if (_enumRegFlow == enumRegFlow.RegRestore)

@@ -138,7 +138,7 @@ namespace UseCases.Registration.ViewModels.RegistrationPages
 			{
 				// Inverse view of OIPAsDataFilePwd for a second radio button. Unlike that setter,
 				// it raises no change notification and leaves PasswordError alone.
-				this._OIPAsDataFilePwd = value? false: true;
+				this._OIPAsDataFilePwd = !value;
 			}
 		}
 
