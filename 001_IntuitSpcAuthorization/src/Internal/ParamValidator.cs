@@ -62,12 +62,6 @@ namespace Intuit.Spc.Authorization.Internal
             {
                 throw new ArgumentNullException(variableName);
             }
-
-            // Unreachable after the null check above; both checks test the same thing for an int?.
-            if (!variable.HasValue)
-            {
-                throw new ArgumentNullException(variableName);
-            }
         }
 
         public static void CheckIsGreaterThan(long actual, long comparisonValue, string variableName)

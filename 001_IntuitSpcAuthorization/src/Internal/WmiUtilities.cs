@@ -36,6 +36,6 @@ namespace Intuit.Spc.Authorization.Internal {
 
 				return wmiValue; } }
 
-		public static string QueryWmiText(string domain, string field) {
-			return((string)WmiUtilities.QueryWmi(domain, field)); } }
+		public static string QueryWmiText(string className, string field) {
+			return((string)WmiUtilities.QueryWmi(className, field)); } }
 }

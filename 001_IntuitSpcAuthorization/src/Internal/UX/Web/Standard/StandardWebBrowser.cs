@@ -96,10 +96,9 @@ namespace Intuit.Spc.Authorization.Internal.UX.Web.Standard
 
         private void WebBrowser_Navigated(object sender, NavigationEventArgs e)
         {
-            CanGoBackChangedEventArgs canGoBackChangedEventArgs = new CanGoBackChangedEventArgs(mWebBrowser.CanGoBack);
             // This is raised on every Navigated event, before the duplicate check, so the back
             // state stays current even for repeated events.
-            OnCanGoBackChanged(canGoBackChangedEventArgs);
+            OnCanGoBackChanged(new CanGoBackChangedEventArgs(mWebBrowser.CanGoBack));
 
             // A single SPC page may be comprised of multiple Navigated events due to the way the Web Browser control handles Quirks Mode
             // https://msdn.microsoft.com/en-us/library/ee330730(v=vs.85).aspx#meta_mode
@@ -120,21 +119,18 @@ namespace Intuit.Spc.Authorization.Internal.UX.Web.Standard
             // Check document for NETWORK_CHANGED_RESTART and NETWORK_CHANGED_STOP
             // https://msdn.microsoft.com/en-us/library/cc288472.aspx#Error_codes
 
-            WebBrowserNavigatedEventArgs navigatedEventArgs;
             try
             {
                 CheckPageLoaded();
             }
             catch (NetworkCommunicationException ex)
             {
-                WebBrowserNavigationFailureEventArgs navigationFailureEventArgs = new WebBrowserNavigationFailureEventArgs(e.Uri, ex);
-                OnNavigationFailure(navigationFailureEventArgs);
+                OnNavigationFailure(new WebBrowserNavigationFailureEventArgs(e.Uri, ex));
                 // After a failure, OnNavigated is not raised for this page.
                 return;
             }
 
-            navigatedEventArgs = new WebBrowserNavigatedEventArgs(e.Uri);
-            OnNavigated(navigatedEventArgs);
+            OnNavigated(new WebBrowserNavigatedEventArgs(e.Uri));
         }
 
         private void ObjectForScripting_PasswordRegistered(object sender, PasswordRegisteredEventArgs e)
