@@ -95,16 +95,14 @@ namespace Intuit.Dalvevik.Services.Authentication
             // value, optionally wrapped in brackets. For example, "password":"abc" becomes
             // "password":"*****", and ["x"] under the key "value" also becomes "*****". Values
             // that contain a quote character, or spaced JSON, are left unmasked.
-            string tmpMessage = Regex.Replace(message, re, "\"$2\":\"*****\"");
+            string maskedMessage = Regex.Replace(message, re, "\"$2\":\"*****\"");
 
-            IQWAppManager appservice = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager");
-            appservice.AddConnLogMsg(tmpMessage, severity, "Authentication");
+            IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").AddConnLogMsg(maskedMessage, severity, "Authentication");
         }
 
         private void ConnLogAdd(string message, short severity)
         {
-            IQWAppManager appservice = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager");
-            appservice.AddConnLogMsg(message, severity, "Authentication");
+            IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").AddConnLogMsg(message, severity, "Authentication");
         }
 
         private void InitializeLastResponseCode()
@@ -132,7 +130,7 @@ namespace Intuit.Dalvevik.Services.Authentication
         /// </summary>
         public string GetIUSServerBaseURL()
         {
-			IAuth authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+			IAuth authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
 			string ius_ServerBaseURL = authService.GetINIValue(
 										AuthenticationResources.INI_File_BullseyeURL,
@@ -149,7 +147,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
 		public string GetIUS_HostedUI_ServerBaseURL()
 		{
-			IAuth authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+			IAuth authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
 			string ius_HostedUI_ServerBaseURL = authService.GetINIValue(
 										AuthenticationResources.INI_File_BullseyeURL,
@@ -166,7 +164,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
         private string GetSurveyServerBaseUrl()
         {
-			IAuth authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+			IAuth authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
 			string survey_ServerBaseURL = authService.GetINIValue(
 										AuthenticationResources.INI_File_BullseyeURL,
@@ -183,7 +181,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
         private string GetCanadaRegistrationServerUrl()
         {
-			IAuth authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+			IAuth authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
 			string can_Reg_URL = authService.GetINIValue(
 										AuthenticationResources.INI_File_BullseyeURL,
@@ -204,7 +202,7 @@ namespace Intuit.Dalvevik.Services.Authentication
         /// </summary>
         private bool Survey_IsTestData()
         {
-			IAuth authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+			IAuth authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
 			string survey_IsTestData = authService.GetINIValue(
 										AuthenticationResources.INI_File_BullseyeURL,
@@ -246,7 +244,7 @@ namespace Intuit.Dalvevik.Services.Authentication
         /// </summary>
         public string GetMintLogUploadAPIURL()
         {
-            IAuth authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+            IAuth authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
             string log_UploadURL = authService.GetINIValue(
                                         AuthenticationResources.INI_File_BullseyeURL,
@@ -388,12 +386,12 @@ namespace Intuit.Dalvevik.Services.Authentication
                 if (httpRsp.StatusCode == (WebExceptionStatus)HttpStatusCode.OK)
                 {
                     //Extract username from JSON in the response body
-                    DataContractJsonSerializer tokenSerializer = new DataContractJsonSerializer(typeof(SignUpRequest));
+                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(SignUpRequest));
                     MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
 
                     try
                     {
-                        var signUpRequest = (SignUpRequest)tokenSerializer.ReadObject(stream);
+                        var signUpRequest = (SignUpRequest)serializer.ReadObject(stream);
                         if (string.IsNullOrEmpty(signUpRequest.Username) == false)
                         {
                             username = signUpRequest.Username;
@@ -559,11 +557,11 @@ namespace Intuit.Dalvevik.Services.Authentication
 
                 endpoint.BasicHttpBinding.CustomHeaders = ConvertAuthHeadersToStringArray(authHeaders);
 
-                string jsonResponse = grantResource.Serialize();
-                ConnLogAdd(jsonResponse, (short)TraceEventType.Information);
+                string jsonRequest = grantResource.Serialize();
+                ConnLogAdd(jsonRequest, (short)TraceEventType.Information);
 
                 var webResponse = new WebResponse();
-                WebResult httpRsp = webResponse.GetPostResponse(endpoint, jsonResponse, Encoding.UTF8);
+                WebResult httpRsp = webResponse.GetPostResponse(endpoint, jsonRequest, Encoding.UTF8);
 
                 if (string.IsNullOrEmpty(httpRsp.Response) == false)
                 {
@@ -575,12 +573,12 @@ namespace Intuit.Dalvevik.Services.Authentication
                 if (httpRsp.StatusCode == (WebExceptionStatus)HttpStatusCode.OK)
                 {
                     //Extract grant id from JSON in the response body
-                    var tokenSerializer = new DataContractJsonSerializer(typeof(GrantResource));
+                    var serializer = new DataContractJsonSerializer(typeof(GrantResource));
                     var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
 
                     try
                     {
-                        grantResource = (GrantResource)tokenSerializer.ReadObject(stream);
+                        grantResource = (GrantResource)serializer.ReadObject(stream);
 
                         if (string.IsNullOrEmpty(grantResource.GrantID) == false)
                         {
@@ -868,8 +866,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
                 // Converts the SecureString to plain text for the JSON body. The stored
                 // SecureString is left untouched.
-                string currentPassword1 = PasswordHelper.MarshallPasswordString(CurrentPassword);
-                updateDetails.CurrentPassword = currentPassword1;
+                updateDetails.CurrentPassword = PasswordHelper.MarshallPasswordString(CurrentPassword);
 
                 response = UpdateUserInfoInternal(authHeaders, updateDetails, isRegistrationInfo);
             }
@@ -973,12 +970,12 @@ namespace Intuit.Dalvevik.Services.Authentication
                 {
                     response.ResponseCodeEnum = SignUpReturnCode.Success;
                     //Extract user info from JSON in the response body
-                    var tokenSerializer = new DataContractJsonSerializer(typeof(SignUpRequest));
+                    var serializer = new DataContractJsonSerializer(typeof(SignUpRequest));
                     var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
 
                     try
                     {
-						userInfo = (SignUpRequest)tokenSerializer.ReadObject(stream);
+						userInfo = (SignUpRequest)serializer.ReadObject(stream);
 					}
 					catch 
 					{
@@ -1048,11 +1045,11 @@ namespace Intuit.Dalvevik.Services.Authentication
 				{
 					attributeDetails.Attributes[i].Namespace = offeringID;
 				}
-				string jsonResponse = attributeDetails.Serialize();
+				string jsonRequest = attributeDetails.Serialize();
 
-				ConnLogAddSafe(jsonResponse, (short)TraceEventType.Information);
+				ConnLogAddSafe(jsonRequest, (short)TraceEventType.Information);
 
-				WebResult httpRsp = webResponse.GetPostResponse(endpoint, jsonResponse, Encoding.UTF8);
+				WebResult httpRsp = webResponse.GetPostResponse(endpoint, jsonRequest, Encoding.UTF8);
 
 				if (string.IsNullOrEmpty(httpRsp.Response) == false)
 				{
@@ -1106,7 +1103,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             {
                 RequestAuthHeadersManaged(out authHeaders, false);
 
-                var authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+                var authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
                 userId = authService.GetUserID();
             }
 
@@ -1173,12 +1170,12 @@ namespace Intuit.Dalvevik.Services.Authentication
                     {
                         response.ResponseCodeEnum = SignUpReturnCode.Success;
                         //Extract attributes from JSON in the response body
-                        var tokenSerializer = new DataContractJsonSerializer(typeof(UserAttribute));
+                        var serializer = new DataContractJsonSerializer(typeof(UserAttribute));
                         var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
 
                         try
                         {
-                            attributeDetails = (UserAttribute)tokenSerializer.ReadObject(stream);
+                            attributeDetails = (UserAttribute)serializer.ReadObject(stream);
                         }
                         catch
                         {
@@ -1266,7 +1263,7 @@ namespace Intuit.Dalvevik.Services.Authentication
                 SignOutUser();
             }
 
-            var authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+            var authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
             if (!authService.IsUserSignedup())
             {
@@ -1325,7 +1322,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             // The cast assumes the args came from RequestAuthHeaders or another AuthEventArgs
             // source. Any other EventArgs throws InvalidCastException.
             var authArgs = (AuthEventArgs)e;
-            var authService = (IAuth)IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
+            var authService = IoC.Resolve<IAuth>("Intuit.Dalvevik.Quicken.Interface.Auth.IAuth");
 
             var rspObj = new CAuthHeadersResponseObj
             {
@@ -1370,7 +1367,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             {
                 string key = authHeaderCollection.GetKey(i);
                 string[] values = authHeaderCollection.GetValues(key);
-                string values2 = "";
+                string joinedValues = "";
                 // A key with no values leaves a null entry at its index instead of being skipped.
                 // The array length always equals Count.
                 if (values != null && values.Length > 0)
@@ -1378,16 +1375,14 @@ namespace Intuit.Dalvevik.Services.Authentication
                     int valueCount;
                     for (valueCount = 0; valueCount < values.Length; valueCount++)
                     {
-                        values2 += values[valueCount];
+                        joinedValues += values[valueCount];
                         if (valueCount != values.Length - 1)
                         {
-                            values2 += ",";
+                            joinedValues += ",";
                         }
                     }
 
-                    string header = key + ":" + values2;
-
-                    authHeadersArray[i] = header;
+                    authHeadersArray[i] = key + ":" + joinedValues;
                 }
             }
 
@@ -1454,8 +1449,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
         public SignUpReturnCode DeactivateQuicken()
         {
-            var result = IoC.Resolve<IOAuthServices>("Intuit.Dalvevik.Services.Authentication.IOAuthServices").DeactivateAPI();
-            return result;
+            return IoC.Resolve<IOAuthServices>("Intuit.Dalvevik.Services.Authentication.IOAuthServices").DeactivateAPI();
         }
 
         /// <summary>
@@ -1599,11 +1593,11 @@ namespace Intuit.Dalvevik.Services.Authentication
                 if (httpRsp.StatusCode == (WebExceptionStatus)HttpStatusCode.OK)
                 {
                     //Extract survey questions from JSON in the response body
-                    DataContractJsonSerializer tokenSerializer = new DataContractJsonSerializer(typeof(SurveyGetInfo));
+                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(SurveyGetInfo));
                     MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
                     try
                     {
-                        surveyQuestions = (SurveyGetInfo)tokenSerializer.ReadObject(stream);
+                        surveyQuestions = (SurveyGetInfo)serializer.ReadObject(stream);
                         response.ResponseCodeEnum = SignUpReturnCode.Success;
                     }
                     catch (Exception ex)
@@ -1629,30 +1623,22 @@ namespace Intuit.Dalvevik.Services.Authentication
 
         private string Survey_GetSurveyID()
         {
-            string surveyID = (string)AuthSettings.Default["Survey_SurveyID_US"];
-
-            return surveyID;
+            return (string)AuthSettings.Default["Survey_SurveyID_US"];
         }
 
         public string Survey_GetAppID()
         {
-            string surveyID = (string)AuthSettings.Default["Survey_AppID_US"];
-
-            return surveyID;
+            return (string)AuthSettings.Default["Survey_AppID_US"];
         }
 
         public string GetOfferingID()
         {
-            string offeringID = (string)AuthSettings.Default["IUS_QuickenOfferingID_US"];
-
-            return offeringID;
+            return (string)AuthSettings.Default["IUS_QuickenOfferingID_US"];
         }
 
         private string Survey_GetIntuitAPIKey()
         {
-            string apiKey = (string)AuthSettings.Default["HeaderValue_Authorization_Survey_US"];
-
-            return apiKey;
+            return (string)AuthSettings.Default["HeaderValue_Authorization_Survey_US"];
         }
 
         public SignUpResponse UpdateSurveyInfo(SurveyUpdateInfo surveyAnswers)
@@ -1759,14 +1745,14 @@ namespace Intuit.Dalvevik.Services.Authentication
                 // Handle WebException scenarios
                 if (httpRsp.StatusCode == (WebExceptionStatus)HttpStatusCode.OK)
                 {
-                    var regionSerializer = new XmlSerializer(typeof(RegistrationResponse));
+                    var serializer = new XmlSerializer(typeof(RegistrationResponse));
                     var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
                     // DTDs are prohibited and no resolver is used, so the reply cannot pull in
                     // external entities.
                     var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     try
                     {
-                        var regResponse = (RegistrationResponse)regionSerializer.Deserialize(XmlReader.Create(stream, readerSettings));
+                        var regResponse = (RegistrationResponse)serializer.Deserialize(XmlReader.Create(stream, readerSettings));
 
                         if (string.IsNullOrEmpty(regResponse.RegID) == false)
                         {
@@ -1804,11 +1790,11 @@ namespace Intuit.Dalvevik.Services.Authentication
                     }
                     else
                     {
-                        var tokenSerializer = new DataContractJsonSerializer(typeof(SignUpResponse));
+                        var errorSerializer = new DataContractJsonSerializer(typeof(SignUpResponse));
                         var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
                         try
                         {
-                            response = (SignUpResponse)tokenSerializer.ReadObject(stream);
+                            response = (SignUpResponse)errorSerializer.ReadObject(stream);
 
                             try
                             {
@@ -1893,7 +1879,7 @@ namespace Intuit.Dalvevik.Services.Authentication
                 };
 
                 var ms = new MemoryStream();
-                var ns = new XmlSerializer(typeof(QcomAuthReq));
+                var requestSerializer = new XmlSerializer(typeof(QcomAuthReq));
 
                 var namespaces = new XmlSerializerNamespaces();
                 // An empty prefix mapped to an empty namespace stops XmlSerializer from adding the
@@ -1905,7 +1891,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
                 XmlWriter writer = XmlWriter.Create(ms, settings);
 
-                ns.Serialize(writer, authReq, namespaces);
+                requestSerializer.Serialize(writer, authReq, namespaces);
 
                 // The writer must have flushed before the stream is rewound; otherwise ReadToEnd
                 // can return less than the whole document.
@@ -1921,12 +1907,12 @@ namespace Intuit.Dalvevik.Services.Authentication
                 // Handle WebException scenarios
                 if (httpRsp.StatusCode == (WebExceptionStatus)HttpStatusCode.OK)
                 {
-                    var regionSerializer = new XmlSerializer(typeof(QcomAuthResponse));
+                    var responseSerializer = new XmlSerializer(typeof(QcomAuthResponse));
                     var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
                     var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     try
                     {
-                        qcomResponse = (QcomAuthResponse)regionSerializer.Deserialize(XmlReader.Create(stream, readerSettings));
+                        qcomResponse = (QcomAuthResponse)responseSerializer.Deserialize(XmlReader.Create(stream, readerSettings));
                         response.ResponseCodeEnum = SignUpReturnCode.Success;
                     }
                     catch (Exception ex)
@@ -1944,11 +1930,11 @@ namespace Intuit.Dalvevik.Services.Authentication
                     }
                     else
                     {
-                        var tokenSerializer = new DataContractJsonSerializer(typeof(SignUpResponse));
+                        var errorSerializer = new DataContractJsonSerializer(typeof(SignUpResponse));
                         var stream = new MemoryStream(Encoding.UTF8.GetBytes(httpRsp.Response));
                         try
                         {
-                            response = (SignUpResponse)tokenSerializer.ReadObject(stream);
+                            response = (SignUpResponse)errorSerializer.ReadObject(stream);
 
                             try
                             {
@@ -2098,8 +2084,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
 			lifeyieldSSORequest.Attributes.Attribute.AddRange(listAttributes);
 
-			string jsonRequest = lifeyieldSSORequest.Serialize();
-			return jsonRequest;
+			return lifeyieldSSORequest.Serialize();
 		}
 
 		/// <summary>
@@ -2139,7 +2124,7 @@ namespace Intuit.Dalvevik.Services.Authentication
                 postalCode = CheckForNull(signUpRequest.AddressDetails[0].PostalCode);
             }
 
-            var listAttributes = new List<NameValuePair>
+            return new List<NameValuePair>
             {
                 new NameValuePair {Name = "billingInfo_Country", Value = country},
                 new NameValuePair {Name = "billingInfo_StateProvince", Value = state},
@@ -2148,8 +2133,6 @@ namespace Intuit.Dalvevik.Services.Authentication
                 new NameValuePair {Name = "billingInfo_AddressLine2", Value = address2},
                 new NameValuePair {Name = "billingInfo_PostCode", Value = postalCode}
             };
-
-            return listAttributes;
         }
 
         /// <summary>
@@ -2166,13 +2149,11 @@ namespace Intuit.Dalvevik.Services.Authentication
                 lastName = CheckForNull(signUpRequest.FullNameDetails[0].SurName);
             }
 
-            var listAttributes = new List<NameValuePair>
+            return new List<NameValuePair>
             {
                 new NameValuePair {Name = "userInfo_FirstName", Value = firstName},
                 new NameValuePair {Name = "userInfo_LastName", Value = lastName}
             };
-
-            return listAttributes;
         }
     }
 }

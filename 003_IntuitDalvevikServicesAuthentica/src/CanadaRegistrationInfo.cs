@@ -125,8 +125,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             // "120".
             int[] qwVersionArr = coreAuthInterface.GetQWVersion();
 
-            string qwVersion = "R" + qwVersionArr[2];
-            prodVersion = qwVersion;
+            prodVersion = "R" + qwVersionArr[2];
 
             prodBuildNumber = qwVersionArr[3].ToString();
         }

@@ -82,8 +82,7 @@ namespace Intuit.Dalvevik.Services.Authentication
             // a release element of 4 gives ReleaseNumber "R4".
             int[] qwVersionArr = coreAuthInterface.GetQWVersion();
 
-            string qwVersion = "R" + qwVersionArr[2];
-            ReleaseNumber = qwVersion; // Return the product version
+            ReleaseNumber = "R" + qwVersionArr[2]; // Return the product version
         }
         
         /// <summary>

@@ -56,9 +56,7 @@ namespace Intuit.Dalvevik.Services.Authentication
 
         private string GetAppToken()
         {
-            string AppTokenValue = (string)AuthSettings.Default["AppToken_US"];
-
-                return AppTokenValue;
+            return (string)AuthSettings.Default["AppToken_US"];
         }
 
         /// <summary>
@@ -403,12 +401,12 @@ namespace Intuit.Dalvevik.Services.Authentication
                 }
                 else
                 {
-                    DataContractJsonSerializer newVarSer = new DataContractJsonSerializer(typeof(Quicken.Interface.App.SignUpResponse));
+                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(Quicken.Interface.App.SignUpResponse));
                     Stream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(response));
                     {
                         try
                         {
-                            SignUp = (Quicken.Interface.App.SignUpResponse)newVarSer.ReadObject(stream);
+                            SignUp = (Quicken.Interface.App.SignUpResponse)serializer.ReadObject(stream);
                             try
                             {
                                 // Enum.Parse is case-sensitive here and also accepts numeric
