@@ -104,9 +104,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
 
                 this.PrepareManifest();
 
-                List<DocumentContext> encryptedDocuments = this.EncryptFiles();
-
-                this.ZipFiles(encryptedDocuments);
+                this.ZipFiles(this.EncryptFiles());
 
                 this.containerDocuments = null;
                 this.containerRelationships = null;
@@ -141,10 +139,10 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
                     try
                     {
                         ZipEntry zipEntry = this.ZipFileInstance[documentId];
-                        using (MemoryStream streamInstance1 = new MemoryStream())
+                        using (MemoryStream entryStream = new MemoryStream())
                         {
                             //Extract to memory stream
-                            zipEntry.Extract(streamInstance1);
+                            zipEntry.Extract(entryStream);
 
                             Logger.Instance().Info(
                                 "FileIO.ZipContainer.GetDocument.ExtractedDocumentWithId: " + documentId);
@@ -154,7 +152,7 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
                                                       EntityId =
                                                           zipEntry.FileName,
                                                       DocumentContent =
-                                                          streamInstance1
+                                                          entryStream
                                                               .ToArray(),
                                                       DocumentType =
                                                           documentType
@@ -270,14 +268,14 @@ namespace Intuit.Dalvevik.Wte.TaxContainer
                 Logger.Instance().Info("FileIO.ZipContainer.LoadManifestDocument.Start");
                 ZipEntry zipEntry = this.ZipFileInstance[ManifestService.ManifestName];
 
-                using (MemoryStream streamInstance1 = new MemoryStream())
+                using (MemoryStream entryStream = new MemoryStream())
                 {
-                    zipEntry.Extract(streamInstance1);
+                    zipEntry.Extract(entryStream);
 
                     this.containerManifestDocument = new DocumentContext()
                     {
                         EntityId = zipEntry.FileName,
-                        DocumentContent = streamInstance1.ToArray(),
+                        DocumentContent = entryStream.ToArray(),
                     };
                 }
 
