@@ -440,9 +440,9 @@ namespace Intuit.VALRENO.BillPay.Helper
                 // The lowest byte feeds the red argument, the next the green argument and the
                 // third the blue one. Example: 0x102030 gives red 120, green 104 and blue 88.
                 byte red = (byte)Math.Min(bytes[0] + lightenColorShade, 255);
-                byte blue = (byte)Math.Min(bytes[1] + lightenColorShade, 255);
-                byte green = (byte)Math.Min(bytes[2] + lightenColorShade, 255);
-                return Color.FromRgb(red, blue, green);
+                byte green = (byte)Math.Min(bytes[1] + lightenColorShade, 255);
+                byte blue = (byte)Math.Min(bytes[2] + lightenColorShade, 255);
+                return Color.FromRgb(red, green, blue);
             }
         }
 

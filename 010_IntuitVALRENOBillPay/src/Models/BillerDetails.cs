@@ -152,17 +152,16 @@ namespace Intuit.VALRENO.BillPay.Models
         {
             get
             {
-                // Despite its name, dateLoss is true when a date was parsed; an empty string is
-                // returned otherwise.
-                bool dateLoss = true;
+                // An empty string is returned when no date was parsed.
+                bool dateParsed = true;
                 DateTime parsedTime;
                 if (BillPresentment == null || !DateTime.TryParse(BillPresentment.DueDate, out parsedTime))
                 {
                     parsedTime = DateTime.MinValue;
-                    dateLoss = false;
+                    dateParsed = false;
                 }
 
-                if (!dateLoss)
+                if (!dateParsed)
                 {
                     return "";
                 }

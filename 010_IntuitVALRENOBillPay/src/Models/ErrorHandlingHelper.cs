@@ -41,7 +41,7 @@ namespace Intuit.VALRENO.BillPay.Models
         {
             // Keys are compared case-sensitively, so "timeout" would not find the "TIMEOUT" entry.
             _errorManager = new Dictionary<string, ErrorsInfo>();
-            var info = new ErrorsInfo()
+            var timeoutInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeTimeoutTitle,
                 ErrorName = BillPayResource.ErrorcodeTimeoutName,
@@ -52,9 +52,9 @@ namespace Intuit.VALRENO.BillPay.Models
             // Dictionary.Add throws on a duplicate key, and an exception here fails the type
             // initializer, so every later use of this class would throw. Each code must be added
             // only once.
-            _errorManager.Add("TIMEOUT", info);
+            _errorManager.Add("TIMEOUT", timeoutInfo);
 
-            var info1 = new ErrorsInfo()
+            var providerSiteDownInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeProviderSiteDownTitle,
                 ErrorName = BillPayResource.ErrorcodeProviderSiteDownName,
@@ -64,9 +64,9 @@ namespace Intuit.VALRENO.BillPay.Models
             };
             // This entry and PROVIDER_SITE_CHANGED reuse the timeout short message while having
             // their own resource texts.
-            _errorManager.Add("PROVIDER_SITE_DOWN", info1);
+            _errorManager.Add("PROVIDER_SITE_DOWN", providerSiteDownInfo);
 
-            var info2 = new ErrorsInfo()
+            var providerSiteChangedInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeProviderSiteChangedTitle,
                 ErrorName = BillPayResource.ErrorcodeProviderSiteChangedName,
@@ -74,9 +74,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "Update timed out, please try after some time.",
                 ShouldBlock = true,
             };
-            _errorManager.Add("PROVIDER_SITE_CHANGED", info2);
+            _errorManager.Add("PROVIDER_SITE_CHANGED", providerSiteChangedInfo);
 
-            var info3 = new ErrorsInfo()
+            var internalErrorInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeInternalErrorTitle,
                 ErrorName = BillPayResource.ErrorcodeInternalErrorName,
@@ -85,10 +85,10 @@ namespace Intuit.VALRENO.BillPay.Models
             };
             // The same instance serves two codes, so changing a field on one entry changes it for
             // both. Its ShortMessage is left null.
-            _errorManager.Add("INTERNAL_ERROR", info3);
-            _errorManager.Add("PROTOCOL_ERROR", info3);
+            _errorManager.Add("INTERNAL_ERROR", internalErrorInfo);
+            _errorManager.Add("PROTOCOL_ERROR", internalErrorInfo);
 
-            var info4 = new ErrorsInfo()
+            var accountServiceDisabledInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeAccountServiceDisabledTitle,
                 ErrorName = BillPayResource.ErrorcodeAccountServiceDisabledName,
@@ -96,9 +96,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "Update failed, Please log on to your account online to resolve.",
                 ShouldBlock = true
             };
-            _errorManager.Add("ACCOUNT_SERVICE_DISABLED", info4);
+            _errorManager.Add("ACCOUNT_SERVICE_DISABLED", accountServiceDisabledInfo);
 
-            var info5 = new ErrorsInfo()
+            var serviceNotSupportedInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeServiceNotSupportedTitle,
                 ErrorName = BillPayResource.ErrorcodeServiceNotSupportedName,
@@ -106,9 +106,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "SERVICE_NOT_SUPPORTED",
                 ShouldBlock = true,
             };
-            _errorManager.Add("SERVICE_NOT_SUPPORTED", info5);
+            _errorManager.Add("SERVICE_NOT_SUPPORTED", serviceNotSupportedInfo);
 
-            var info6 = new ErrorsInfo()
+            var providerConfigurationRequiredInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeProviderConfigurationRequiredTitle,
                 ErrorName = BillPayResource.ErrorcodeProviderConfigurationRequiredName,
@@ -116,9 +116,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "PROVIDER_CONFIGURATION_REQUIRED",
                 ShouldBlock = true,
             };
-            _errorManager.Add("PROVIDER_CONFIGURATION_REQUIRED", info6);
+            _errorManager.Add("PROVIDER_CONFIGURATION_REQUIRED", providerConfigurationRequiredInfo);
 
-            var info7 = new ErrorsInfo()
+            var providerSupportNeededInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeProviderSupportNeededTitle,
                 ErrorName = BillPayResource.ErrorcodeProviderSupportNeededName,
@@ -126,9 +126,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "PROVIDER_SUPPORT_NEEDED",
                 ShouldBlock = true,
             };
-            _errorManager.Add("PROVIDER_SUPPORT_NEEDED", info7);
+            _errorManager.Add("PROVIDER_SUPPORT_NEEDED", providerSupportNeededInfo);
 
-            var info8 = new ErrorsInfo()
+            var providerSiteErrorInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeProviderSiteErrorTitle,
                 ErrorName = BillPayResource.ErrorcodeProviderSiteErrorName,
@@ -136,9 +136,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "PROVIDER_SITE_ERROR",
                 ShouldBlock = true,
             };
-            _errorManager.Add("PROVIDER_SITE_ERROR", info8);
+            _errorManager.Add("PROVIDER_SITE_ERROR", providerSiteErrorInfo);
 
-            var info9 = new ErrorsInfo()
+            var userCommunicationNeededInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeUserCommunicationNeededTitle,
                 ErrorName = BillPayResource.ErrorcodeUserCommunicationNeededName,
@@ -146,9 +146,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "USER_COMMUNICATION_NEEDED",
                 ShouldBlock = true
             };
-            _errorManager.Add("USER_COMMUNICATION_NEEDED", info9);
+            _errorManager.Add("USER_COMMUNICATION_NEEDED", userCommunicationNeededInfo);
 
-            var info10 = new ErrorsInfo()
+            var noDataInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeNoDataTitle,
                 ErrorName = BillPayResource.ErrorcodeNoDataName,
@@ -156,25 +156,25 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "NO_DATA",
                 ShouldBlock = true,
             };
-            _errorManager.Add("NO_DATA", info10);
+            _errorManager.Add("NO_DATA", noDataInfo);
 
             // Only ShortMessage is set; a page that shows ErrorTitle, ErrorName or ErrorMessage
             // for this code will show empty text.
-            var info11 = new ErrorsInfo()
+            var badCredentialsInfo = new ErrorsInfo()
             {
                 ShortMessage = "Sign in problem.",
                 ShouldBlock = false
             };
-            _errorManager.Add("BAD_CREDENTIALS", info11);
+            _errorManager.Add("BAD_CREDENTIALS", badCredentialsInfo);
 
-            var info12 = new ErrorsInfo()
+            var additionalDataRequiredInfo = new ErrorsInfo()
             {
                 ShortMessage = "Additional user input required",
                 ShouldBlock = false
             };
-            _errorManager.Add("ADDITIONAL_DATA_REQUIRED", info12);
+            _errorManager.Add("ADDITIONAL_DATA_REQUIRED", additionalDataRequiredInfo);
             
-            var info13 = new ErrorsInfo()
+            var noInternetInfo = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeNoInternetTitle,
                 ErrorName = BillPayResource.ErrorcodeNoInternetName,
@@ -182,9 +182,9 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "INTERNET_CONNECTIVITY_ERROR",
                 ShouldBlock = true
             };
-            _errorManager.Add("INTERNET_CONNECTIVITY_ERROR", info13);
+            _errorManager.Add("INTERNET_CONNECTIVITY_ERROR", noInternetInfo);
 
-            var info14 = new ErrorsInfo()
+            var bps0057Info = new ErrorsInfo()
             {
                 ErrorTitle = BillPayResource.ErrorcodeBps0057Title,
                 ErrorName = BillPayResource.ErrorcodeBps0057Name,
@@ -192,7 +192,7 @@ namespace Intuit.VALRENO.BillPay.Models
                 ShortMessage = "BPS0057_ERROR_CODE_ERROR",
                 ShouldBlock = true
             };
-            _errorManager.Add("BPS0057_ERROR_CODE_ERROR", info14);
+            _errorManager.Add("BPS0057_ERROR_CODE_ERROR", bps0057Info);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
         {
             // -1 means failure or nothing read. Otherwise this is the list's total count,
             // including items that were already in it before the call.
-            int stmtBillerRead = -1;
+            int staticBillersRead = -1;
 
             try
             {
@@ -50,7 +50,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
                     if (list != null && list.StaticBillersList != null && list.StaticBillersList.StaticBillerDetail != null && list.StaticBillersList.StaticBillerDetail.Count > 0)
                     {
                         staticBillerItemList.AddRange(list.StaticBillersList.StaticBillerDetail);
-                        stmtBillerRead = staticBillerItemList.Count;
+                        staticBillersRead = staticBillerItemList.Count;
                     }
 
                 }
@@ -61,7 +61,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
                     if (root != null && root.StaticBillers != null && root.StaticBillers.StaticBillerDetail != null)
                     {
                         staticBillerItemList.Add(root.StaticBillers.StaticBillerDetail);
-                        stmtBillerRead = staticBillerItemList.Count;
+                        staticBillersRead = staticBillerItemList.Count;
                     }
 
                 }
@@ -72,10 +72,10 @@ namespace Intuit.VALRENO.BillPay.RestClient
                 // Any failure is logged and reported as -1.
                 Utility.Utility.TrackEvent("Failed/ParseStaticBillerXmlResponse");
                 IoC.Resolve<IErrorReport>("Intuit.Dalvevik.Quicken.Interface.ErrorReport.IErrorReport").LogData("Exception in ParseStaticBillerResponse " + ex.Message);
-                stmtBillerRead = -1;
+                staticBillersRead = -1;
             }
 
-            return stmtBillerRead;
+            return staticBillersRead;
         }
 
         /// <summary>

@@ -41,7 +41,6 @@ namespace Intuit.VALRENO.BillPay.Utility
             if (sortDescription.sortDescriptions != null && sortDescription.sortDescriptions.Count > 0)
             {
                 ICollectionView cv = CollectionViewSource.GetDefaultView(grid.ItemsSource);
-                cv = CollectionViewSource.GetDefaultView(grid.ItemsSource);
                 // Sort descriptions are appended to the view's existing ones. Calling this twice
                 // on the same view doubles them.
                 sortDescription.sortDescriptions.ToList().ForEach(x => { cv.SortDescriptions.Add(x); });

@@ -461,13 +461,13 @@ namespace Intuit.VALRENO.BillPay.Utility
             // The child window handle is registered and the host is un-dimmed before the modal
             // loop. After it closes the host is dimmed again and the handle cleared, so the setup
             // calls must stay in this order around ShowDialog.
-            IQWAppManager iqwAppManageraAppManger = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager");
+            IQWAppManager appManager = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager");
             // The handle is created before the window is shown, so the host gets the real one.
-            iqwAppManageraAppManger.SetManagedChildWindow(new WindowInteropHelper(windowToShow).EnsureHandle());
-            iqwAppManageraAppManger.DimWindow(false);
+            appManager.SetManagedChildWindow(new WindowInteropHelper(windowToShow).EnsureHandle());
+            appManager.DimWindow(false);
             windowToShow.ShowDialog();
-            iqwAppManageraAppManger.DimWindow(true);
-            iqwAppManageraAppManger.SetManagedChildWindow(IntPtr.Zero);
+            appManager.DimWindow(true);
+            appManager.SetManagedChildWindow(IntPtr.Zero);
         }
          #endregion
     }

@@ -218,8 +218,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         {
             // With no unconfigured list, the summary page is shown for just this biller. The new
             // page replaces the modal window's content.
-            BillerAccountSummaryPage addReminder = new BillerAccountSummaryPage(MainModalWindow, UnconfiguredBillerList ?? new List<BillerDetails> { biller });
-            MainModalWindow.Content = addReminder;
+            MainModalWindow.Content = new BillerAccountSummaryPage(MainModalWindow, UnconfiguredBillerList ?? new List<BillerDetails> { biller });
         }
 
         /// <summary>

@@ -110,8 +110,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             BillerDetails billerDetail = parameter as BillerDetails;
             if (billerDetail != null)
             {
-                Views.LinkToReminderPage linkToReminderPage = new Views.LinkToReminderPage(MainModalWindow, billerDetail, UnconfiguredBillerList);
-                MainModalWindow.Content = linkToReminderPage;
+                MainModalWindow.Content = new Views.LinkToReminderPage(MainModalWindow, billerDetail, UnconfiguredBillerList);
             }
         }
 
@@ -126,8 +125,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             // Unlike the other handlers, a parameter that is not BillerDetails is passed on as
             // null.
             BillerDetails billerDetail = parameter as BillerDetails;
-            Views.AddReminderSetup addReminderSetup = new Views.AddReminderSetup(MainModalWindow, billerDetail , UnconfiguredBillerList);
-            MainModalWindow.Content = addReminderSetup;
+            MainModalWindow.Content = new Views.AddReminderSetup(MainModalWindow, billerDetail , UnconfiguredBillerList);
         }
 
         private void OnUnLinkReminderExecuted(object parameter)
@@ -150,8 +148,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
 
                 // The summary page is rebuilt even when unlinking failed, so the view reflects
                 // whatever state the app now holds.
-                Views.BillerAccountSummaryPage billerAccountSummaryPage = new Views.BillerAccountSummaryPage(MainModalWindow, UnconfiguredBillerList);
-                MainModalWindow.Content = billerAccountSummaryPage;
+                MainModalWindow.Content = new Views.BillerAccountSummaryPage(MainModalWindow, UnconfiguredBillerList);
             }
         }
 

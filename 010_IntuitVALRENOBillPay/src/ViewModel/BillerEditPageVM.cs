@@ -147,8 +147,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             if (reminder.IsImplicitBillerLinking)   //Link it
             {
                 TrackEvent("BillerEditPage/LinkingToReminder");
-                LinkToReminderPage currentPage = new LinkToReminderPage(MainModalWindow, billerDetails);
-                MainModalWindow.Content = currentPage;
+                MainModalWindow.Content = new LinkToReminderPage(MainModalWindow, billerDetails);
             }
             else  //Unlink it
             {
@@ -225,8 +224,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                 // The same biller id fills both StaticBillerId and OptionalLinkedStaticBillerId,
                 // and the fetched credential fields and account id go along, so the setup page
                 // edits this existing account.
-                BillerSetupPage nextPage = new BillerSetupPage(MainModalWindow, CurrentPage, selectedStaticBiller, 0);
-                MainModalWindow.Content = nextPage;
+                MainModalWindow.Content = new BillerSetupPage(MainModalWindow, CurrentPage, selectedStaticBiller, 0);
             }
 
         }

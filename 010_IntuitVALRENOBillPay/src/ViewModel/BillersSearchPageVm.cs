@@ -223,8 +223,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         {
             // obj is the bound command parameter. If it is not a StaticBillerDetail, the setup
             // page receives null.
-            var page = new BillerSetupPage(this.MainModalWindow, this.CurrentPage, obj as StaticBillerDetail, this.reminderQid);
-            MainModalWindow.Content = page;
+            MainModalWindow.Content = new BillerSetupPage(this.MainModalWindow, this.CurrentPage, obj as StaticBillerDetail, this.reminderQid);
         }
 
         /// <summary>
@@ -234,8 +233,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
         private void OnDownloadStaticBiller(object sender, DoWorkEventArgs doWorkEventArgs)
         {
             this.ErrorMessage = "";
-            bool val=restClient.PopulateStaticBillersList(out this.errorMessage);
-            if (!val)
+            if (!restClient.PopulateStaticBillersList(out this.errorMessage))
             {
               // These three codes are passed through unchanged. Any other failure is replaced by
               // the generic fetch-failed text. The raw code is logged either way.
@@ -285,11 +283,11 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             int billersCount = 0;
             int billerIndex = 0;
 
-            const string linkModalBillerAvailable = "0";
+            const string noStaticBillerId = "0";
 
             // If the helper reports the error as shown (returns true), the list is left as it is
             // and openQuery stays set.
-            if (Utility.Utility.ShowErrorMessageOrIWillContinue(this.ErrorMessage, MainModalWindow, linkModalBillerAvailable))
+            if (Utility.Utility.ShowErrorMessageOrIWillContinue(this.ErrorMessage, MainModalWindow, noStaticBillerId))
             {
                 return;
             }

@@ -221,7 +221,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             // A new view is created on each refresh, so the grid's sort is kept only through
             // SaveSorting and RestoreSorting.
             BillsDue = new ListCollectionView(allBillerList);
-            PaymentsReadyToSend = totalPaymentsReady > 0 ? true : false;
+            PaymentsReadyToSend = totalPaymentsReady > 0;
             TotalPaymentsReady = string.Format("{0} Payment(s)", totalPaymentsReady);
             RaisePropertyChanged(() => BillsDue);
             RaisePropertyChanged(() => LastUpdateTime);

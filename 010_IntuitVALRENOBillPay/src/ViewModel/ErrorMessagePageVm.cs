@@ -148,8 +148,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                         break;
                     }
                 }
-            var billerSetupPage = new BillerSetupPage(MainModalWindow, CurrentPage, info);
-            MainModalWindow.Content = billerSetupPage;
+            MainModalWindow.Content = new BillerSetupPage(MainModalWindow, CurrentPage, info);
         }
        
         /// <summary>

@@ -234,12 +234,12 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             // the object.
             biller.ReminderQid = this.reminderQid;
             biller.IsImplicitReminderLinking = false;
-            string billerDetails = JsonConvert.SerializeObject(biller);
+            string serializedBiller = JsonConvert.SerializeObject(biller);
             try
             {
                 // A store failure is logged and tracked, and the flow stops there: the success page
                 // is not shown.
-                biller.BillerQid = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").StoreBillersInformation(billerDetails);
+                biller.BillerQid = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").StoreBillersInformation(serializedBiller);
             }
             catch (Exception ex)
             {
@@ -247,8 +247,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                 LogData("Exception in Storing billers to qdb" + ex.Message, logType.ERROR);
                 return;
             }
-            var linkSuccessMessage = new LinkSuccessMessage(this.MainModalWindow, biller, string.Empty);
-            this.MainModalWindow.Content = linkSuccessMessage;
+            this.MainModalWindow.Content = new LinkSuccessMessage(this.MainModalWindow, biller, string.Empty);
         }
     }
 }

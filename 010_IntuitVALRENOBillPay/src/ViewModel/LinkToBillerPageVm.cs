@@ -152,13 +152,13 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             biller.LastUpdatedDateTime = this.billerAccountResponseInfo.BillerAccount.LastUpdateTime;
             biller.ResultStatus = this.billerAccountResponseInfo.BillerAccount.ResultStatus;
             biller.RunningStatus = this.billerAccountResponseInfo.BillerAccount.RunningStatus;
-            string billerDetails;
+            string serializedBiller;
             try
             {
-                billerDetails = JsonConvert.SerializeObject(biller);
+                serializedBiller = JsonConvert.SerializeObject(biller);
                 // On failure the error is logged and the flow stops, so the reminder below is
                 // not updated and the success page is not shown.
-                biller.BillerQid = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").StoreBillersInformation(billerDetails);
+                biller.BillerQid = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").StoreBillersInformation(serializedBiller);
             }
             catch (Exception ex)
             {
@@ -175,8 +175,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                 Intuit.VALRENO.BillPay.Utility.Utility.Store(rem);
             }
 
-            var linkSuccessMessage = new LinkSuccessMessage(this.MainModalWindow, biller,string.Empty);
-            this.MainModalWindow.Content = linkSuccessMessage;
+            this.MainModalWindow.Content = new LinkSuccessMessage(this.MainModalWindow, biller,string.Empty);
         }
     }
 }

@@ -135,8 +135,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             Intuit.VALRENO.BillPay.Utility.Utility.Store(this.selectedBill);
             // Without a list from the caller, the summary page is shown for just the biller linked
             // here.
-            var buspage = new BillerAccountSummaryPage(this.MainModalWindow, UnconfiguredBillerList ?? new List<BillerDetails> { this.linkBiller });
-            this.MainModalWindow.Content = buspage;
+            this.MainModalWindow.Content = new BillerAccountSummaryPage(this.MainModalWindow, UnconfiguredBillerList ?? new List<BillerDetails> { this.linkBiller });
         }
 
         protected override void OnNavigateBackExecuted()
@@ -144,14 +143,12 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             this.TrackEvent("LinkToReminderPage/NavigateBack");
             if (UnconfiguredBillerList != null)
             {
-                var buspage = new BillerAccountSummaryPage(this.MainModalWindow, UnconfiguredBillerList);
-                this.MainModalWindow.Content = buspage;
+                this.MainModalWindow.Content = new BillerAccountSummaryPage(this.MainModalWindow, UnconfiguredBillerList);
             }
             else
             {
                 // With no summary list to return to, back leads to editing this biller by its qid.
-                var bedpage = new BillerEditPage(this.MainModalWindow, this.linkBiller.BillerQid);
-                this.MainModalWindow.Content = bedpage;
+                this.MainModalWindow.Content = new BillerEditPage(this.MainModalWindow, this.linkBiller.BillerQid);
 
 
             }
@@ -169,8 +166,7 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             this.TrackEvent("LinkToReminderPage/LinkingToNewReminder");
             // The unconfigured list is passed along, possibly null, so the reminder setup page can
             // resume the same summary flow.
-            var editPage = new AddReminderSetup(this.MainModalWindow, this.linkBiller, UnconfiguredBillerList);
-            this.MainModalWindow.Content = editPage;
+            this.MainModalWindow.Content = new AddReminderSetup(this.MainModalWindow, this.linkBiller, UnconfiguredBillerList);
         }
     }
 }

@@ -89,9 +89,9 @@ namespace Intuit.VALRENO.BillPay.ViewModel
             bool retValue = Utility.Utility.ShowErrorMessageOrIWillContinue(this.ErrorMessage, MainModalWindow);
             if (retValue)
             {
-                var contentTemp = MainModalWindow.Content;
+                var errorContent = MainModalWindow.Content;
                 MainModalWindow.Close();
-                Utility.Utility.LaunchBillPayDialog(QuickActionsType.ErrorPage, contentTemp);
+                Utility.Utility.LaunchBillPayDialog(QuickActionsType.ErrorPage, errorContent);
                 return;
             }
             List<BillerDetails> billerListScraping = e.Result as List<BillerDetails>;
@@ -161,13 +161,13 @@ namespace Intuit.VALRENO.BillPay.ViewModel
                         billerList.Add(info);
                     }
                 }
-                foreach (BillerDetails infoList in billerList)
+                foreach (BillerDetails biller in billerList)
                 {
                     // Each biller is stored separately, so one failed store is logged and the
                     // remaining billers are still saved.
                     try
                     {
-                        String jsonObject = JsonConvert.SerializeObject(infoList);
+                        String jsonObject = JsonConvert.SerializeObject(biller);
                         var cqwAppManager = IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager");
                         cqwAppManager.StoreBillersInformation(jsonObject);
                     }

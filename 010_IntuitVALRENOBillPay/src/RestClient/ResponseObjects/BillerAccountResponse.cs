@@ -222,49 +222,49 @@ namespace Intuit.VALRENO.BillPay.RestClient.ResponseObjects
             {
                 // This is the same navigator instance, not a copy, so moving it moves xpathNav as
                 // well; each MoveToParent below undoes one MoveToFirstChild.
-                XPathNavigator xpathNavDevice = xpathNav;
-                xpathNavDevice.MoveToFirstChild();
+                XPathNavigator childNav = xpathNav;
+                childNav.MoveToFirstChild();
                 do
                 {
-                    if (xpathNavDevice.Name == "accountID")
+                    if (childNav.Name == "accountID")
                     {
-                        this.BillerAccount.AccountId = xpathNavDevice.Value;
+                        this.BillerAccount.AccountId = childNav.Value;
                     }
-                    else if (xpathNavDevice.Name == "accountStatus")
+                    else if (childNav.Name == "accountStatus")
                     {
-                        this.BillerAccount.AccountStatus = xpathNavDevice.Value;
+                        this.BillerAccount.AccountStatus = childNav.Value;
                     }
-                    else if (xpathNavDevice.Name == "credentialFields")
+                    else if (childNav.Name == "credentialFields")
                     {
-                        XPathNavigator xpathNavDevice1 = xpathNavDevice;
+                        XPathNavigator credentialNav = childNav;
                         // Moves into credentialFields' children and back to the parent when done,
                         // so the outer loop carries on from credentialFields.
-                        xpathNavDevice1.MoveToFirstChild();
+                        credentialNav.MoveToFirstChild();
                         this.BillerAccount.CredentialFields = new CredentialFields { };
                         do
                         {
-                            if (xpathNavDevice1.Name == "customField1")
+                            if (credentialNav.Name == "customField1")
                             {
-                                this.BillerAccount.CredentialFields.CustomField1 = xpathNavDevice1.Value;
+                                this.BillerAccount.CredentialFields.CustomField1 = credentialNav.Value;
                             }
-                            else if (xpathNavDevice1.Name == "customField2")
+                            else if (credentialNav.Name == "customField2")
                             {
-                                this.BillerAccount.CredentialFields.CustomField2 = xpathNavDevice1.Value;
+                                this.BillerAccount.CredentialFields.CustomField2 = credentialNav.Value;
                             }
-                            else if (xpathNavDevice1.Name == "password")
+                            else if (credentialNav.Name == "password")
                             {
-                                this.BillerAccount.CredentialFields.Password = xpathNavDevice1.Value;
+                                this.BillerAccount.CredentialFields.Password = credentialNav.Value;
                             }
-                            else if (xpathNavDevice1.Name == "userName")
+                            else if (credentialNav.Name == "userName")
                             {
-                                this.BillerAccount.CredentialFields.UserName = xpathNavDevice1.Value;
+                                this.BillerAccount.CredentialFields.UserName = credentialNav.Value;
                             }
-                        } while (xpathNavDevice1.MoveToNext());
-                        xpathNavDevice1.MoveToParent();
+                        } while (credentialNav.MoveToNext());
+                        credentialNav.MoveToParent();
                     }
-                    else if (xpathNavDevice.Name == "securityQuestions")
+                    else if (childNav.Name == "securityQuestions")
                     {
-                        XPathNavigator xpathNavSecurityQue = xpathNavDevice;                        
+                        XPathNavigator xpathNavSecurityQue = childNav;                        
                         
                         if (this.ListSecurityAnswers == null)
                         {
@@ -315,39 +315,39 @@ namespace Intuit.VALRENO.BillPay.RestClient.ResponseObjects
                         }
                         xpathNavSecurityQue.MoveToParent();
                     }
-                    else if (xpathNavDevice.Name == "displayName")
+                    else if (childNav.Name == "displayName")
                     {
-                        this.BillerAccount.DisplayName = xpathNavDevice.Value;
+                        this.BillerAccount.DisplayName = childNav.Value;
                     }
-                    else if (xpathNavDevice.Name == "resultStatus")
+                    else if (childNav.Name == "resultStatus")
                     {
-                        this.BillerAccount.ResultStatus = xpathNavDevice.Value;
+                        this.BillerAccount.ResultStatus = childNav.Value;
                     }
-                    else if (xpathNavDevice.Name == "runningStatus")
+                    else if (childNav.Name == "runningStatus")
                     {
-                        this.BillerAccount.RunningStatus = xpathNavDevice.Value;
+                        this.BillerAccount.RunningStatus = childNav.Value;
                     }
-                    else if (xpathNavDevice.Name == "staticBillerID")
+                    else if (childNav.Name == "staticBillerID")
                     {
-                        this.BillerAccount.StaticId = xpathNavDevice.Value;
+                        this.BillerAccount.StaticId = childNav.Value;
                     }
-                    else if (xpathNavDevice.Name == "lastUpdateTime")
+                    else if (childNav.Name == "lastUpdateTime")
                     {
                         DateTime lastUpdateTime;
                         // An unreadable time falls back to now, so LastUpdateTime is never empty
                         // once this element is present.
-                        if (!DateTime.TryParse(xpathNavDevice.Value, out lastUpdateTime))
+                        if (!DateTime.TryParse(childNav.Value, out lastUpdateTime))
                         {
                             lastUpdateTime = DateTime.Now;
                         }
 
                         this.BillerAccount.LastUpdateTime = lastUpdateTime.ToString(CultureInfo.CurrentCulture);
                     }
-                    else if (xpathNavDevice.Name == "siteErrorMessage")
+                    else if (childNav.Name == "siteErrorMessage")
                     {
-                        this.SiteErrorMessage = xpathNavDevice.Value;
+                        this.SiteErrorMessage = childNav.Value;
                     }
-                } while (xpathNavDevice.MoveToNext());
+                } while (childNav.MoveToNext());
                 xpathNav.MoveToParent();
             }
         }

@@ -111,34 +111,34 @@ namespace Intuit.VALRENO.BillPay.RestClient.ResponseObjects
 
                     if (xpathNav.NodeType == XPathNodeType.Element && xpathNav.HasChildren && xpathNav.Name == "cancelPaymentResult")
                     {
-                        XPathNavigator xpathNavDevice = xpathNav;
-                        xpathNavDevice.MoveToFirstChild();
+                        XPathNavigator childNav = xpathNav;
+                        childNav.MoveToFirstChild();
                         do
                         {
-                            if (xpathNavDevice.Name == "errorCode")
+                            if (childNav.Name == "errorCode")
                             {
-                                this.ErrorCode = xpathNavDevice.Value;
+                                this.ErrorCode = childNav.Value;
                             }
-                            else if (xpathNavDevice.Name == "errorDescription")
+                            else if (childNav.Name == "errorDescription")
                             {
-                                this.ErrorDescription = xpathNavDevice.Value;
+                                this.ErrorDescription = childNav.Value;
                             }
-                            else if (xpathNavDevice.Name == "referenceID")
+                            else if (childNav.Name == "referenceID")
                             {
-                                this.ReferenceId = xpathNavDevice.Value;
+                                this.ReferenceId = childNav.Value;
                             }
-                            else if (xpathNavDevice.Name == "statusAsString")
+                            else if (childNav.Name == "statusAsString")
                             {
-                                this.StatusAsString = xpathNavDevice.Value;
+                                this.StatusAsString = childNav.Value;
                             }
-                            else if (xpathNavDevice.Name == "tryCancelAfterCancelRejected")
+                            else if (childNav.Name == "tryCancelAfterCancelRejected")
                             {
                                 // Only the exact lowercase text "true" sets the flag; "True" or
                                 // "1" leave it false.
-                                this.TryCancelAfterCancelRejected = xpathNavDevice.Value == "true";
+                                this.TryCancelAfterCancelRejected = childNav.Value == "true";
                             }
 
-                        } while (xpathNavDevice.MoveToNext());
+                        } while (childNav.MoveToNext());
                         xpathNav.MoveToParent();
                     }
                 }
