@@ -115,9 +115,7 @@ namespace QWClientUploader
             try
             {
                 System.Threading.Monitor.Enter(temp, ref lockWasTaken);
-                var eventobj = context as BehaviorEvents;
-                
-                TrackBehaviorEvent(eventobj);
+                TrackBehaviorEvent(context as BehaviorEvents);
             }
             finally
             {
@@ -166,7 +164,7 @@ namespace QWClientUploader
         /// <param name="evType"></param>
         private void UploadAllFilesToServer(EventType evType)
         {
-            string zFilePath=string.Empty;
+            string folderPath=string.Empty;
             Stream istream = System.IO.Stream.Null;
             
 
@@ -174,21 +172,21 @@ namespace QWClientUploader
             switch (evType)
             {
                 case EventType.Behavior:
-                    zFilePath = dataFolderPath + @"Behavior\";
+                    folderPath = dataFolderPath + @"Behavior\";
                     break;
                 case EventType.Common:
-                    zFilePath = dataFolderPath + @"Common\";
+                    folderPath = dataFolderPath + @"Common\";
                     break;
                 case EventType.User:
-                    zFilePath = dataFolderPath + @"User\";
+                    folderPath = dataFolderPath + @"User\";
                     break;
             }
             try
             {
-                if (System.IO.Directory.Exists(zFilePath))
+                if (System.IO.Directory.Exists(folderPath))
                 {
                     foreach (string txtfile in
-                            System.IO.Directory.EnumerateFiles(zFilePath, "*.txt"))
+                            System.IO.Directory.EnumerateFiles(folderPath, "*.txt"))
                     {
                         istream = System.IO.File.Open(txtfile, FileMode.Open);
                         while (istream.Position < istream.Length)
