@@ -104,7 +104,7 @@ namespace ObviLio.Controls
         private const int ZERO_HANDLE_EXIT_CODE = 0;
 
         /// <summary>
-        ///	Name of the unmanaged handle dependency property.
+        ///	Name of the managed handle dependency property.
         /// </summary>
         private const string QUICKEN_MANAGED_HANDLE_NAME = "QuickenManagedHandle";
 
@@ -145,11 +145,9 @@ namespace ObviLio.Controls
         public static readonly DependencyProperty InputBindingElementProperty;
  
         /// <summary>
-        /// Dependency property indicating the quickent unmanaged handler.
+        /// Dependency property for the managed handle.
         /// </summary>
-        // ReSharper disable InconsistentNaming
-        public static readonly DependencyProperty QuickenUnmanagedHandleProperty;
-        // ReSharper restore InconsistentNaming
+        public static readonly DependencyProperty QuickenManagedHandleProperty;
 
         /// <summary>
         /// Dependency property for the accessibility mode.
@@ -184,7 +182,7 @@ namespace ObviLio.Controls
 	    /// <summary>
 	    /// Shortcut keys with UI elements to bind with.
 	    /// </summary>
-	    private static UIElement _inputBindings;
+	    private static UIElement _inputBindingElement;
 
 	    /// <summary>
 	    /// Quicken toolbar menu items.
@@ -199,7 +197,7 @@ namespace ObviLio.Controls
 	    /// <summary>
 	    /// Outer grid of the template.
 	    /// </summary>
-	    private Grid _mouseGrid;
+	    private Grid _outerGrid;
 
 	    /// <summary>
 	    /// Panel instance that hosts this control in WPF.
@@ -257,7 +255,7 @@ namespace ObviLio.Controls
             HostControlOffsetProperty = DependencyProperty.Register(HOST_CONTROL_OFFSET_PROPERTY_NAME, typeof(double), typeof(QuickenHostControl), new PropertyMetadata(0.0, OnHostControlOffsetPropertyChanged));
             DebugModeProperty = DependencyProperty.Register(DEBUG_MODE_PROPERTY_NAME, typeof(bool), typeof(QuickenHostControl), new PropertyMetadata(false, OnDebugModePropertyChanged));
             InputBindingElementProperty = DependencyProperty.Register(INPUT_BINDINGS_PROPERTY_NAME, typeof(UIElement), typeof(QuickenHostControl), new UIPropertyMetadata(null, OnInputBindingElementPropertyChanged));
-            QuickenUnmanagedHandleProperty = DependencyProperty.Register(QUICKEN_MANAGED_HANDLE_NAME, typeof(IntPtr), typeof(QuickenHostControl), new UIPropertyMetadata(IntPtr.Zero));
+            QuickenManagedHandleProperty = DependencyProperty.Register(QUICKEN_MANAGED_HANDLE_NAME, typeof(IntPtr), typeof(QuickenHostControl), new UIPropertyMetadata(IntPtr.Zero));
             EnableAccessibilityProperty = DependencyProperty.Register(EnableAccessibilityPropertyName, typeof(bool), typeof(QuickenHostControl), new PropertyMetadata(false, OnEnableAccessibilityPropertyChanged));
             // Keeping the hook callback in a static field keeps the delegate reachable for as long
             // as native code may call it; a delegate held only by the marshaled pointer could be
@@ -280,7 +278,7 @@ namespace ObviLio.Controls
             // Splitting on spaces and joining with single spaces rebuilds the command line
             // exactly, executable path included. So _arguments equals Environment.CommandLine
             // whenever it contains a space, and is empty otherwise.
-            var arguments = Environment.CommandLine.Split(' ').ToArray();
+            var arguments = Environment.CommandLine.Split(' ');
             _arguments = arguments.Length > 1 ? arguments.Aggregate((x, y) => x + " " + y) : string.Empty;
         }
 
@@ -356,12 +354,12 @@ namespace ObviLio.Controls
 		{
 			get
 			{
-				return (IntPtr)GetValue(QuickenUnmanagedHandleProperty);
+				return (IntPtr)GetValue(QuickenManagedHandleProperty);
 			}
 
 			set
 			{
-				SetValue(QuickenUnmanagedHandleProperty, value);
+				SetValue(QuickenManagedHandleProperty, value);
 			}
 		}
 
@@ -517,7 +515,7 @@ namespace ObviLio.Controls
             // Get template parts.    
             var hostPart = GetTemplateChild(PART_WINFORMS_HOST_NAME) as System.Windows.Forms.Integration.WindowsFormsHost;
             var border = GetTemplateChild(PART_BORDER_NAME) as Border;                    
-            _mouseGrid = GetTemplateChild(PART_OUTER_GRID) as Grid;
+            _outerGrid = GetTemplateChild(PART_OUTER_GRID) as Grid;
 
             // The template parts are validated only after the host has been created and its
             // message hook attached.
@@ -531,7 +529,7 @@ namespace ObviLio.Controls
                 throw new InvalidOperationException(string.Format(INCORRECT_TEMPLATE_MESSAGE, PART_BORDER_NAME));
             }
 
-            if (_mouseGrid == null)
+            if (_outerGrid == null)
             {                
                 throw new InvalidOperationException(string.Format(INCORRECT_TEMPLATE_MESSAGE, PART_OUTER_GRID));
             }
@@ -573,7 +571,7 @@ namespace ObviLio.Controls
                     }
 
                     // Remove the border from the grid.
-                    _mouseGrid.Children.Remove(border);
+                    _outerGrid.Children.Remove(border);
 
                     // Layout stays suspended until ResumeLayout(true) in the queued callback
                     // below, so the panel does not lay out the reparented window before
@@ -896,7 +894,7 @@ namespace ObviLio.Controls
         private static IEnumerable<InputBinding> GetGesturesForInputBinding(NativeMethodsHelper.Kbdllhookstruct objKeyInfo)
         {
             // Without an InputBindingElement nothing matches, toolbar gestures included.
-            if (_inputBindings == null)
+            if (_inputBindingElement == null)
             {
                 return new List<InputBinding>();
             }
@@ -918,7 +916,7 @@ namespace ObviLio.Controls
                                           : new List<InputBinding>();
 
             // Bind Win Form controls shortcut keys
-            var winFormBinding = from x in _inputBindings.InputBindings.Cast<InputBinding>().Concat(toolbarInputBinding)
+            var winFormBinding = from x in _inputBindingElement.InputBindings.Cast<InputBinding>().Concat(toolbarInputBinding)
                                  where (x.Gesture as KeyGesture) != null && (x.Gesture as KeyGesture).Key == downKey
                                  && (x.Gesture as KeyGesture).Modifiers == Keyboard.Modifiers select x;
 
@@ -976,7 +974,7 @@ namespace ObviLio.Controls
 		    {
 			    // Stored statically for the keyboard hook; the last instance to set it wins, and
 			    // null turns off all bindings.
-			    _inputBindings = e.NewValue as UIElement;
+			    _inputBindingElement = e.NewValue as UIElement;
 		    }
 	    }
         #endregion
