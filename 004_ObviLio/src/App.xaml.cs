@@ -54,10 +54,7 @@ namespace ObviLio
 
             try
             {
-                var mainViewModelFactory =
-                    IoC.Resolve<GenericFactory<MainViewModel>>(MAIN_VIEWMODEL_FACTORY_KEY);
-
-                var mainViewModel = mainViewModelFactory.ConstructObject();
+                var mainViewModel = IoC.Resolve<GenericFactory<MainViewModel>>(MAIN_VIEWMODEL_FACTORY_KEY).ConstructObject();
                 // The window starts neither activated nor in the taskbar; only the visible branch
                 // turns both on.
                 MainWindow = new MainWindow

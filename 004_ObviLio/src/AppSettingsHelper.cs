@@ -96,10 +96,10 @@ namespace ObviLio
         }
 
         /// <summary>
-        /// Gets the MI n_ SCREE n_ RESOLUTIO n_ Y.
+        /// Gets the minimum vertical screen resolution.
         /// </summary>
         /// <value>
-        /// The MI n_ SCREE n_ RESOLUTIO n_ Y.
+        /// The minimum vertical screen resolution.
         /// </value>
         public static int MIN_SCREEN_RESOLUTION_Y
         {

@@ -236,15 +236,12 @@ namespace ObviLio
             if (!e.Cancel)
             {
                 QuickenHostControl.StopRunningCefMessageLoop = true;
-                var wih = new WindowInteropHelper(this);
                 // Hides the window with 0 before the core window and browser are torn down.
-                NativeMethodsHelper.ShowWindow(wih.Handle, 0);
+                NativeMethodsHelper.ShowWindow(new WindowInteropHelper(this).Handle, 0);
 
                 CQWAppManager.Instance().CloseQuickenMainWindow();
 
-                QMenu QuickenMenu = new QMenu();
-
-                if (QuickenMenu.Country_US())
+                if (new QMenu().Country_US())
                 {
                     CQWAppManager.Instance().CEFShutdown();
                 }

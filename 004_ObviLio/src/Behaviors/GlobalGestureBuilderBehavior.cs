@@ -178,8 +178,7 @@ namespace ObviLio.Behaviors
             }
 
             // The cast throws if the stored value is not a T.
-            var returnValue = (T)propertyInfo.GetValue(menuItemData, null);
-            return returnValue;
+            return (T)propertyInfo.GetValue(menuItemData, null);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace ObviLio.Behaviors
             _hostHandle = IntPtr.Zero;
             // GetWindowPlacement needs the length field set to the structure's size before it is
             // called.
-            _previousSize = new NativeMethodsHelper.WindowPlacement { length = Marshal.SizeOf(typeof(NativeMethodsHelper.WindowPlacement)) };
+            _previousPlacement = new NativeMethodsHelper.WindowPlacement { length = Marshal.SizeOf(typeof(NativeMethodsHelper.WindowPlacement)) };
         }
 
         protected override void OnAttached()
@@ -115,7 +115,7 @@ namespace ObviLio.Behaviors
                 // record Minimized.
                 AppSettingsHelper.App_WindowState = Convert.ToString(_previousWindowState);
 
-                var hostChildren = NativeMethodsHelper.GetTopLevelChildren(_hostHandle, 262144u, "");
+                var hostChildren = NativeMethodsHelper.GetTopLevelChildren(_hostHandle, NativeMethodsHelper.WS_THICKFRAME, "");
                 var hostVisibleChildren = NativeMethodsHelper.GetTopLevelChildren(_hostHandle, NativeMethodsHelper.WS_VISIBLE, "");
                 // Only host top-level windows that are currently visible are hidden. This means
                 // the restore step re-shows only those windows.
@@ -154,7 +154,7 @@ namespace ObviLio.Behaviors
 				return;
 			}
 
-			var mw = Application.Current.MainWindow.WindowState;
+			var mainWindowState = Application.Current.MainWindow.WindowState;
             // Toggles between zero and the ancestor. After a cycle through the main window, the
             // next event cannot restore focus.
             _previousFocusedWindow = _previousFocusedWindow == _mainWindowHandle ? IntPtr.Zero : focusedParent;
@@ -168,7 +168,7 @@ namespace ObviLio.Behaviors
             }
             // Focus is pulled back only when a non-main window whose ancestor is the main window
             // took the foreground while the main window is not minimized.
-            if (_previousFocusedWindow != IntPtr.Zero && hWnd != _mainWindowHandle && focusedParent == _mainWindowHandle && mw != WindowState.Minimized)
+            if (_previousFocusedWindow != IntPtr.Zero && hWnd != _mainWindowHandle && focusedParent == _mainWindowHandle && mainWindowState != WindowState.Minimized)
             {
                 var justClickedMainWindow = Application.Current.MainWindow.IsFocused;
                 if (justClickedMainWindow || NativeMethodsHelper.GetForegroundWindow() == _hostHandle)
@@ -219,7 +219,7 @@ namespace ObviLio.Behaviors
             if (AssociatedObject.WindowState != WindowState.Minimized)
             {
                 _previousWindowState = AssociatedObject.WindowState;
-                NativeMethodsHelper.GetWindowPlacement(_mainWindowHandle, ref _previousSize);
+                NativeMethodsHelper.GetWindowPlacement(_mainWindowHandle, ref _previousPlacement);
             }
         }
 
@@ -228,7 +228,7 @@ namespace ObviLio.Behaviors
         private static IntPtr _hostHandle;
         private static WindowState _previousWindowState;
         private static IntPtr _mainWindowHandle;
-        private static NativeMethodsHelper.WindowPlacement _previousSize;
+        private static NativeMethodsHelper.WindowPlacement _previousPlacement;
 
         private IntPtr _foregroundEventHook;
         private IntPtr _minimizeEventHook;

@@ -27,7 +27,7 @@ namespace ObviLio.Helpers
             /// HyperMode is 5, the bits of SilentStartup and IsHelperApp together, so passing it
             /// sets both of those switches.
             /// </summary>
-            HyperMode = 5
+            HyperMode = SilentStartup | IsHelperApp
         }
 
         private const string ScheduleUpdateArgs = "b";

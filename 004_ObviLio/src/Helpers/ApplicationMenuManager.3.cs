@@ -178,12 +178,12 @@ namespace ObviLio.Helpers {
                 InputGestureKey = item.InputGestureKey
             }));
 
-            // The shown code never removes a previously inserted tax withholding list, so this
+            // Nothing here removes a previously inserted tax withholding list, so this
             // lookup finds the first child whose text equals the resource string; since each
             // generated item carries that same text, a later load finds the generated item rather
             // than a placeholder.
-            var tempChild = obj.Children.Where(x => x.MenuItemText != null && 0 == x.MenuItemText.CompareTo(MenuResources.TaxWithholdingEstimatorMenuItem));
-            var indexOfTaxWithholdChild = obj.Children.IndexOf(tempChild.FirstOrDefault());
+            var matchingChildren = obj.Children.Where(x => x.MenuItemText != null && 0 == x.MenuItemText.CompareTo(MenuResources.TaxWithholdingEstimatorMenuItem));
+            var indexOfTaxWithholdChild = obj.Children.IndexOf(matchingChildren.FirstOrDefault());
             if (indexOfTaxWithholdChild != -1) {
                 // Replaces the single matched child in place with the generated entries, keeping
                 // the position; if no child has that text, nothing is removed and the new list is

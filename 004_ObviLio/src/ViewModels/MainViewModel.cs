@@ -351,8 +351,7 @@ namespace ObviLio.ViewModels
 
         private void OnFileUpdate(object sender, FileEventArgs e)
         {
-            QInformationSender.FIInfoXMLParser fiInfoParser = new QInformationSender.FIInfoXMLParser();
-            fiInfoParser.UpdateCCErrorFile(e.Filepath);
+            new QInformationSender.FIInfoXMLParser().UpdateCCErrorFile(e.Filepath);
         }
         #endregion View Model Initialization
 
@@ -598,8 +597,7 @@ namespace ObviLio.ViewModels
             IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
 
             string authPassword = null;
-            bool retVal = vault.GetAuthPassword(ref authPassword);
-            if (!retVal)
+            if (!vault.GetAuthPassword(ref authPassword))
             {
                 return false;
             }
@@ -944,8 +942,7 @@ namespace ObviLio.ViewModels
         private void OnValidateIntuitIdEvent(object sender, UpdateUserInfoEventArgs eventArgs)
         {
             IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").OAuthVersion = Intuit.Dalvevik.Services.Authentication.AuthenticationServices.OAuthAPIVersion.OAuthVersion2;
-            SignUpReturnCode retCode = IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").CheckUsernameAvailability(eventArgs.CurrentUsername);
-            eventArgs.bStatus = (retCode == SignUpReturnCode.CHECK_INTUIT_USER_AVAIL_IS_AVAILABLE);
+            eventArgs.bStatus = (IoC.Resolve<IAuthenticationServices>("Intuit.Dalvevik.Services.Authentication.IAuthenticationServices").CheckUsernameAvailability(eventArgs.CurrentUsername) == SignUpReturnCode.CHECK_INTUIT_USER_AVAIL_IS_AVAILABLE);
         }
 
         private void OnUnmanagedGetUserInfo(object sender, GetUserInfoEventArgs eventArgs)
@@ -956,10 +953,10 @@ namespace ObviLio.ViewModels
             eventArgs.response = response;
 
             bool bIsLockOut = false;
-            UseCases.Registration.ViewModels.RegistrationViewModel.IUSERROR iUSERRoR = default(UseCases.Registration.ViewModels.RegistrationViewModel.IUSERROR);
+            UseCases.Registration.ViewModels.RegistrationViewModel.IUSERROR userError = default(UseCases.Registration.ViewModels.RegistrationViewModel.IUSERROR);
             string errMsg = null;
             // The error text replaces the service's own response message, even on success.
-            UseCases.Registration.ViewModels.RegistrationViewModel.GetErrorDetails(response, out bIsLockOut, out iUSERRoR, out errMsg);
+            UseCases.Registration.ViewModels.RegistrationViewModel.GetErrorDetails(response, out bIsLockOut, out userError, out errMsg);
             eventArgs.response.ResponseMessage = errMsg;
 
             if (response.ResponseCodeEnum == SignUpReturnCode.SUCCESS)
@@ -1324,12 +1321,12 @@ namespace ObviLio.ViewModels
 
         private void OnClearLightboxCommandExecuted(GlobalGestureViewModel model)
         {
-            bool lightboxValid = NativeMethodsHelper.IsLightboxOn(ManagedHandle);
+            bool lightboxOn = NativeMethodsHelper.IsLightboxOn(ManagedHandle);
 
             
 
             // The dim is cleared and the window re-enabled only if a lightbox is actually on.
-            if (!lightboxValid)
+            if (!lightboxOn)
             {
                 return;
             }
