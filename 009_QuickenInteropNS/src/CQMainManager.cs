@@ -86,27 +86,23 @@ namespace QuickenInteropNS
         /// evGroup is cast straight to enumEventGroup without a range check. Values outside the
         /// enum reach handlers as they are.
         /// </summary>
-        unsafe public void FireInstrumentationEvent(int evGroup, byte* @string)
+        unsafe public void FireInstrumentationEvent(int evGroup, byte* eventData)
         {
-            string str;
             Intuit.Dalvevik.Quicken.Interface.App.InstrumentationEventArgs args;
-            // The native text is read as a null-terminated string in the system ANSI code page.
-            str = new string((sbyte*)@string);
             args = new Intuit.Dalvevik.Quicken.Interface.App.InstrumentationEventArgs();
             args.EventGroup = ((Intuit.Dalvevik.Quicken.Interface.App.enumEventGroup)(evGroup));
-            args.EventData = str;
+            // The native text is read as a null-terminated string in the system ANSI code page.
+            args.EventData = new string((sbyte*)eventData);
             raise_InstrumentationEvent(this, args);
         }
         /// <summary>
         /// The path is converted from ANSI and handed on. Nothing about the file is checked here.
         /// </summary>
-        unsafe public void FireUpdateCCErrorFile(byte* @string)
+        unsafe public void FireUpdateCCErrorFile(byte* filePath)
         {
-            string str;
             Intuit.Dalvevik.Quicken.Interface.App.FileEventArgs args;
-            str = new string((sbyte*)@string);
             args = new Intuit.Dalvevik.Quicken.Interface.App.FileEventArgs();
-            args.Filepath = str;
+            args.Filepath = new string((sbyte*)filePath);
             raise_FileUpdate(this, args);
         }
         /// <summary>
@@ -115,11 +111,9 @@ namespace QuickenInteropNS
         /// </summary>
         unsafe public void FireApplicationTitleChanged(byte* title)
         {
-            string str;
             Intuit.Dalvevik.Quicken.Interface.App.TitleEventArgs args;
-            str = new string((sbyte*)title);
             args = new Intuit.Dalvevik.Quicken.Interface.App.TitleEventArgs();
-            args.Title = str;
+            args.Title = new string((sbyte*)title);
             raise_TitleChange(this, args);
         }
         /// <summary>
@@ -129,17 +123,13 @@ namespace QuickenInteropNS
         /// </summary>
         unsafe public byte* FireSymbolLookUpRequest(byte* pSecurityName)
         {
-            string str;
             Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs args;
-            System.IntPtr ip;
-            str = new string((sbyte*)pSecurityName);
             args = new Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs();
-            args.SecurityName = str;
+            args.SecurityName = new string((sbyte*)pSecurityName);
             raise_SymbolLookUpRequest(this, args);
             // The conversion happens after every handler has run, so the last handler to set
             // Result wins.
-            ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.Result);
-            return ((byte*)(ip.ToPointer()));
+            return ((byte*)(System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.Result).ToPointer()));
         }
         /// <summary>
         /// Same contract as FireSymbolLookUpRequest: the caller owns and frees the returned HGlobal
@@ -147,15 +137,11 @@ namespace QuickenInteropNS
         /// </summary>
         unsafe public byte* FireSymbolLookUpSelection(byte* pSecurityName)
         {
-            string str;
             Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs args;
-            System.IntPtr ip;
-            str = new string((sbyte*)pSecurityName);
             args = new Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs();
-            args.SecurityName = str;
+            args.SecurityName = new string((sbyte*)pSecurityName);
             raise_SymbolLookUpSelection(this, args);
-            ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.Result);
-            return ((byte*)(ip.ToPointer()));
+            return ((byte*)(System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.Result).ToPointer()));
         }
         /// <summary>
         /// Both strings are converted before the event is raised. Handlers get managed copies and
@@ -163,14 +149,10 @@ namespace QuickenInteropNS
         /// </summary>
         unsafe public void FireAutoPatchFileDownloaderRequest(byte* fileUrl, byte* fileStorePath)
         {
-            string ByValfileUrl;
-            string ByValfileStorePath;
             Intuit.Dalvevik.Quicken.Interface.App.AutoPatchFileDownloaderArgs args;
-            ByValfileUrl = new string((sbyte*)fileUrl);
-            ByValfileStorePath = new string((sbyte*)fileStorePath);
             args = new Intuit.Dalvevik.Quicken.Interface.App.AutoPatchFileDownloaderArgs();
-            args.FileURL = ByValfileUrl;
-            args.FileStorePath = ByValfileStorePath;
+            args.FileURL = new string((sbyte*)fileUrl);
+            args.FileStorePath = new string((sbyte*)fileStorePath);
             raise_AutoPatchFileDownloaderRequest(this, args);
         }
         /// <summary>
@@ -181,8 +163,7 @@ namespace QuickenInteropNS
         {
             Intuit.Dalvevik.Quicken.Interface.App.ContactsMessageArgs args = new Intuit.Dalvevik.Quicken.Interface.App.ContactsMessageArgs();
             raise_ContactMessageRequest(this, args);
-            System.IntPtr ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.ContactMessage);
-            return ((byte*)(ip.ToPointer()));
+            return ((byte*)(System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.ContactMessage).ToPointer()));
         }
 
         /// <summary>
@@ -191,14 +172,10 @@ namespace QuickenInteropNS
         /// </summary>
         unsafe public uint FireTurboTaxImportInitialize(byte* fileName, byte* ttaxexptDatFile)
         {
-            string ByValfileName;
-            string ByValttaxexptDatFile;
             Intuit.Dalvevik.Quicken.Interface.App.TT_InitializeEventArgs eventArgs;
-            ByValfileName = new string((sbyte*)fileName);
-            ByValttaxexptDatFile = new string((sbyte*)ttaxexptDatFile);
             eventArgs = new Intuit.Dalvevik.Quicken.Interface.App.TT_InitializeEventArgs();
-            eventArgs.FileName = ByValfileName;
-            eventArgs.FileTTaxExpDat = ByValttaxexptDatFile;
+            eventArgs.FileName = new string((sbyte*)fileName);
+            eventArgs.FileTTaxExpDat = new string((sbyte*)ttaxexptDatFile);
             raise_TurboTaxImportInitializeRequest(this, eventArgs);
             return (eventArgs.Result);
         }
@@ -235,7 +212,7 @@ namespace QuickenInteropNS
                     // copied.
                     if ((tempTaxPayerName != null))
                     {
-                        Module1.strcpy_s(pTaxPayerName, *wTaxPayerBufferSize, tempTaxPayerName);
+                        NativeBuffers.strcpy_s(pTaxPayerName, *wTaxPayerBufferSize, tempTaxPayerName);
                     }
                     System.Runtime.InteropServices.Marshal.FreeHGlobal(ip);
                 }
@@ -247,7 +224,7 @@ namespace QuickenInteropNS
                     tempSpouseName = ((byte*)(ip.ToPointer()));
                     if ((tempSpouseName != null))
                     {
-                        Module1.strcpy_s(pSpouseName, *wSpouseBufferSize, tempSpouseName);
+                        NativeBuffers.strcpy_s(pSpouseName, *wSpouseBufferSize, tempSpouseName);
                     }
                     System.Runtime.InteropServices.Marshal.FreeHGlobal(ip);
                 }
@@ -262,7 +239,6 @@ namespace QuickenInteropNS
         public bool FireTurboTaxImportData(uint hFile)
         {
             Intuit.Dalvevik.Quicken.Interface.App.TT_DoImportEventArgs eventArgs;
-            bool result = false;
             eventArgs = new Intuit.Dalvevik.Quicken.Interface.App.TT_DoImportEventArgs();
             // The 32-bit handle is zero-extended into the 64-bit field. For example, 0xFFFFFFFF
             // becomes 0x00000000FFFFFFFF and is never sign-extended.
@@ -270,11 +246,7 @@ namespace QuickenInteropNS
             raise_TurboTaxImportDataRequest(this, eventArgs);
             // Only an explicit true from the handler reports success. With no handler, the result
             // stays false.
-            if ((eventArgs.Result == true))
-            {
-                result = true;
-            }
-            return (result);
+            return eventArgs.Result;
         }
         public void FireResetUserAuthToken()
         {
@@ -294,7 +266,7 @@ namespace QuickenInteropNS
         unsafe public void FireValidateIntuitIDEvent(void * pUserData)
         {
             Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs args;
-            UpdateUserInfoDetails* currUserId;
+            UpdateUserInfoDetails* userDetails;
             if ((pUserData != null))
             {
                 System.IntPtr userInfoAddress;
@@ -305,14 +277,11 @@ namespace QuickenInteropNS
                     // The user details are taken to start 8 bytes past the address read above.
                     // The address is read at the process's pointer width, so it is whole in a
                     // 64-bit process as well.
-                    currUserId = ((UpdateUserInfoDetails*)((byte*)userInfoAddress + 8));
-                    if ((!Module1.IsEmpty(currUserId)))
+                    userDetails = ((UpdateUserInfoDetails*)((byte*)userInfoAddress + 8));
+                    if ((!NativeBuffers.IsEmpty(userDetails)))
                     {
                         args = new Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs();
-                        if ((!Module1.IsEmpty(currUserId)))
-                        {
-                            args.CurrentUsername = new string((sbyte*)Module1.GetUsername(currUserId));
-                        }
+                        args.CurrentUsername = new string((sbyte*)NativeBuffers.GetUsername(userDetails));
                         // The handler decides bStatus. Only this path writes the status back, so
                         // an empty user id or a zero address leaves the caller's byte untouched.
                         raise_ValidateIntuitID(this, args);
@@ -339,8 +308,7 @@ namespace QuickenInteropNS
         {
             Intuit.Dalvevik.Quicken.Interface.App.TaxOptimizerSSOEventArgs args = new Intuit.Dalvevik.Quicken.Interface.App.TaxOptimizerSSOEventArgs();
             raise_SingleSignOnForTaxOptimizerRequest(this, args);
-            System.IntPtr ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.TaxOptimizerEndPoint);
-            return ((byte*)(ip.ToPointer()));
+            return ((byte*)(System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(args.TaxOptimizerEndPoint).ToPointer()));
         }
         /// <summary>
         /// The caller builds the args and reads the handler's answers from the same object once
@@ -394,7 +362,7 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_InstrumentationUpload(object value0, EventArgs value1)
+        protected virtual void raise_InstrumentationUpload(object sender, EventArgs e)
         {
             // The delegate is copied to a local first. This way a remove on another thread between
             // the null check and the call cannot make the call fail.
@@ -405,7 +373,7 @@ namespace QuickenInteropNS
             {
                 // Every subscriber in the invocation list runs in order with the same args object.
                 // A value set by one handler can be overwritten by a later one.
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.InstrumentationEventArgs> InstrumentationEvent
@@ -422,12 +390,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_InstrumentationEvent(object value0, Intuit.Dalvevik.Quicken.Interface.App.InstrumentationEventArgs value1)
+        protected virtual void raise_InstrumentationEvent(object sender, Intuit.Dalvevik.Quicken.Interface.App.InstrumentationEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.InstrumentationEventArgs> evt = instrumentationEvent;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.FileEventArgs> FileUpdate
@@ -444,12 +412,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_FileUpdate(object value0, Intuit.Dalvevik.Quicken.Interface.App.FileEventArgs value1)
+        protected virtual void raise_FileUpdate(object sender, Intuit.Dalvevik.Quicken.Interface.App.FileEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.FileEventArgs> evt = fileUpdate;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TitleEventArgs> TitleChange
@@ -466,12 +434,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_TitleChange(object value0, Intuit.Dalvevik.Quicken.Interface.App.TitleEventArgs value1)
+        protected virtual void raise_TitleChange(object sender, Intuit.Dalvevik.Quicken.Interface.App.TitleEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TitleEventArgs> evt = titleChange;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs> SymbolLookUpRequest
@@ -488,12 +456,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_SymbolLookUpRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs value1)
+        protected virtual void raise_SymbolLookUpRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs> evt = symbolLookUpRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs> SymbolLookUpSelection
@@ -510,12 +478,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_SymbolLookUpSelection(object value0, Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs value1)
+        protected virtual void raise_SymbolLookUpSelection(object sender, Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.SymbolLookupResultArgs> evt = symbolLookUpSelection;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.SignupEventArgs> StartRegistration
@@ -536,12 +504,12 @@ namespace QuickenInteropNS
         /// method, because every raise method is protected virtual.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_StartRegistration(object value0, Intuit.Dalvevik.Quicken.Interface.App.SignupEventArgs value1)
+        protected virtual void raise_StartRegistration(object sender, Intuit.Dalvevik.Quicken.Interface.App.SignupEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.SignupEventArgs> evt = startRegistration;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs> RequestAuthHeaders
@@ -561,12 +529,12 @@ namespace QuickenInteropNS
         /// FireRequestAuthHeaders raises RequestAuthHeaders with the args its caller built.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_RequestAuthHeaders(object value0, Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs value1)
+        protected virtual void raise_RequestAuthHeaders(object sender, Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs> evt = requestAuthHeaders;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs> AuthSignInDialog
@@ -587,12 +555,12 @@ namespace QuickenInteropNS
         /// list.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_AuthSignInDialog(object value0, Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs value1)
+        protected virtual void raise_AuthSignInDialog(object sender, Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.RequestAuthHeadersEventArgs> evt = authSignInDialog;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.GetUserInfoEventArgs> GetUserInfo
@@ -612,12 +580,12 @@ namespace QuickenInteropNS
         /// FireGetUserInfo raises GetUserInfo.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_GetUserInfo(object value0, Intuit.Dalvevik.Quicken.Interface.App.GetUserInfoEventArgs value1)
+        protected virtual void raise_GetUserInfo(object sender, Intuit.Dalvevik.Quicken.Interface.App.GetUserInfoEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.GetUserInfoEventArgs> evt = getUserInfo;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<EventArgs> ResetUserAuthToken
@@ -634,12 +602,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_ResetUserAuthToken(object value0, EventArgs value1)
+        protected virtual void raise_ResetUserAuthToken(object sender, EventArgs e)
         {
             EventHandler<EventArgs> evt = resetUserAuthToken;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs> SignIn
@@ -660,12 +628,12 @@ namespace QuickenInteropNS
         /// lists. FireSignIn raises SignIn, FireValidateIntuitIDEvent raises ValidateIntuitID.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_SignIn(object value0, Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs value1)
+        protected virtual void raise_SignIn(object sender, Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs> evt = signIn;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs> ValidateIntuitID
@@ -682,12 +650,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_ValidateIntuitID(object value0, Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs value1)
+        protected virtual void raise_ValidateIntuitID(object sender, Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UpdateUserInfoEventArgs> evt = validateIntuitID;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.RegistrationIntroEventArgs> RegistrationProcessIntro
@@ -707,12 +675,12 @@ namespace QuickenInteropNS
         /// FireRegistrationProcessIntro raises RegistrationProcessIntro.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_RegistrationProcessIntro(object value0, Intuit.Dalvevik.Quicken.Interface.App.RegistrationIntroEventArgs value1)
+        protected virtual void raise_RegistrationProcessIntro(object sender, Intuit.Dalvevik.Quicken.Interface.App.RegistrationIntroEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.RegistrationIntroEventArgs> evt = registrationProcessIntro;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<EventArgs> CloseManagedWindows
@@ -729,12 +697,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_CloseManagedWindows(object value0, EventArgs value1)
+        protected virtual void raise_CloseManagedWindows(object sender, EventArgs e)
         {
             EventHandler<EventArgs> evt = closeManagedWindows;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs> UpdateUserAttribute
@@ -755,12 +723,12 @@ namespace QuickenInteropNS
         /// handler lists. FireUpdateUserAttribute and FireGetUserAttribute raise them.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_UpdateUserAttribute(object value0, Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs value1)
+        protected virtual void raise_UpdateUserAttribute(object sender, Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs> evt = updateUserAttribute;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs> GetUserAttribute
@@ -777,12 +745,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_GetUserAttribute(object value0, Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs value1)
+        protected virtual void raise_GetUserAttribute(object sender, Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.UserAttributeEventArgs> evt = getUserAttribute;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<EventArgs> EndUpdateSession
@@ -799,12 +767,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_EndUpdateSession(object value0, EventArgs value1)
+        protected virtual void raise_EndUpdateSession(object sender, EventArgs e)
         {
             EventHandler<EventArgs> evt = endUpdateSession;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.ValidateFieldEventArgs> ValidateField
@@ -824,12 +792,12 @@ namespace QuickenInteropNS
         /// FireValidateField raises ValidateField.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_ValidateField(object value0, Intuit.Dalvevik.Quicken.Interface.App.ValidateFieldEventArgs value1)
+        protected virtual void raise_ValidateField(object sender, Intuit.Dalvevik.Quicken.Interface.App.ValidateFieldEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.ValidateFieldEventArgs> evt = validateField;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<EventArgs> SignOut
@@ -846,12 +814,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_SignOut(object value0, EventArgs value1)
+        protected virtual void raise_SignOut(object sender, EventArgs e)
         {
             EventHandler<EventArgs> evt = signOut;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.AutoPatchFileDownloaderArgs> AutoPatchFileDownloaderRequest
@@ -868,12 +836,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_AutoPatchFileDownloaderRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.AutoPatchFileDownloaderArgs value1)
+        protected virtual void raise_AutoPatchFileDownloaderRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.AutoPatchFileDownloaderArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.AutoPatchFileDownloaderArgs> evt = autoPatchFileDownloaderRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.ContactsMessageArgs> ContactMessageRequest
@@ -890,12 +858,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_ContactMessageRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.ContactsMessageArgs value1)
+        protected virtual void raise_ContactMessageRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.ContactsMessageArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.ContactsMessageArgs> evt = contactMessageRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TT_InitializeEventArgs> TurboTaxImportInitializeRequest
@@ -912,12 +880,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_TurboTaxImportInitializeRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.TT_InitializeEventArgs value1)
+        protected virtual void raise_TurboTaxImportInitializeRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.TT_InitializeEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TT_InitializeEventArgs> evt = turboTaxImportInitializeRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TT_GetTaxPayerNamesEventArgs> TurboTaxGetTaxPayerNamesRequest
@@ -938,12 +906,12 @@ namespace QuickenInteropNS
         /// FireTurboTaxGetTaxPayerNames copies out exactly what it sets.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_TurboTaxGetTaxPayerNamesRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.TT_GetTaxPayerNamesEventArgs value1)
+        protected virtual void raise_TurboTaxGetTaxPayerNamesRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.TT_GetTaxPayerNamesEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TT_GetTaxPayerNamesEventArgs> evt = turboTaxGetTaxPayerNamesRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
         public virtual event EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TT_DoImportEventArgs> TurboTaxImportDataRequest
@@ -960,12 +928,12 @@ namespace QuickenInteropNS
             }
         }
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_TurboTaxImportDataRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.TT_DoImportEventArgs value1)
+        protected virtual void raise_TurboTaxImportDataRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.TT_DoImportEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TT_DoImportEventArgs> evt = turboTaxImportDataRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
 
@@ -987,12 +955,12 @@ namespace QuickenInteropNS
         /// converts it for the native caller after this returns.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        protected virtual void raise_SingleSignOnForTaxOptimizerRequest(object value0, Intuit.Dalvevik.Quicken.Interface.App.TaxOptimizerSSOEventArgs value1)
+        protected virtual void raise_SingleSignOnForTaxOptimizerRequest(object sender, Intuit.Dalvevik.Quicken.Interface.App.TaxOptimizerSSOEventArgs e)
         {
             EventHandler<Intuit.Dalvevik.Quicken.Interface.App.TaxOptimizerSSOEventArgs> evt = singleSignOnForTaxOptimizerRequest;
             if ((null != evt))
             {
-                evt.Invoke(value0, value1);
+                evt.Invoke(sender, e);
             }
         }
     }

@@ -3,7 +3,7 @@ namespace QuickenInteropNS
     /// <summary>
     /// Helpers for the native buffers the Fire methods read and write.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeBuffers
     {
         /// <summary>
         /// Copies the NUL-terminated ANSI string at src into dst, which holds size bytes, the
