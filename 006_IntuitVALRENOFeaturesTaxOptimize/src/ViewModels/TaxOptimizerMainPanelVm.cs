@@ -21,7 +21,6 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
     using Intuit.Dalvevik.Quicken.Interface.Commanding;
     using Intuit.Dalvevik.Services.Authentication;
     using Newtonsoft.Json;
-    using AssetAllocationData = Intuit.VALRENO.Features.TaxOptimizer.Models.AssetAllocationData;
 
     /// <summary>
     /// This class exposes commands and data for executing Tax Optimizer
@@ -92,9 +91,9 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
             // hooked in OnAccountModelCollectionChanged through their NewlyAdded flag.
             this.investmentAccountModelCollection.CollectionChanged += this.OnAccountModelCollectionChanged;
 
-            foreach (var accounts in this.investmentAccountModelCollection)
+            foreach (var account in this.investmentAccountModelCollection)
             {
-                accounts.CollectionChanged += this.OnAccountsInfoChanged;
+                account.CollectionChanged += this.OnAccountsInfoChanged;
             }
 
             // The session check timer is created here but only started after a sign-on URL is
@@ -260,7 +259,7 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
             {
                 // True if any account has placeholders; false for an empty collection.
                 return this.investmentAccountModelCollection.Aggregate(
-                    false, (current, accounts) => current | accounts.HasPlaceholders);
+                    false, (current, account) => current | account.HasPlaceholders);
             }
         }
 
@@ -328,16 +327,16 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
             {
                 // True only if every account is included; an empty collection gives true.
                 return this.investmentAccountModelCollection.Aggregate(
-                    true, (current, accounts) => current & accounts.Include);
+                    true, (current, account) => current & account.Include);
             }
 
             set
             {
-                foreach (var accounts in this.investmentAccountModelCollection)
+                foreach (var account in this.investmentAccountModelCollection)
                 {
                     // IncludeInternal is set on each account and one collection-changed event is
                     // raised afterwards, rather than one event per account.
-                    accounts.IncludeInternal = value;
+                    account.IncludeInternal = value;
                 }
 
                 this.investmentAccountModelCollection.RaiseCollectionChangedEvent();
@@ -392,11 +391,11 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                 {
                     this.userInputModel.SelectedAccounts.Clear();
 
-                    foreach (var accounts in this.investmentAccountModelCollection)
+                    foreach (var account in this.investmentAccountModelCollection)
                     {
-                        if (accounts.Include)
+                        if (account.Include)
                         {
-                            this.userInputModel.SelectedAccounts.Add(accounts.AccountQid);
+                            this.userInputModel.SelectedAccounts.Add(account.AccountQid);
                         }
                     }
 
@@ -624,8 +623,8 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
             get
             {
                 // Sum of balances of included accounts; zero when none are included.
-                var totalAmount = this.investmentAccountModelCollection.Where(accounts => accounts.Include).
-                    Sum(accounts => accounts.Balance);
+                var totalAmount = this.investmentAccountModelCollection.Where(account => account.Include).
+                    Sum(account => account.Balance);
 
                 // Nothing is shown when all eight actual shares are zero or when the included
                 // total is zero or negative, for example two included accounts of 500 and -500.
@@ -999,8 +998,8 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                 return
                     string.Format(
                         TaxOptimizer.Resources.TaxOptimizer.TotalInDollarsText,
-                        this.investmentAccountModelCollection.Where(accounts => accounts.Include)
-                            .Sum(accounts => accounts.Balance));
+                        this.investmentAccountModelCollection.Where(account => account.Include)
+                            .Sum(account => account.Balance));
             }
         }
 
@@ -1208,11 +1207,11 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                     { 
                         this.userInputModel.SelectedAccounts.Clear();
 
-                        foreach (var accounts in this.investmentAccountModelCollection)
+                        foreach (var account in this.investmentAccountModelCollection)
                         {
-                            if (accounts.Include)
+                            if (account.Include)
                             {
-                                this.userInputModel.SelectedAccounts.Add(accounts.AccountQid);
+                                this.userInputModel.SelectedAccounts.Add(account.AccountQid);
                             }
                         }
                         var qWAppManager = IoC.Resolve<IQWAppManager>(AppManagerKey);
@@ -1359,7 +1358,7 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                 qWAppManager.DimWindow(true);
                 qWAppManager.SetManagedChildWindow(IntPtr.Zero);
 
-                if (result.HasValue && result == false)
+                if (result == false)
                 {
                     return;
                 }
@@ -1369,11 +1368,11 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
             // since the last run are not sent.
             this.userInputModel.SelectedAccounts.Clear();
 
-            foreach (var accounts in this.investmentAccountModelCollection)
+            foreach (var account in this.investmentAccountModelCollection)
             {
-                if (accounts.Include)
+                if (account.Include)
                 {
-                    this.userInputModel.SelectedAccounts.Add(accounts.AccountQid);
+                    this.userInputModel.SelectedAccounts.Add(account.AccountQid);
                 }
             }
             var qwAppManager = IoC.Resolve<IQWAppManager>(AppManagerKey);
@@ -1400,7 +1399,7 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
             
             // Check if any account is selected for analysis
             var accountSelected =
-                this.investmentAccountModelCollection.Aggregate(false, (current, accounts) => current | accounts.Include);
+                this.investmentAccountModelCollection.Aggregate(false, (current, account) => current | account.Include);
 
             if (!accountSelected)
             {
@@ -1416,11 +1415,11 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
 
             // Check if the atleast one of the selected accounts must have open lots or cash
             var openLotsExists = false;
-            foreach (var accounts in this.investmentAccountModelCollection)
+            foreach (var account in this.investmentAccountModelCollection)
             {
                 // Only included accounts count; one included account with open lots or a cash
                 // balance is enough to pass this check.
-                openLotsExists |= accounts.Include && (accounts.HasOpenLots || accounts.HasCashBalance);
+                openLotsExists |= account.Include && (account.HasOpenLots || account.HasCashBalance);
             }
 
             if (!openLotsExists)
@@ -1437,20 +1436,20 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
 
             // Go through every account that is selected and validate if they have 
             // open lots or valid securities
-            var noMatchedSecuritiesAccountCount = this.investmentAccountModelCollection.Where(accounts => accounts.Include).
+            var noMatchedSecuritiesAccountCount = this.investmentAccountModelCollection.Where(account => account.Include).
                 Count(
-                    accounts => accounts.Balance < 0 || Math.Abs(accounts.Balance) <= 0 || !accounts.AreThereValidSecurities);
+                    account => account.Balance < 0 || Math.Abs(account.Balance) <= 0 || !account.AreThereValidSecurities);
 
             // True only when every included account fails the test above, for example 3 included
             // accounts of which 3 fail; with 3 included and 2 failing it is false. Each account
             // gets this flag when it builds its own validation error.
-            var areAllAccountsSelected =
-                this.investmentAccountModelCollection.Where(accounts => accounts.Include).Count() ==
+            var allSelectedAccountsInvalid =
+                this.investmentAccountModelCollection.Where(account => account.Include).Count() ==
                 noMatchedSecuritiesAccountCount;
 
-            foreach (var accounts in this.investmentAccountModelCollection)
+            foreach (var account in this.investmentAccountModelCollection)
             {
-                var validationError = accounts.GetValidationErrors(areAllAccountsSelected);
+                var validationError = account.GetValidationErrors(allSelectedAccountsInvalid);
                 
                 if (validationError != null)
                 {
@@ -1689,11 +1688,11 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
         {
             // Only accounts flagged NewlyAdded are hooked, and the flag is cleared, so an account
             // already subscribed in the constructor or in an earlier call is not subscribed twice.
-            foreach (var accounts in
-                this.investmentAccountModelCollection.Where(accounts => accounts.NewlyAdded))
+            foreach (var account in
+                this.investmentAccountModelCollection.Where(account => account.NewlyAdded))
             {
-                accounts.NewlyAdded = false;
-                accounts.CollectionChanged += this.OnAccountsInfoChanged;
+                account.NewlyAdded = false;
+                account.CollectionChanged += this.OnAccountsInfoChanged;
             }
 
             // Order matters: household data is reloaded before the allocation table is rebuilt,

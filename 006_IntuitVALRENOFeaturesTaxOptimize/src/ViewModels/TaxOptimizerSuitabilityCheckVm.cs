@@ -85,10 +85,10 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.ViewModels
                 HasAssetClassesForAll = true;
             }
 
-            int actualUnclassified = Convert.ToInt32((1 - TaxOptimizerHelper.Instance.InvestmentAccountsData.HouseHoldData.ActualUnclassified) * 100);
+            int classifiedPercent = Convert.ToInt32((1 - TaxOptimizerHelper.Instance.InvestmentAccountsData.HouseHoldData.ActualUnclassified) * 100);
             HasAssetClassesMessage = string.Format(
                 Resources.TaxOptimizer.AssetClassDefinedMessage,
-                actualUnclassified);
+                classifiedPercent);
 
             if (0 == TaxOptimizerHelper.Instance.InvestmentAccountsData.HouseHoldData.TargetUnclassified)
             {

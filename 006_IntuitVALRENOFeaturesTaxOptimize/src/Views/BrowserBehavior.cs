@@ -14,36 +14,36 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.Views
     public class BrowserBehavior
     {
 
-        // Using a DependencyProperty as the backing store for Html.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty HtmlProperty =
-            DependencyProperty.RegisterAttached("Html", typeof(string), typeof(BrowserBehavior), new FrameworkPropertyMetadata(OnHtmlChanged));
+        // Using a DependencyProperty as the backing store for Url.  This enables animation, styling, binding, etc...
+        public static readonly DependencyProperty UrlProperty =
+            DependencyProperty.RegisterAttached("Url", typeof(string), typeof(BrowserBehavior), new FrameworkPropertyMetadata(OnUrlChanged));
 
         [AttachedPropertyBrowsableForType(typeof(WebBrowser))]
-        public static string GetHtml(WebBrowser d)
+        public static string GetUrl(WebBrowser d)
         {
-            return (string)d.GetValue(HtmlProperty);
+            return (string)d.GetValue(UrlProperty);
         }
 
-        public static void SetHtml(WebBrowser d, string value)
+        public static void SetUrl(WebBrowser d, string value)
         {
-            d.SetValue(HtmlProperty, value);
+            d.SetValue(UrlProperty, value);
         }
 
-        private static void OnHtmlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
+        private static void OnUrlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             try
             {
                 var webBrowser = dependencyObject as WebBrowser;
                 if (webBrowser != null)
                 {
-                    var htmlContent = e.NewValue as string;
-                    if (string.IsNullOrWhiteSpace(htmlContent))
+                    var url = e.NewValue as string;
+                    if (string.IsNullOrWhiteSpace(url))
                     {
                         webBrowser.Navigate(new Uri("about:blank"));
                     }
                     else
                     {
-                        webBrowser.Navigate(new Uri(htmlContent));
+                        webBrowser.Navigate(new Uri(url));
                     }
                 }
             }

@@ -79,12 +79,12 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.Views
                         {
                             bool isLocationDriftAlert;
                             bool isAllocationDriftAlert;
-                            string isLocationDrift = items[1].Replace("LocationDriftAlert=", "");
-                            string isAllocationDrift = items[2].Replace("AllocationDriftAlert=", "");
-                            Boolean.TryParse(isLocationDrift, out isLocationDriftAlert);
-                            Boolean.TryParse(isAllocationDrift, out isAllocationDriftAlert);
+                            string locationDriftText = items[1].Replace("LocationDriftAlert=", "");
+                            string allocationDriftText = items[2].Replace("AllocationDriftAlert=", "");
+                            Boolean.TryParse(locationDriftText, out isLocationDriftAlert);
+                            Boolean.TryParse(allocationDriftText, out isAllocationDriftAlert);
                             IoC.Resolve<IQWAppManager>("Intuit.Dalvevik.Quicken.Interface.App.ICQWAppManager").LocationAndAllocationDriftAlerts(
-                                isLocationDriftAlert ? true : isAllocationDriftAlert);
+                                isLocationDriftAlert || isAllocationDriftAlert);
                             IoC.Resolve<IBehaviorTracker>("Intuit.Dalvevik.Quicken.Interface.App.IBehaviorTracker").TrackFeatureEvent("TaxOptimizer/CheckForAlertsCompleted");
                         }
                         else

@@ -269,12 +269,10 @@ namespace Intuit.VALRENO.Features.TaxOptimizer.Views
         /// <param name="e">The <see cref="System.Windows.Navigation.NavigatingCancelEventArgs"/> instance containing the event data.</param>
         private void OnBrowserNavigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
-            var uri = e.Uri;
-            if (uri.AbsoluteUri.Equals("http://Quicken/Wizard", StringComparison.CurrentCultureIgnoreCase))
+            if (e.Uri.AbsoluteUri.Equals("http://Quicken/Wizard", StringComparison.CurrentCultureIgnoreCase))
             {
                 e.Cancel = true;
                 TaxOptimizerMainPanelVm.ShowBrowser = false;
-                return;
             }
         }
 
