@@ -11,7 +11,7 @@ namespace LocalServices
 {
     public class LogUploadService : ILocalService
     {
-        private static readonly Encoding Bytes = Encoding.GetEncoding("ISO-8859-1");
+        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         private LocalServer server;
 
         public class Upload
@@ -40,7 +40,7 @@ namespace LocalServices
             {
                 return new LocalResponse(400, "log or incident missing", "text/plain");
             }
-            incident = Encoding.UTF8.GetString(Bytes.GetBytes(incident));
+            incident = Encoding.UTF8.GetString(Latin1.GetBytes(incident));
             string id = XDocument.Parse(incident).Root.Elements().Where(e => e.Name.LocalName == "incidentReferenceId").Select(e => e.Value).FirstOrDefault();
             if (string.IsNullOrEmpty(id))
             {
@@ -48,7 +48,7 @@ namespace LocalServices
             }
             lock (this.Uploads)
             {
-                this.Uploads[id] = new Upload { Log = Bytes.GetBytes(log), Incident = incident };
+                this.Uploads[id] = new Upload { Log = Latin1.GetBytes(log), Incident = incident };
             }
             return new LocalResponse(200, "{\"incidentReferenceId\":\"" + id + "\"}");
         }
@@ -62,7 +62,7 @@ namespace LocalServices
             {
                 return parts;
             }
-            foreach (string part in Bytes.GetString(request.BodyBytes).Split(new[] { "--" + boundary.Groups[1].Value }, System.StringSplitOptions.None))
+            foreach (string part in Latin1.GetString(request.BodyBytes).Split(new[] { "--" + boundary.Groups[1].Value }, System.StringSplitOptions.None))
             {
                 int headerEnd = part.IndexOf("\r\n\r\n");
                 var name = Regex.Match(headerEnd < 0 ? "" : part.Substring(0, headerEnd), "name=\"([^\"]*)\"");

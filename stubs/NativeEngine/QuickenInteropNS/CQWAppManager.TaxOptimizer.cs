@@ -117,9 +117,9 @@ namespace QuickenInteropNS
             RecordCall("SetManagedChildWindow " + hwnd);
         }
 
-        public void DimWindow(bool flag)
+        public void DimWindow(bool undim)
         {
-            RecordCall("DimWindow " + flag);
+            RecordCall("DimWindow " + undim);
         }
 
         private void RecordCall(string call)

@@ -24,6 +24,6 @@ namespace Intuit.Dalvevik.Quicken.Capabilities.App
 
         void SetManagedChildWindow(IntPtr hwnd);
 
-        void DimWindow(bool flag);
+        void DimWindow(bool undim);
     }
 }
