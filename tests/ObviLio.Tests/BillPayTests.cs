@@ -73,7 +73,7 @@ namespace ObviLio.Tests
     }
 
     /// <summary>
-    /// Bill pay (010) as far as it runs under Mono. Checked by reading instead: every view and
+    /// Bill pay (Intuit.VALRENO.BillPay) as far as it runs under Mono. Checked by reading instead: every view and
     /// view model of the dialogs and the Bills tab (WPF types in their fields or bases), the
     /// background sync (BillPayDataProcessor holds a Window), and the client's error paths (a
     /// failure reply or HTTP error reaches Utility.Utility, which holds a WPF window and so does

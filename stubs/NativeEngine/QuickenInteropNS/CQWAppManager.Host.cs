@@ -1,4 +1,4 @@
-// Stand-in for the engine calls of the host control (008): the stand-in has no native menus and
+// Stand-in for the engine calls of the host control (QuickentHostControl): the stand-in has no native menus and
 // no embedded browser; it keeps the menu commands it is sent.
 namespace QuickenInteropNS
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine calls of the registration wizard (002): the data-file dialog (the file
+// Stand-in for the engine calls of the registration wizard (UseCases): the data-file dialog (the file
 // the user would pick is set beforehand; none means Cancel), the first-use and registration
 // state, and the registration-intro request, which it hands to CQMainManager as the engine does.
 using Intuit.Dalvevik.Quicken.Interface;

@@ -1,4 +1,4 @@
-// Stand-in for the engine calls of the shell (004): it keeps what it is told; dimming acts on the
+// Stand-in for the engine calls of the shell (ObviLio): it keeps what it is told; dimming acts on the
 // window as the engine's lightbox does (layered and disabled).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the engine call of the usage tracker (007): the engine's own instrumentation
+// Stand-in for the engine call of the usage tracker (QWClientUploader): the engine's own instrumentation
 // switch, from its state file.
 using InsideQuicken;
 

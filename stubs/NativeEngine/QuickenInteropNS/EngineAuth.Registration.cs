@@ -1,4 +1,4 @@
-// Stand-in for the engine's IAuth calls of the registration wizard (002): the edition and
+// Stand-in for the engine's IAuth calls of the registration wizard (UseCases): the edition and
 // one-password (OIP) flags as configured, and the signed-up user, registration and grant state it
 // is given, kept in memory.
 namespace QuickenInteropNS
