@@ -1,8 +1,8 @@
 namespace Intuit.Dalvevik.Quicken.Interface.App
 {
     /// <summary>
-    /// The engine calls of the authentication services (Intuit.Dalvevik.Services.Authentication) and of the shell's sign-in and
-    /// sign-up handling (ObviLio).
+    /// The engine calls of the authentication services (Intuit.Dalvevik.Services.Authentication)
+    /// and of the shell's sign-in and sign-up handling (ObviLio).
     /// </summary>
     public partial interface IAuth
     {

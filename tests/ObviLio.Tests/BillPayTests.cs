@@ -73,11 +73,11 @@ namespace ObviLio.Tests
     }
 
     /// <summary>
-    /// Bill pay (Intuit.VALRENO.BillPay) as far as it runs under Mono. Checked by reading instead: every view and
-    /// view model of the dialogs and the Bills tab (WPF types in their fields or bases), the
-    /// background sync (BillPayDataProcessor holds a Window), and the client's error paths (a
-    /// failure reply or HTTP error reaches Utility.Utility, which holds a WPF window and so does
-    /// not load here).
+    /// Bill pay (Intuit.VALRENO.BillPay) as far as it runs under Mono. Checked by reading instead:
+    /// every view and view model of the dialogs and the Bills tab (WPF types in their fields or
+    /// bases), the background sync (BillPayDataProcessor holds a Window), and the client's error
+    /// paths (a failure reply or HTTP error reaches Utility.Utility, which holds a WPF window and
+    /// so does not load here).
     /// </summary>
     public class BillPayTests : IClassFixture<BillPayFixture>, IDisposable
     {

@@ -1,5 +1,5 @@
-// Stand-in for the engine calls of the host control (QuickentHostControl): the stand-in has no native menus and
-// no embedded browser; it keeps the menu commands it is sent.
+// Stand-in for the engine calls of the host control (QuickentHostControl): the stand-in has no
+// native menus and no embedded browser; it keeps the menu commands it is sent.
 namespace QuickenInteropNS
 {
     public partial class CQWAppManager

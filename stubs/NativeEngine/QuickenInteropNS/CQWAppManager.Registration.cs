@@ -1,5 +1,5 @@
-// Stand-in for the engine calls of the registration wizard (UseCases): the data-file dialog (the file
-// the user would pick is set beforehand; none means Cancel), the first-use and registration
+// Stand-in for the engine calls of the registration wizard (UseCases): the data-file dialog (the
+// file the user would pick is set beforehand; none means Cancel), the first-use and registration
 // state, and the registration-intro request, which it hands to CQMainManager as the engine does.
 using Intuit.Dalvevik.Quicken.Interface;
 using Intuit.Dalvevik.Quicken.Interface.App;

@@ -1,5 +1,5 @@
-// Stand-in for the engine calls of the shell (ObviLio): it keeps what it is told; dimming acts on the
-// window as the engine's lightbox does (layered and disabled).
+// Stand-in for the engine calls of the shell (ObviLio): it keeps what it is told; dimming acts on
+// the window as the engine's lightbox does (layered and disabled).
 using System;
 using System.Collections.Generic;
 using System.IO;

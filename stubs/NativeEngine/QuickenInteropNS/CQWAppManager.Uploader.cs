@@ -1,5 +1,5 @@
-// Stand-in for the engine call of the usage tracker (QWClientUploader): the engine's own instrumentation
-// switch, from its state file.
+// Stand-in for the engine call of the usage tracker (QWClientUploader): the engine's own
+// instrumentation switch, from its state file.
 using InsideQuicken;
 
 namespace QuickenInteropNS

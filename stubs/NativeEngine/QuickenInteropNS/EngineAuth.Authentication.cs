@@ -1,6 +1,7 @@
 // Stand-in for the engine's user profile, password vault and INI settings as the authentication
-// services (Intuit.Dalvevik.Services.Authentication) and the shell (ObviLio) reach them. INI values come from the INI files in IniFolder;
-// what is handed back to the engine (headers, sign-up answers) is kept for whoever looks.
+// services (Intuit.Dalvevik.Services.Authentication) and the shell (ObviLio) reach them. INI values
+// come from the INI files in IniFolder; what is handed back to the engine (headers, sign-up
+// answers) is kept for whoever looks.
 using System;
 using System.Collections.Generic;
 using System.IO;
