@@ -140,6 +140,7 @@ namespace Intuit.VALRENO.BillPay.RestClient
         private static BillerDetails ParseBiller(XPathNavigator navBiller)
         {
             BillerDetails biller;
+            XPathNavigator billerElement = navBiller.Clone();
             try
             {
                 biller = new BillerDetails();
@@ -263,6 +264,10 @@ namespace Intuit.VALRENO.BillPay.RestClient
             }
             catch (Exception)
             {
+                // The failure may come inside a nested group: the navigator is put back on a child
+                // of the biller, as on success, so the caller still reaches the next biller.
+                navBiller.MoveTo(billerElement);
+                navBiller.MoveToFirstChild();
                 biller = null;
             }
 

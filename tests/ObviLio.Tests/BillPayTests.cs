@@ -226,5 +226,14 @@ namespace ObviLio.Tests
             Assert.Equal(80.25, biller.BillPresentment.AmountDue);
             Assert.Equal(BillerStatus.Paid, biller.BillPresentment.PaidStatus);
         }
+
+        [Fact]
+        public void ABillerWhoseAmountCannotBeReadIsDroppedAndTheNextOneStillRead()
+        {
+            List<BillerDetails> billers = BillPayXmlParserHelper.ParseBillerXmlResponse("<billers>"
+                + "<biller><billPresentment><amountDue></amountDue><dueDate>2024-02-01</dueDate></billPresentment><billerID>B1</billerID></biller>"
+                + "<biller><billPresentment><amountDue>12.5</amountDue></billPresentment><billerID>B2</billerID></biller></billers>");
+            Assert.Equal("B2", billers.Single().BillerId);
+        }
     }
 }
