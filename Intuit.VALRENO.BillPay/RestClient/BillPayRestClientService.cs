@@ -184,14 +184,13 @@ namespace Intuit.VALRENO.BillPay.RestClient
                 case HttpsMethod.Post:
                     {
                         result = webRequest.GetPostResponse(endPoint, payLoadContent, Encoding.UTF8);
-                        // POST and PUT are retried once too, so a non-idempotent request may be
-                        // sent twice.
+                        // POST and PUT are logged the same way but not resent: the server may
+                        // already have created or updated the account.
                         if (result.StatusCode == WebExceptionStatus.ProtocolError)
                         {
                             Utility.Utility.TrackEvent("Failed/GatewayTimeout");
                             IErrorReport errorLogging = IoC.Resolve<IErrorReport>(typeof(IErrorReport).ToString());
                             errorLogging.LogData(httpMethod + " " + strEndPoint + "  StatusCode:504 GatewayTimeout ", logType.Error);
-                            result = webRequest.GetPostResponse(endPoint, payLoadContent, Encoding.UTF8);
                         }
                     }
                     break;
