@@ -689,6 +689,7 @@ namespace UseCases.SymbolLookup
                 this.QueryInProgress = true;
                 this.ShowSimpleResults = true;
                 this.ShowAdvancedResults = false;
+                this.ShowNoResultsMessage = false;
 
                 // The query is JSON-encoded first and then URL-escaped, so quotes and backslashes
                 // survive inside the JSON parameter. For example, ab"c becomes "ab\"c" and then
@@ -795,6 +796,7 @@ namespace UseCases.SymbolLookup
             this.QueryInProgress = true;
             this.ShowSimpleResults = false;
             this.ShowAdvancedResults = true;
+            this.ShowNoResultsMessage = false;
             this.ShowMoreResultsOption = false;
             // Any category selection is dropped because its list may be replaced below. This also
             // disables Next until the user picks again.
