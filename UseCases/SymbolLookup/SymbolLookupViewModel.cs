@@ -885,9 +885,10 @@ namespace UseCases.SymbolLookup
                 }
             }
             }
-            catch (WebException)
+            catch (Exception)
             {
-                // A failed request throws here rather than answering with an error status.
+                // A failed request throws here rather than answering with an error status, and so
+                // does a reply that is not the expected JSON.
                 this.ShowRequestFailed();
                 return;
             }
